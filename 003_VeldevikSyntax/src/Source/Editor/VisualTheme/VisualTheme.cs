@@ -488,7 +488,7 @@ namespace Veldevik.Editor
                 VsControlsPainterPen.PopupBorder);
 
             GetVsControlsColorFromEditor(VisualThemeConsts.VsControlsControlTextNormalColorInternalName,
-                VsControlsPainterTextStyle.ControlTextNormal);
+                VsControlsPainterTextStyle.Normal);
 
             GetVsControlsColorFromEditor(VisualThemeConsts.VsControlsButtonHoveredColorInternalName,
                 VsControlsPainterBrush.ButtonHovered);

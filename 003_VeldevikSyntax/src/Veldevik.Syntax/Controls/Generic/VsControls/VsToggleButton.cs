@@ -31,7 +31,8 @@ namespace Veldevik.Editor.Dialogs.VsControls
                 if (mouseIsDownProperty == null)
                 {
                     mouseIsDownProperty = typeof(ButtonBase).GetProperty("MouseIsDown",
-                        BindingFlags.NonPublic | BindingFlags.Instance);
+                        BindingFlags.NonPublic | BindingFlags.Instance)
+                        ?? typeof(ButtonBase).GetProperty("Pressed", BindingFlags.NonPublic | BindingFlags.Instance); // Mono's name
                 }
                 return (bool)mouseIsDownProperty.GetValue(this);
             }

@@ -1,0 +1,9 @@
+using Veldevik.Syntax.Lexer;
+
+namespace Veldevik.Editor.TextSource
+{
+    public interface ITextSource
+    {
+        ILexer Lexer { get; set; }
+    }
+}
