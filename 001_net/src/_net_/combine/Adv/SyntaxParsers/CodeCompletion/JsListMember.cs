@@ -228,6 +228,7 @@ namespace Veldevik.Syntax.CodeCompletion
             {
                 case (int)MemberMethods.Methods:
                 case (int)MemberMethods.Properties:
+                case (int)MemberMethods.ExtentionMethods:
                     if (Parameters is not null && CurrentParamIndex >= 0 &&
                         CurrentParamIndex < Parameters.Count)
                     {
@@ -267,7 +268,6 @@ namespace Veldevik.Syntax.CodeCompletion
                             if (ss is not "")
                                 return ss;
                         }
-                        result += ParamText;
                         if (Overloads > 0)
                             result = JoinWithSpace(result, string.Format(
                                 Common.StringConsts.MethodOverloads, Overloads));
