@@ -755,7 +755,7 @@ namespace DBASampleTool
             string paramName = this.mainTreeView.SelectedNode.Text;
             string objName = this.mainTreeView.SelectedNode.Parent.Parent.Text;
 
-            VistaDBParameterInformation paramInfo = ReadSPparameterInfo(objName, paramName, true);
+            VistaDBParameterInformation paramInfo = ReadSPparameterInfo(objName, paramName, this.mainTreeView.SelectedNode.Parent.Parent.Name == KeyStoredProc);
 
             ListViewItem li = this.listViewMain.Items.Add("Name");
             li.Group = this.listViewMain.Groups[20];

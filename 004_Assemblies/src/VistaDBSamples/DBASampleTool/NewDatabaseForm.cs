@@ -1,0 +1,123 @@
+using System;
+using System.Drawing;
+using System.Globalization;
+using System.Windows.Forms;
+
+namespace DBASampleTool
+{
+    /// <summary>
+    /// Asks for a new database's file name, page size, locale, case sensitivity, password and description.
+    /// </summary>
+    public class NewDatabaseForm : Form
+    {
+        private readonly TextBox fileTextBox = new TextBox();
+        private readonly ComboBox pageSizeComboBox = new ComboBox();
+        private readonly ComboBox localeComboBox = new ComboBox();
+        private readonly CheckBox caseSensitiveCheckBox = new CheckBox();
+        private readonly TextBox passwordTextBox = new TextBox();
+        private readonly TextBox descriptionTextBox = new TextBox();
+
+        public NewDatabaseForm()
+        {
+            Text = "New Database";
+            Name = "NewDatabaseForm";
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            StartPosition = FormStartPosition.CenterParent;
+            MinimizeBox = MaximizeBox = ShowInTaskbar = false;
+            ClientSize = new Size(460, 230);
+
+            AddRow(0, "File name:", fileTextBox, 300);
+            Button browse = new Button();
+            browse.Text = "...";
+            browse.SetBounds(420, 10, 30, 22);
+            browse.Click += Browse;
+            Controls.Add(browse);
+
+            pageSizeComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
+            pageSizeComboBox.Items.AddRange(new object[] { 1, 2, 4, 8, 16, 32 });
+            pageSizeComboBox.SelectedItem = 4;
+            AddRow(1, "Page size (Kb):", pageSizeComboBox, 80);
+
+            localeComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
+            localeComboBox.DisplayMember = "DisplayName";
+            CultureInfo[] cultures = CultureInfo.GetCultures(CultureTypes.SpecificCultures);
+            Array.Sort(cultures, (x, y) => string.Compare(x.DisplayName, y.DisplayName, StringComparison.CurrentCulture));
+            localeComboBox.Items.AddRange(cultures);
+            localeComboBox.SelectedItem = Array.Find(cultures, c => c.LCID == CultureInfo.CurrentCulture.LCID) ?? cultures[0];
+            AddRow(2, "Locale:", localeComboBox, 330);
+
+            caseSensitiveCheckBox.Text = "Case sensitive";
+            AddRow(3, string.Empty, caseSensitiveCheckBox, 200);
+            passwordTextBox.UseSystemPasswordChar = true;
+            AddRow(4, "Password:", passwordTextBox, 200);
+            AddRow(5, "Description:", descriptionTextBox, 330);
+
+            Button ok = new Button();
+            ok.Text = "OK";
+            ok.SetBounds(294, 195, 75, 25);
+            ok.Click += (sender, e) =>
+            {
+                if (FileName.Length > 0)
+                    DialogResult = DialogResult.OK;
+            };
+            Button cancel = new Button();
+            cancel.Text = "Cancel";
+            cancel.DialogResult = DialogResult.Cancel;
+            cancel.SetBounds(375, 195, 75, 25);
+            Controls.AddRange(new Control[] { ok, cancel });
+            AcceptButton = ok;
+            CancelButton = cancel;
+        }
+
+        private void AddRow(int row, string caption, Control control, int width)
+        {
+            Label label = new Label();
+            label.Text = caption;
+            label.SetBounds(10, 13 + row * 30, 100, 20);
+            control.SetBounds(115, 10 + row * 30, width, 22);
+            Controls.AddRange(new Control[] { label, control });
+        }
+
+        private void Browse(object sender, EventArgs e)
+        {
+            using (SaveFileDialog dialog = new SaveFileDialog())
+            {
+                dialog.Filter = "VistaDB databases (*.vdb6)|*.vdb6|All files (*.*)|*.*";
+                dialog.OverwritePrompt = false;
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                    fileTextBox.Text = dialog.FileName;
+            }
+        }
+
+        public string FileName
+        {
+            get { return fileTextBox.Text.Trim(); }
+            set { fileTextBox.Text = value; }
+        }
+
+        public int PageSize
+        {
+            get { return (int)pageSizeComboBox.SelectedItem; }
+        }
+
+        public int Lcid
+        {
+            get { return ((CultureInfo)localeComboBox.SelectedItem).LCID; }
+        }
+
+        public bool CaseSensitive
+        {
+            get { return caseSensitiveCheckBox.Checked; }
+        }
+
+        public string Password
+        {
+            get { return passwordTextBox.Text.Length == 0 ? null : passwordTextBox.Text; }
+        }
+
+        public string Description
+        {
+            get { return descriptionTextBox.Text; }
+        }
+    }
+}
