@@ -12,8 +12,14 @@ namespace BackEnd.Examples
                 case "common":
                     CommonExample.Run();
                     return 0;
+                case "syntax":
+                    SyntaxExample.Run();
+                    return 0;
+                case "migration":
+                    MigrationExample.Run(args.Length > 1 ? args[1] : "migration.vdb5");
+                    return 0;
                 default:
-                    Console.Error.WriteLine("usage: BackEnd.Examples common");
+                    Console.Error.WriteLine("usage: BackEnd.Examples common | syntax | migration FILE");
                     return 2;
             }
         }

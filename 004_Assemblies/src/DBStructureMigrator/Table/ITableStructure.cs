@@ -202,6 +202,14 @@ namespace DBStructure
             xmlAttr.Value = schemaName;
             xmlTable.Attributes.SetNamedItem(xmlAttr);
 
+            xmlAttr = xmlDoc.CreateAttribute("checked");
+            xmlAttr.Value = tableChecked.ToString();
+            xmlTable.Attributes.SetNamedItem(xmlAttr);
+
+            xmlAttr = xmlDoc.CreateAttribute("migrateData");
+            xmlAttr.Value = migrateData.ToString();
+            xmlTable.Attributes.SetNamedItem(xmlAttr);
+
             for (int i = 0, count = columns.Length; i < count; i++)
             {
                 xmlNode = xmlDoc.CreateNode(XmlNodeType.Element, "column", "");
@@ -241,6 +249,8 @@ namespace DBStructure
         public bool Load(
             XmlNode xmlNode)
         {
+            tableChecked = bool.Parse(xmlNode.Attributes["checked"].Value);
+            migrateData = bool.Parse(xmlNode.Attributes["migrateData"].Value);
             XmlNodeList nodeList = xmlNode.SelectNodes("column");
             if (nodeList.Count != columns.Length)
                 return false;
@@ -507,7 +517,7 @@ namespace DBStructure
                                     break;
 
                                 case (int)VistaDBType.Bit:
-                                    val = bool.TrueString.Equals(val) ? 1 : 0;
+                                    val = true.Equals(val) ? 1 : 0;
                                     break;
 
                                 case (int)VistaDBType.DateTime:
