@@ -1,0 +1,93 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace DBASampleTool
+{
+    /// <summary>
+    /// Creates or alters a view: its name, description, column aliases and SELECT statement, which Test runs.
+    /// </summary>
+    public class CreateViewForm : Form
+    {
+        internal readonly TextBox nameTextBox = new TextBox(), descriptionTextBox = new TextBox(), aliasesTextBox = new TextBox(), sqlTextBox = new TextBox();
+        internal readonly Label testLabel = new Label();
+        internal readonly Button testButton = new Button(), okButton = new Button(), cancelButton = new Button();
+
+        public CreateViewForm(CreateViewDelegate createView, AlterViewDelefate alterView, TestViewDelegate testView,
+            CloseChildFormDelegate closeForm, bool alter)
+        {
+            Name = "CreateViewForm";
+            ClientSize = new Size(560, 440);
+            MinimumSize = new Size(400, 300);
+            StartPosition = FormStartPosition.CenterParent;
+
+            int top = 10;
+            foreach (var (text, box) in new[] { ("View name:", nameTextBox), ("Description:", descriptionTextBox), ("Column aliases:", aliasesTextBox), ("SELECT statement:", sqlTextBox) })
+            {
+                Label label = new Label();
+                label.Text = text;
+                label.SetBounds(10, top + 3, 110, 20);
+                box.SetBounds(125, top, 425, 20);
+                box.Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right;
+                Controls.AddRange(new Control[] { label, box });
+                top += 28;
+            }
+            nameTextBox.ReadOnly = alter;
+            sqlTextBox.SetBounds(10, top, 540, 395 - top);
+            sqlTextBox.Anchor |= AnchorStyles.Bottom;
+            sqlTextBox.Multiline = sqlTextBox.AcceptsReturn = sqlTextBox.AcceptsTab = true;
+            sqlTextBox.ScrollBars = ScrollBars.Both;
+            sqlTextBox.Font = new Font(FontFamily.GenericMonospace, 9f);
+
+            testLabel.SetBounds(95, 408, 200, 20);
+            testLabel.Anchor = AnchorStyles.Left | AnchorStyles.Bottom;
+            foreach (var (button, text, left) in new[] { (testButton, "Test", 10), (okButton, "OK", 394), (cancelButton, "Cancel", 475) })
+            {
+                button.Text = text;
+                button.SetBounds(left, 405, 75, 25);
+                button.Anchor = AnchorStyles.Bottom | (left > 10 ? AnchorStyles.Right : AnchorStyles.Left);
+                Controls.Add(button);
+            }
+            Controls.Add(testLabel);
+            AcceptButton = okButton;
+            CancelButton = cancelButton;
+
+            testButton.Click += (sender, e) =>
+            {
+                int rows = testView(SqlExpression);
+                testLabel.Text = rows < 0 ? "The statement failed" : rows + " row(s) returned";
+            };
+            okButton.Click += (sender, e) =>
+            {
+                if (alter ? alterView(ViewName, Aliases, Description, SqlExpression) : createView(ViewName, Aliases, Description, SqlExpression))
+                    Close();
+            };
+            cancelButton.Click += (sender, e) => Close();
+            FormClosed += (sender, e) => closeForm(Text);
+        }
+
+        public string ViewName
+        {
+            get { return nameTextBox.Text.Trim(); }
+            set { nameTextBox.Text = value; }
+        }
+
+        public string SqlExpression
+        {
+            get { return sqlTextBox.Text.Trim(); }
+            set { sqlTextBox.Text = value; }
+        }
+
+        public string Description
+        {
+            get { return descriptionTextBox.Text; }
+            set { descriptionTextBox.Text = value; }
+        }
+
+        public string Aliases
+        {
+            get { return aliasesTextBox.Text.Trim(); }
+            set { aliasesTextBox.Text = value; }
+        }
+    }
+}
