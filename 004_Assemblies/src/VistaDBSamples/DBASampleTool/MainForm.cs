@@ -226,8 +226,7 @@ namespace DBASampleTool
             foreach (Form form in new ArrayList(childForms.Values))
                 form.Close();
             childForms.Clear();
-            if (sqlTextBox != null)
-                sqlTextBox.Hide();
+            HideSqlTextBox();
             mainTreeView.Nodes.Clear();
             listViewMain.Items.Clear();
             foreach (Control control in mainSplitContainer.Panel2.Controls)
@@ -529,11 +528,18 @@ namespace DBASampleTool
             pane.BringToFront();
         }
 
+        private void HideSqlTextBox()
+        {
+            // Mono does not paint a list view's child again once it was hidden: PrepareTextBox makes a new one when needed
+            if (sqlTextBox != null)
+                sqlTextBox.Dispose();
+            sqlTextBox = null;
+        }
+
         public void ShowDatabaseInfo()
         {
             currentInfo = TypeOfInfo.Database;
-            if (sqlTextBox != null)
-                sqlTextBox.Hide();
+            HideSqlTextBox();
             ShowPane(listViewMain);
             listViewMain.CheckBoxes = false;
             listViewMain.LabelEdit = false;
@@ -551,8 +557,7 @@ namespace DBASampleTool
         {
             bool updateColumns = info != currentInfo;
             currentInfo = info;
-            if (sqlTextBox != null)
-                sqlTextBox.Hide();
+            HideSqlTextBox();
             ShowPane(listViewMain);
             if (database == null)
                 return;
