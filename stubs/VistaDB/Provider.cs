@@ -1,9 +1,10 @@
-// Stand-in for VistaDB's ADO.NET provider (connection, command, parameters, data reader, data adapter) over the database's SQLite connection.
+// Stand-in for VistaDB's ADO.NET provider (connection, command, parameters, data reader, data adapter, command builder) over the database's SQLite connection.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Linq;
 using Mono.Data.Sqlite;
 using VistaDB.DDA;
 using VistaDB.Engine;
@@ -171,5 +172,62 @@ namespace VistaDB.Provider
         }
 
         public VistaDBDataAdapter(string selectCommandText, VistaDBConnection connection) : this(new VistaDBCommand(selectCommandText, connection)) { }
+
+        internal event Action<RowUpdatingEventArgs> Updating;
+        protected override void OnRowUpdating(RowUpdatingEventArgs value) => Updating?.Invoke(value);
+    }
+
+    // Gives the adapter each changed row's INSERT, UPDATE or DELETE on the one table of its SELECT. A row is found by the
+    // original values of the table's primary key (of all its columns when it has none); an inserted or updated row is read
+    // back, so that identity and default values come from the database.
+    public sealed class VistaDBCommandBuilder
+    {
+        private readonly VistaDBDataAdapter adapter;
+        private string table;
+
+        public VistaDBCommandBuilder(VistaDBDataAdapter adapter)
+        {
+            this.adapter = adapter;
+            adapter.Updating += Build;
+        }
+
+        private void Build(RowUpdatingEventArgs e)
+        {
+            VistaDBCommand select = (VistaDBCommand)adapter.SelectCommand;
+            Database db = select.Connection.Db;
+            if (table == null)
+                using (DbDataReader r = select.ExecuteReader(CommandBehavior.SchemaOnly | CommandBehavior.KeyInfo))
+                    table = (string)r.GetSchemaTable().Rows[0]["BaseTableName"];
+            Schema s = (Schema)db.TableSchema(table);
+            DataRow row = e.Row;
+            string t = Database.Q(s.Name);
+            List<string> columns = s.Columns.ConvertAll(c => c.Name).FindAll(row.Table.Columns.Contains);
+            VistaDBCommand cmd = new VistaDBCommand(null, select.Connection) { UpdatedRowSource = UpdateRowSource.FirstReturnedRecord };
+            if (e.StatementType == StatementType.Insert)
+            {
+                columns = columns.FindAll(c => !(row[c] is DBNull));
+                cmd.CommandText = "INSERT INTO " + t + (columns.Count == 0 ? " DEFAULT VALUES" : " (" + string.Join(", ", columns.ConvertAll(Database.Q))
+                    + ") VALUES (" + string.Join(", ", columns.ConvertAll(c => "@v" + columns.IndexOf(c))) + ")") + "; SELECT * FROM " + t + " WHERE rowid = last_insert_rowid()";
+            }
+            else
+            {
+                List<string> keys = ((Index)s.Indexes.Values.FirstOrDefault(i => i.Primary))?.Keys.ConvertAll(k => k.Name).FindAll(row.Table.Columns.Contains);
+                keys = keys == null || keys.Count == 0 ? columns : keys;
+                cmd.Parameters.AddWithValue("@r", db.Scalar("SELECT rowid FROM " + t + " WHERE " + string.Join(" AND ", keys.ConvertAll(k => Database.Q(k) + " IS @p" + keys.IndexOf(k)))
+                    + " LIMIT 1", keys.ConvertAll(k => row[k, DataRowVersion.Original]).ToArray()) ?? DBNull.Value);
+                if (e.StatementType == StatementType.Delete)
+                {
+                    cmd.CommandText = "DELETE FROM " + t + " WHERE rowid = @r";
+                    cmd.UpdatedRowSource = UpdateRowSource.None;
+                    columns.Clear();
+                }
+                else
+                    cmd.CommandText = "UPDATE " + t + " SET " + string.Join(", ", columns.ConvertAll(c => Database.Q(c) + " = @v" + columns.IndexOf(c)))
+                        + " WHERE rowid = @r; SELECT * FROM " + t + " WHERE rowid = @r";
+            }
+            for (int i = 0; i < columns.Count; i++)
+                cmd.Parameters.AddWithValue("@v" + i, row[columns[i]]);
+            e.Command = cmd;
+        }
     }
 }
