@@ -1,0 +1,158 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using VistaDB;
+using VistaDB.DDA;
+using VistaDB.Diagnostic;
+
+namespace DBASampleTool
+{
+    /// <summary>
+    /// Table designer: name, description and a grid of the columns, which MainForm.ConvertToTblStructure turns into the schema.
+    /// </summary>
+    public class CreateTableForm : ChildForm
+    {
+        internal readonly TextBox nameTextBox = new TextBox(), descriptionTextBox = new TextBox();
+        internal readonly DataGridView grid = new DataGridView();
+        internal readonly DataTable columns = new DataTable("Columns");
+        private readonly MainForm mainForm;
+        private readonly IVistaDBTableSchema tableSchema;
+        private readonly CreateTableDelegate createTable;
+        private readonly AlterTableDelegate alterTable;
+        private readonly bool alter, copy;
+
+        public CreateTableForm(CreateTableDelegate createTable, AlterTableDelegate alterTable, CloseChildFormDelegate closeForm,
+            IVistaDBDatabase database, IVistaDBTableSchema tableSchema, bool isDbEncrypted, bool alter)
+            : base("CreateTableForm", closeForm, 760, 420)
+        {
+            this.createTable = createTable;
+            this.alterTable = alterTable;
+            this.tableSchema = tableSchema;
+            this.alter = alter;
+            mainForm = (MainForm)createTable.Target;
+            copy = mainForm.CopySchemaFlag;
+            AddRow(0, "Table name:", nameTextBox, 300);
+            AddRow(1, "Description:", descriptionTextBox, 635);
+            nameTextBox.Text = tableSchema.Name;
+            descriptionTextBox.Text = tableSchema.Description;
+
+            foreach (var (name, type, value) in new (string, Type, object)[] { ("Column Name", typeof(string), null),
+                ("Column Type", typeof(VistaDBType), VistaDBType.NVarChar), ("Width", typeof(int), 50), ("AllowNull", typeof(bool), true),
+                ("Primary", typeof(bool), false), ("Identity", typeof(bool), false), ("IdentStartFrom", typeof(string), "1"),
+                ("IdentIncrement", typeof(string), "1"), ("Default Value", typeof(string), null), ("UseDefaultInUpdates", typeof(bool), false),
+                ("Caption", typeof(string), null), ("Description", typeof(string), null), ("ReadOnly", typeof(bool), false),
+                ("Packed", typeof(bool), false), ("Indexed", typeof(bool), false), ("IndexUnique", typeof(bool), false),
+                ("Encrypted", typeof(bool), false), ("IndexDescending", typeof(bool), false), ("Encoding", typeof(Encoding), null) })
+            {
+                columns.Columns.Add(name, type).DefaultValue = value ?? DBNull.Value;
+                DataGridViewColumn column = type == typeof(bool) ? new DataGridViewCheckBoxColumn() : type == typeof(string) || type == typeof(int)
+                    ? new DataGridViewTextBoxColumn() : type == typeof(VistaDBType) ? new DataGridViewComboBoxColumn { DataSource = Enum.GetValues(type), ValueType = type } : null;
+                if (column == null || name == "IndexDescending" || (name == "Encrypted" && !isDbEncrypted))
+                    continue;
+                column.Name = column.DataPropertyName = column.HeaderText = name;
+                column.DefaultCellStyle.DataSourceNullValue = type == typeof(string) ? string.Empty : DBNull.Value;
+                grid.Columns.Add(column);
+            }
+
+            IVistaDBIndexInformation pk = tableSchema.Indexes.Values.FirstOrDefault(i => i.Primary);
+            for (int n = 0; n < tableSchema.ColumnCount; n++)
+            {
+                IVistaDBColumnAttributes c = tableSchema[n];
+                IVistaDBIdentityInformation id = tableSchema.Identities[c.Name];
+                IVistaDBDefaultValueInformation d = tableSchema.DefaultValues[c.Name];
+                IVistaDBIndexInformation ix = tableSchema.Indexes[c.Name];
+                bool indexed = ix != null && !ix.Primary && !ix.FKConstraint;
+                columns.Rows.Add(c.Name, c.Type, c.MaxLength, c.AllowNull, pk != null && pk.KeyStructure.Any(k => k.RowIndex == n), id != null,
+                    id?.SeedValue ?? "1", id?.StepExpression ?? "1", d?.Expression, d != null && d.UseInUpdate, c.Caption, c.Description, c.ReadOnly,
+                    c.Packed, indexed, indexed && ix.Unique, c.Encrypted, false, c.CodePage > 0 ? Encoding.GetEncoding(c.CodePage) : null);
+            }
+            columns.AcceptChanges();
+
+            grid.AutoGenerateColumns = false;
+            grid.DataSource = columns;
+            grid.SetBounds(10, 70, 740, 305);
+            grid.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            // an existing column keeps its name (its rows go with it); a copy or a new column may take any name
+            grid.CellBeginEdit += (sender, e) => e.Cancel = e.ColumnIndex == 0 && alter && !copy
+                && grid.Rows[e.RowIndex].DataBoundItem is DataRowView row && (row.Row.RowState & (DataRowState.Unchanged | DataRowState.Modified)) != 0;
+            Controls.Add(grid);
+        }
+
+        public void SelectColumn(string columnName)
+        {
+            foreach (DataGridViewRow row in grid.Rows)
+            {
+                if (columnName.Equals(row.Cells[0].Value))
+                    grid.CurrentCell = row.Cells[0];
+            }
+        }
+
+        protected override bool Apply()
+        {
+            grid.EndEdit();
+            BindingContext[columns].EndCurrentEdit();
+            DataTable table = columns.Copy();
+            foreach (DataRow row in table.Select("ISNULL([Column Name], '') = ''"))
+                row.Delete(); // the grid's new row, left empty
+            table.AcceptChanges();
+            IVistaDBTableSchema schema = mainForm.ConvertToTblStructure(table, tableSchema.Name,
+                string.Join("; ", table.Select("Primary = true").Select(row => (string)row["Column Name"])));
+            if (schema == null)
+                return false;
+            schema.Description = descriptionTextBox.Text;
+            if (alter)
+            {
+                // what the grid does not show stays: other indexes, constraints and, unless copying (foreign key names are the database's), foreign keys
+                foreach (IVistaDBIndexInformation i in tableSchema.Indexes.Values)
+                {
+                    if (!i.Primary && !i.FKConstraint && tableSchema[i.Name] == null)
+                        Keep(() =>
+                        {
+                            if (i.FullTextSearch)
+                                schema.DefineFullTextIndex(i.Name, i.KeyExpression);
+                            else
+                                schema.DefineIndex(i.Name, i.KeyExpression, false, i.Unique);
+                        });
+                }
+                foreach (IVistaDBConstraintInformation c in tableSchema.Constraints.Values)
+                    schema.DefineConstraint(c.Name, c.Expression, c.Description, c.AffectsInsertion, c.AffectsUpdate, c.AffectsDelete);
+                foreach (IVistaDBRelationshipInformation r in copy ? new IVistaDBRelationshipInformation[0] : tableSchema.ForeignKeys.Values)
+                    Keep(() => schema.DefineForeignKey(r.Name, r.ForeignKey, r.PrimaryTable, r.UpdateIntegrity, r.DeleteIntegrity, r.Description));
+            }
+            mainForm.CopySchemaFlag = copy;
+            return alter ? alterTable(schema, nameTextBox.Text) : createTable(schema, nameTextBox.Text);
+        }
+
+        private static void Keep(Action define)
+        {
+            try
+            {
+                define();
+            }
+            catch (VistaDBException)
+            {
+            }
+        }
+    }
+
+    /// <summary>
+    /// Adds a column to a table (columnName null) or alters one: the table designer showing that column only.
+    /// </summary>
+    public class ColumnEditForm : CreateTableForm
+    {
+        public ColumnEditForm(MainForm mainForm, IVistaDBTableSchema tableSchema, string columnName)
+            : base(mainForm.CreateTable, mainForm.AlterTable, mainForm.CloseChildForm, mainForm.database, tableSchema, mainForm.IsDbEncrypted, true)
+        {
+            Name = "ColumnEditForm";
+            if (columnName == null)
+                columns.Rows.Add()["Column Name"] = "NewColumn" + (tableSchema.ColumnCount + 1);
+            else
+                columns.DefaultView.RowFilter = "[Column Name] = '" + columnName.Replace("'", "''") + "'";
+            columns.DefaultView.RowStateFilter = columnName == null ? DataViewRowState.Added : DataViewRowState.CurrentRows;
+            grid.AllowUserToAddRows = false;
+            nameTextBox.Enabled = descriptionTextBox.Enabled = false;
+        }
+    }
+}
