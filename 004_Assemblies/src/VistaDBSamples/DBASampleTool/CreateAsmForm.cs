@@ -1,0 +1,44 @@
+using System.IO;
+using System.Windows.Forms;
+
+namespace DBASampleTool
+{
+    /// <summary>
+    /// Adds an assembly file to the database under a name, with a description.
+    /// </summary>
+    public class CreateAsmForm : ChildForm
+    {
+        internal readonly TextBox fileTextBox = new TextBox();
+        internal readonly TextBox nameTextBox = new TextBox();
+        internal readonly TextBox descriptionTextBox = new TextBox();
+        private readonly MainForm mainForm;
+
+        public CreateAsmForm(MainForm mainForm) : base("CreateAsmForm", mainForm.CloseChildForm, 460, 135)
+        {
+            this.mainForm = mainForm;
+            AddRow(0, "File name:", fileTextBox, 300);
+            fileTextBox.TextChanged += (sender, e) => nameTextBox.Text = Path.GetFileNameWithoutExtension(fileTextBox.Text.Trim());
+            Button browse = new Button();
+            browse.Text = "...";
+            browse.SetBounds(420, 10, 30, 22);
+            browse.Click += (sender, e) =>
+            {
+                using (OpenFileDialog dialog = new OpenFileDialog())
+                {
+                    dialog.Filter = "Assemblies (*.dll;*.exe)|*.dll;*.exe|All files (*.*)|*.*";
+                    if (dialog.ShowDialog(this) == DialogResult.OK)
+                        fileTextBox.Text = dialog.FileName;
+                }
+            };
+            Controls.Add(browse);
+            AddRow(1, "Assembly name:", nameTextBox, 200);
+            AddRow(2, "Description:", descriptionTextBox, 335);
+        }
+
+        protected override bool Apply()
+        {
+            string name = nameTextBox.Text.Trim(), description = descriptionTextBox.Text.Trim();
+            return name.Length > 0 && mainForm.CreateAssembly(name, fileTextBox.Text.Trim(), description.Length == 0 ? null : description);
+        }
+    }
+}

@@ -1,0 +1,120 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using VistaDB;
+
+namespace DBASampleTool
+{
+    /// <summary>
+    /// Writes a stored procedure (name, parameters and body) as a CREATE or ALTER PROCEDURE statement.
+    /// </summary>
+    public class CreateStoredProcForm : ChildForm
+    {
+        protected static readonly string[] TypeNames = Array.FindAll(Enum.GetNames(typeof(VistaDBType)), n => n != "Unknown");
+        internal readonly TextBox nameTextBox = new TextBox();
+        internal readonly DataGridView parametersGrid = new DataGridView();
+        internal readonly TextBox bodyTextBox = new TextBox();
+        private readonly StoredProcApiDelegate api;
+        private readonly bool alter;
+
+        public CreateStoredProcForm(StoredProcApiDelegate api, CloseChildFormDelegate closeForm, bool alter, string name)
+            : base("CreateStoredProcForm", closeForm, 560, 450)
+        {
+            this.api = api;
+            this.alter = alter;
+            AddRow(0, "Name:", nameTextBox, 200);
+            nameTextBox.Text = name;
+            nameTextBox.ReadOnly = alter;
+
+            AddRow(1, "Parameters:", parametersGrid, 435);
+            parametersGrid.Height = 140;
+            parametersGrid.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+            parametersGrid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
+            parametersGrid.Columns.Add("ParamName", "Name");
+            DataGridViewComboBoxColumn type = new DataGridViewComboBoxColumn();
+            type.HeaderText = "Type";
+            type.Items.AddRange(TypeNames);
+            DataGridViewComboBoxColumn direction = new DataGridViewComboBoxColumn();
+            direction.HeaderText = "Direction";
+            direction.Items.AddRange("In", "Out");
+            parametersGrid.Columns.AddRange(type, direction);
+            parametersGrid.Columns.Add("ParamDefault", "Default");
+            parametersGrid.DefaultValuesNeeded += (sender, e) =>
+            {
+                e.Row.Cells[1].Value = "Int";
+                e.Row.Cells[2].Value = "In";
+            };
+
+            AddRow(6, "Body:", bodyTextBox, 435);
+            bodyTextBox.Multiline = bodyTextBox.AcceptsReturn = bodyTextBox.AcceptsTab = true;
+            bodyTextBox.ScrollBars = ScrollBars.Both;
+            bodyTextBox.Height = 225;
+            bodyTextBox.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+        }
+
+        public void SetSpAttributes(ArrayList parameters, string body)
+        {
+            foreach (VistaDBParameterInformation p in parameters)
+                parametersGrid.Rows.Add(p.Name, p.Type == VistaDBType.Unknown ? null : p.Type.ToString(), p.OutParameter ? "Out" : "In", p.DefaultValue);
+            bodyTextBox.Text = body;
+        }
+
+        protected virtual string Kind => "PROCEDURE";
+
+        protected virtual string Returns => null;
+
+        protected override bool Apply()
+        {
+            string name = nameTextBox.Text.Trim(), nl = Environment.NewLine;
+            List<string> parameters = new List<string>();
+            foreach (DataGridViewRow row in parametersGrid.Rows)
+            {
+                string param = Convert.ToString(row.Cells[0].Value).Trim(), value = Convert.ToString(row.Cells[3].Value).Trim();
+                if (row.IsNewRow || param.Length == 0)
+                    continue;
+                parameters.Add((param.StartsWith("@") ? param : "@" + param) + " " + row.Cells[1].Value + (value.Length > 0 ? " = " + value : "")
+                    + ("Out".Equals(row.Cells[2].Value) ? " OUTPUT" : ""));
+            }
+            string list = string.Join("," + nl + "\t", parameters);
+            return name.Length > 0 && api((alter ? "ALTER " : "CREATE ") + Kind + " [" + name.Replace("]", "]]") + "]"
+                + (Returns == null ? (parameters.Count > 0 ? nl + "\t" + list : "") : "(" + list + ")" + nl + "RETURNS " + Returns)
+                + nl + "AS" + nl + "BEGIN" + nl + bodyTextBox.Text.Trim() + nl + "END");
+        }
+    }
+
+    /// <summary>
+    /// Writes a UDF (name, parameters, return type and body) as a CREATE or ALTER FUNCTION statement.
+    /// </summary>
+    public class CreateUdfForm : CreateStoredProcForm
+    {
+        internal readonly ComboBox returnTypeComboBox = new ComboBox();
+
+        public CreateUdfForm(StoredProcApiDelegate api, CloseChildFormDelegate closeForm, bool alter, string name)
+            : base(api, closeForm, alter, name)
+        {
+            Name = "CreateUdfForm";
+            Label label = new Label();
+            label.Text = "Returns:";
+            label.SetBounds(330, 13, 60, 20);
+            returnTypeComboBox.SetBounds(395, 10, 155, 22);
+            returnTypeComboBox.Items.AddRange(TypeNames);
+            returnTypeComboBox.Text = "Int";
+            Controls.AddRange(new Control[] { label, returnTypeComboBox });
+        }
+
+        public void SetReturnType(string returnType)
+        {
+            returnTypeComboBox.Text = returnType.Trim();
+        }
+
+        public void SetReturnType(VistaDBType returnType)
+        {
+            returnTypeComboBox.Text = returnType.ToString();
+        }
+
+        protected override string Kind => "FUNCTION";
+
+        protected override string Returns => returnTypeComboBox.Text.Trim();
+    }
+}
