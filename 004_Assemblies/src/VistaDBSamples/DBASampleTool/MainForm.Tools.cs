@@ -1,0 +1,283 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Drawing;
+using System.Drawing.Printing;
+using System.Linq;
+using System.Windows.Forms;
+using Extra;
+using VistaDB;
+using VistaDB.DDA;
+using VistaDB.Diagnostic;
+using VistaDB.Provider;
+using Settings = DBASampleTool.Properties.Settings;
+
+namespace DBASampleTool
+{
+    // Database properties, encryption settings, options, XML import and export, printing.
+    public partial class MainForm
+    {
+        #region Database properties, encryption and options
+
+        private void databasePropertiesToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            using (DatabasePropertiesForm form = new DatabasePropertiesForm(this))
+            {
+                if (form.ShowDialog(this) != DialogResult.OK || ReadOnly || form.Description == (database.Description ?? string.Empty))
+                    return;
+                try
+                {
+                    database.Description = form.Description;
+                }
+                catch (VistaDBException ex)
+                {
+                    VistaDBErrorBox.Show(ex, "Database Properties");
+                }
+            }
+            if (mainTreeView.SelectedNode != null && mainTreeView.SelectedNode.Name == KeyDb)
+                ShowDatabaseInfo();
+        }
+
+        private void encryptionSettingsToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            using (EncryptionSettingsForm form = new EncryptionSettingsForm(IsDbEncrypted))
+            {
+                if (form.ShowDialog(this) != DialogResult.OK)
+                    return;
+                try
+                {
+                    database.SetPassword(form.Password);
+                    IsDbEncrypted = form.Password != null;
+                }
+                catch (VistaDBException ex)
+                {
+                    VistaDBErrorBox.Show(ex, "Encryption Settings");
+                }
+            }
+        }
+
+        private void optionsToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            using (OptionsForm form = new OptionsForm(AccessMode, Settings.Default.RecentDatabases))
+            {
+                if (form.ShowDialog(this) != DialogResult.OK)
+                    return;
+                AccessMode = form.AccessMode;
+                Settings.Default.RecentDatabases = form.RecentDatabases;
+                FillRecentDatabases();
+                Settings.Default.Save();
+            }
+        }
+
+        #endregion
+
+        #region XML import and export
+
+        private void xMLImportAndExportToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            using (XmlImportExportForm form = new XmlImportExportForm(this))
+                form.ShowDialog(this);
+        }
+
+        /// <summary>
+        /// Writes the tables' structure (as the schema) and rows to an XML file.
+        /// </summary>
+        internal bool ExportXml(string file, IEnumerable<string> tables)
+        {
+            try
+            {
+                using (DataSet set = new DataSet("VistaDBTables"))
+                using (VistaDBConnection cnn = new VistaDBConnection(database))
+                {
+                    foreach (string name in tables)
+                    {
+                        IVistaDBTableSchema schema = database.TableSchema(name);
+                        DataTable table = set.Tables.Add(schema.Name);
+                        table.ExtendedProperties["Description"] = schema.Description ?? string.Empty;
+                        IVistaDBIndexInformation primary = schema.Indexes.Values.FirstOrDefault(index => index.Primary);
+                        if (primary != null)
+                            table.ExtendedProperties["PrimaryKey"] = primary.KeyExpression;
+                        foreach (IVistaDBColumnAttributes column in schema)
+                        {
+                            DataColumn dataColumn = table.Columns.Add(column.Name, column.SystemType);
+                            dataColumn.AllowDBNull = column.AllowNull;
+                            dataColumn.Caption = column.Caption ?? column.Name;
+                            dataColumn.ExtendedProperties["VistaDBType"] = column.Type.ToString();
+                            dataColumn.ExtendedProperties["MaxLength"] = column.MaxLength.ToString();
+                            dataColumn.ExtendedProperties["Description"] = column.Description ?? string.Empty;
+                            IVistaDBIdentityInformation identity = schema.Identities[column.Name];
+                            if (identity != null)
+                                dataColumn.ExtendedProperties["Identity"] = identity.SeedValue + ";" + identity.StepExpression;
+                        }
+                        using (VistaDBDataAdapter adapter = new VistaDBDataAdapter("SELECT * FROM [" + schema.Name.Replace("]", "]]") + "]", cnn))
+                            adapter.Fill(table);
+                    }
+                    set.WriteXml(file, XmlWriteMode.WriteSchema);
+                }
+                return true;
+            }
+            catch (VistaDBException ex)
+            {
+                VistaDBErrorBox.Show(ex, "XML Export");
+            }
+            catch (Exception ex) when (ex is System.IO.IOException || ex is UnauthorizedAccessException || ex is ArgumentException)
+            {
+                MessageBox.Show(this, ex.Message, "XML Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Reads the tables of an XML file written by ExportXml: creates the missing tables and inserts the rows, all or nothing.
+        /// </summary>
+        internal int ImportXml(string file)
+        {
+            DataSet set = new DataSet();
+            try
+            {
+                set.ReadXml(file, XmlReadMode.ReadSchema);
+                if (set.Tables.Count == 0)
+                    throw new System.Xml.XmlException("The file holds no tables.");
+            }
+            catch (Exception ex) when (ex is System.Xml.XmlException || ex is System.IO.IOException || ex is UnauthorizedAccessException
+                || ex is ArgumentException || ex is InvalidOperationException || ex is DataException)
+            {
+                MessageBox.Show(this, file + " is not an XML file of tables:" + Environment.NewLine + ex.Message, "XML Import", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return -1;
+            }
+
+            database.BeginTransaction();
+            try
+            {
+                using (VistaDBConnection cnn = new VistaDBConnection(database))
+                {
+                    foreach (DataTable table in set.Tables)
+                    {
+                        if (!database.GetTableNames().Exists(name => string.Compare(name, table.TableName, !database.CaseSensitive, database.Culture) == 0))
+                            database.CreateTable(XmlTableSchema(table), false, false).Dispose();
+                        List<DataColumn> columns = table.Columns.Cast<DataColumn>().ToList();
+                        string sql = "INSERT INTO [" + table.TableName.Replace("]", "]]") + "] (" + string.Join(", ", columns.Select(c => "[" + c.ColumnName.Replace("]", "]]") + "]"))
+                            + ") VALUES (" + string.Join(", ", columns.Select(c => "@p" + c.Ordinal)) + ")";
+                        foreach (DataRow row in table.Rows)
+                        {
+                            using (VistaDBCommand cmd = new VistaDBCommand(sql, cnn))
+                            {
+                                foreach (DataColumn column in columns)
+                                    cmd.Parameters.AddWithValue("@p" + column.Ordinal, row[column]);
+                                cmd.ExecuteNonQuery();
+                            }
+                        }
+                    }
+                }
+                database.CommitTransaction();
+            }
+            catch (VistaDBException ex)
+            {
+                database.RollbackTransaction();
+                VistaDBErrorBox.Show(ex, "XML Import");
+                return -1;
+            }
+
+            TreeNode tables = mainTreeView.Nodes[0].Nodes[KeyTbls];
+            tables.Nodes.Clear();
+            FillTreeViewNode(TypeOfInfo.Tables, tables);
+            if (mainTreeView.SelectedNode == tables)
+                mainTreeView_AfterSelect(mainTreeView, null);
+            else
+                mainTreeView.SelectedNode = tables;
+            return set.Tables.Count;
+        }
+
+        private IVistaDBTableSchema XmlTableSchema(DataTable table)
+        {
+            IVistaDBTableSchema schema = database.NewTable(table.TableName);
+            schema.Description = table.ExtendedProperties["Description"] as string;
+            foreach (DataColumn column in table.Columns)
+            {
+                if (!Enum.TryParse(column.ExtendedProperties["VistaDBType"] as string, out VistaDBType type))
+                    type = VistaDBType.NText;
+                int.TryParse(column.ExtendedProperties["MaxLength"] as string, out int maxLength);
+                schema.AddColumn(column.ColumnName, type, maxLength, 0);
+                schema.DefineColumnAttributes(column.ColumnName, column.AllowDBNull, false, false, false,
+                    column.Caption == column.ColumnName ? null : column.Caption, column.ExtendedProperties["Description"] as string);
+                string[] identity = (column.ExtendedProperties["Identity"] as string ?? string.Empty).Split(';');
+                if (identity.Length == 2)
+                    schema.DefineIdentity(column.ColumnName, identity[0], identity[1]);
+            }
+            if (table.ExtendedProperties["PrimaryKey"] is string key)
+                schema.DefineIndex("PK_" + table.TableName, key, true, true);
+            return schema;
+        }
+
+        #endregion
+
+        #region Print
+
+        private void printMainWindowToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            TreeNode node = mainTreeView.SelectedNode;
+            if (database == null || node == null)
+                return;
+            DataTable table = CreateStandartPropertyTable();
+            if (currentInfo == TypeOfInfo.Columns)
+            {
+                table.Columns[0].ColumnName = "Name";
+                table.Columns[1].ColumnName = "Type";
+                foreach (string column in new[] { "Length", "Allow Null", "Identity", "Caption", "Description" })
+                    table.Columns.Add(column);
+            }
+            FillPropertyTable(table, currentInfo);
+            if (table.Rows.Count == 0)
+            {
+                // what FillPropertyTable leaves out is printed as the list shows it
+                table = new DataTable();
+                foreach (ColumnHeader header in listViewMain.Columns)
+                    table.Columns.Add(header.Text);
+                foreach (ListViewItem item in listViewMain.Items)
+                    table.Rows.Add(item.SubItems.Cast<ListViewItem.ListViewSubItem>().Take(table.Columns.Count).Select(sub => (object)sub.Text).ToArray());
+            }
+
+            using (PrintDocument document = new PrintDocument())
+            using (PrintPreviewDialog preview = new PrintPreviewDialog())
+            {
+                document.DocumentName = node.FullPath;
+                int next = 0;
+                document.BeginPrint += (s, args) => next = 0;
+                document.PrintPage += (s, args) => next = PrintTablePage(args, document.DocumentName, table, next);
+                preview.Name = "PrintPreviewDialog";
+                preview.Text = "Print Preview - " + node.FullPath;
+                preview.StartPosition = FormStartPosition.CenterParent;
+                preview.Size = new Size(800, 700);
+                preview.Document = document;
+                preview.ShowDialog(this);
+            }
+        }
+
+        // Draws the title, the column names and the rows from 'first' on that fit the page; returns the next row to print.
+        private int PrintTablePage(PrintPageEventArgs e, string title, DataTable table, int first)
+        {
+            Rectangle bounds = e.MarginBounds;
+            using (Font bold = new Font(Font, FontStyle.Bold))
+            using (StringFormat format = new StringFormat(StringFormatFlags.NoWrap) { Trimming = StringTrimming.EllipsisCharacter })
+            {
+                float height = Font.GetHeight(e.Graphics) + 4, width = (float)bounds.Width / table.Columns.Count, y = bounds.Top;
+                e.Graphics.DrawString(title, bold, Brushes.Black, bounds.Left, y);
+                y += 2 * height;
+                for (int i = 0; i < table.Columns.Count; i++)
+                    e.Graphics.DrawString(table.Columns[i].ColumnName, bold, Brushes.Black, new RectangleF(bounds.Left + i * width, y, width - 4, height), format);
+                y += height;
+                e.Graphics.DrawLine(Pens.Black, bounds.Left, y - 2, bounds.Right, y - 2);
+                int row = first;
+                for (; row < table.Rows.Count && y + height <= bounds.Bottom; row++, y += height)
+                {
+                    for (int i = 0; i < table.Columns.Count; i++)
+                        e.Graphics.DrawString(table.Rows[row][i].ToString(), Font, Brushes.Black, new RectangleF(bounds.Left + i * width, y, width - 4, height), format);
+                }
+                e.HasMorePages = row < table.Rows.Count;
+                return row;
+            }
+        }
+
+        #endregion
+    }
+}
