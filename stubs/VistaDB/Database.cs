@@ -80,13 +80,10 @@ namespace VistaDB.Engine
                     Exec("CREATE TABLE IF NOT EXISTS __vdb_meta (owner TEXT COLLATE NOCASE, kind TEXT, name TEXT COLLATE NOCASE, a, b, c, d, e, f, g, h, i)");
                 if (create)
                 {
-                    byte[] salt = new byte[16];
-                    RandomNumberGenerator.Create().GetBytes(salt);
                     MetaPut("", "db", "lcid", lcid);
                     MetaPut("", "db", "case", caseSensitive);
                     MetaPut("", "db", "description", description);
-                    if (!string.IsNullOrEmpty(password))
-                        MetaPut("", "db", "password", Convert.ToBase64String(salt), Hash(salt, password));
+                    SetPassword(password);
                 }
                 object[] pw = MetaRow("", "db", "password");
                 if (pw != null && (string)pw[2] != Hash(Convert.FromBase64String((string)pw[1]), password ?? ""))
@@ -226,7 +223,27 @@ namespace VistaDB.Engine
 
         public bool CaseSensitive => Flag(MetaRow("", "db", "case")?[1]);
 
-        public string Description => Str(MetaRow("", "db", "description")?[1]);
+        public string Description
+        {
+            get => Str(MetaRow("", "db", "description")?[1]);
+            set
+            {
+                Writable();
+                MetaPut("", "db", "description", value);
+            }
+        }
+
+        // no password (null or empty) takes the check away: the database opens without one
+        public void SetPassword(string password)
+        {
+            Writable();
+            Exec("DELETE FROM __vdb_meta WHERE owner = '' AND kind = 'db' AND name = 'password'");
+            if (string.IsNullOrEmpty(password))
+                return;
+            byte[] salt = new byte[16];
+            RandomNumberGenerator.Create().GetBytes(salt);
+            MetaAdd("", "db", "password", Convert.ToBase64String(salt), Hash(salt, password));
+        }
 
         public int PageSize => Convert.ToInt32(Scalar("PRAGMA page_size")) / 1024;
 
@@ -396,11 +413,16 @@ namespace VistaDB.Engine
                     Exec(string.Format("CREATE TRIGGER {0} AFTER UPDATE ON {1} FOR EACH ROW WHEN NEW.{2} IS NULL BEGIN UPDATE {1} SET {2} = ({3}) WHERE rowid = NEW.rowid; END",
                         Q(name + ".default." + d.ColumnName), t, Q(d.ColumnName), d.Expression));
             foreach (IVistaDBConstraintInformation c in s.Constraints)
+            {
+                // rows already there must keep a constraint that checks insertions
+                if (c.AffectsInsertion && Query("SELECT 1 FROM " + t + " WHERE NOT (" + c.Expression + ") LIMIT 1").Count > 0)
+                    throw new VistaDBException(150, "Constraint " + c.Name + " violated by rows of " + name);
                 foreach (string action in new[] { c.AffectsInsertion ? "INSERT" : null, c.AffectsUpdate ? "UPDATE" : null, c.AffectsDelete ? "DELETE" : null })
                     if (action != null)
                         Exec(string.Format("CREATE TRIGGER {0} BEFORE {1} ON {2} FOR EACH ROW BEGIN SELECT RAISE(ABORT, '{3}') FROM (SELECT {4}) WHERE NOT ({5}); END",
                             Q(name + ".constraint." + c.Name + "." + action), action, t, ("Constraint " + c.Name + " violated").Replace("'", "''"),
                             string.Join(", ", s.Columns.ConvertAll(col => (action == "DELETE" ? "OLD." : "NEW.") + Q(col.Name) + " AS " + Q(col.Name))), c.Expression));
+            }
             Exec("DELETE FROM __vdb_meta WHERE owner = @p0 AND kind IN " + TableKinds, name);
             MetaAdd(name, "table", "", s.Description);
             foreach (Column c in s.Columns)
@@ -440,7 +462,7 @@ namespace VistaDB.Engine
             if (renamed && TableName(s.Name, false) != null)
                 throw new VistaDBException(145, "Table already exists: " + s.Name);
             List<string> oldColumns = Query("PRAGMA table_info(" + Q(old) + ")").ConvertAll(r => (string)r[1]);
-            List<Column> kept = s.Columns.FindAll(c => c.Source != null && oldColumns.Exists(n => string.Equals(n, c.Source, StringComparison.OrdinalIgnoreCase)));
+            List<Column> kept = s.Columns.FindAll(c => oldColumns.Exists(n => string.Equals(n, c.Source ?? c.Name, StringComparison.OrdinalIgnoreCase)));
             bool keys = level == 0;
             if (keys)
                 Exec("PRAGMA foreign_keys=OFF");
@@ -454,13 +476,17 @@ namespace VistaDB.Engine
                     Exec("PRAGMA legacy_alter_table=ON");
                     Exec(Ddl(s, "__vdb_new"));
                     if (kept.Count > 0)
-                        Exec("INSERT INTO __vdb_new (" + string.Join(", ", kept.ConvertAll(c => Q(c.Name))) + ") SELECT " + string.Join(", ", kept.ConvertAll(c => Q(c.Source))) + " FROM " + Q(s.Name));
+                        Exec("INSERT INTO __vdb_new (" + string.Join(", ", kept.ConvertAll(c => Q(c.Name))) + ") SELECT " + string.Join(", ", kept.ConvertAll(c => Q(c.Source ?? c.Name))) + " FROM " + Q(s.Name));
                     Exec("DROP TABLE " + Q(s.Name));
                     Exec("ALTER TABLE __vdb_new RENAME TO " + Q(s.Name));
                     Exec("DELETE FROM __vdb_meta WHERE owner = @p0 AND kind IN " + TableKinds, old);
                     Build(s, s.Name);
                     if (renamed)
                         Exec("UPDATE __vdb_meta SET b = @p1 WHERE kind = 'fk' AND b = @p0 COLLATE NOCASE; UPDATE __vdb_meta SET c = @p1 WHERE kind = 'clrtrigger' AND c = @p0 COLLATE NOCASE", old, s.Name);
+                    // the table's foreign keys and those that reference it must hold for the rows kept
+                    foreach (object[] r in Query("SELECT DISTINCT owner FROM __vdb_meta WHERE kind = 'fk' AND (owner = @p0 OR b = @p0 COLLATE NOCASE)", s.Name))
+                        if (Query("PRAGMA foreign_key_check(" + Q((string)r[0]) + ")").Count > 0)
+                            throw new VistaDBException(150, "Foreign key violated by rows of " + r[0]);
                 });
             }
             finally

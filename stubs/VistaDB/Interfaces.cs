@@ -16,10 +16,11 @@ namespace VistaDB.DDA
         bool IsClosed { get; }
         CultureInfo Culture { get; }
         bool CaseSensitive { get; }
-        string Description { get; }
+        string Description { get; set; }
         int PageSize { get; }
         int TransactionLevel { get; }
         IVistaDBRelationshipCollection Relationships { get; }
+        void SetPassword(string password);
         void Close();
         void BeginTransaction();
         void CommitTransaction();
@@ -85,7 +86,13 @@ namespace VistaDB.DDA
         void DefineIndex(string name, string keyExpression, bool primary, bool unique);
         void DefineConstraint(string name, string expression, string description, bool insertion, bool update, bool delete);
         void DefineForeignKey(string name, string foreignKey, string primaryTable, VistaDBReferentialIntegrity updateIntegrity, VistaDBReferentialIntegrity deleteIntegrity, string description);
+        void DefineFullTextIndex(string name, string keyExpression);
+        void DropIndex(string name);
+        void DropConstraint(string name);
+        void DropForeignKey(string name);
         void DropColumn(string name);
+        void DropIdentity(string columnName);
+        void DropDefaultValue(string columnName);
     }
 
     public interface IVistaDBColumnAttributes : IVistaDBValue

@@ -46,7 +46,7 @@ namespace VistaDB.DDA
         };
 
         internal Schema Owner;
-        internal string Source; // the column's name in the stored table, null for a new column
+        internal string Source; // the column's name in the stored table, null when it is its own name
         public string Name { get; internal set; }
         public VistaDBType Type { get; internal set; }
         public Type SystemType => Type == VistaDBType.Unknown ? typeof(object) : clrTypes[(int)Type];
@@ -216,7 +216,28 @@ namespace VistaDB.DDA
 
         public void DefineIndex(string name, string keyExpression, bool primary, bool unique)
         {
+            NewKey(name, keyExpression, false);
+            if (primary && indexes.Items.Exists(i => i.Primary && !string.Equals(i.Name, name, StringComparison.OrdinalIgnoreCase)))
+                throw new VistaDBException(131, "Table " + Name + " already has a primary key");
             SetIndex(name, keyExpression, primary, unique, false);
+        }
+
+        public void DefineFullTextIndex(string name, string keyExpression)
+        {
+            NewKey(name, keyExpression, false);
+            if (new Index { Owner = this, KeyExpression = keyExpression }.Keys.Exists(k => !Get(k.Name).IsText)
+                || indexes.Items.Exists(i => i.FullTextSearch && !string.Equals(i.Name, name, StringComparison.OrdinalIgnoreCase)))
+                throw new VistaDBException(140, "A full-text index takes text columns only, one index a table");
+            SetIndex(name, keyExpression, false, false, false).FullTextSearch = true;
+        }
+
+        // a key must name columns; an index and a foreign key of the same name are one object
+        private void NewKey(string name, string keyExpression, bool fk)
+        {
+            if (string.IsNullOrWhiteSpace(keyExpression))
+                throw new VistaDBException(140, "The key of " + name + " has no columns");
+            if (fk ? indexes[name] != null && foreignKeys[name] == null : foreignKeys[name] != null)
+                throw new VistaDBException(131, (fk ? "Index" : "Foreign key") + " already exists: " + name);
         }
 
         internal Index SetIndex(string name, string keyExpression, bool primary, bool unique, bool fk)
@@ -235,8 +256,33 @@ namespace VistaDB.DDA
 
         public void DefineForeignKey(string name, string foreignKey, string primaryTable, VistaDBReferentialIntegrity updateIntegrity, VistaDBReferentialIntegrity deleteIntegrity, string description)
         {
+            NewKey(name, foreignKey, true);
             SetIndex(name, foreignKey, false, false, true);
             foreignKeys.Set(new Relationship { Name = name, ForeignTable = Name, ForeignKey = foreignKey, PrimaryTable = primaryTable, UpdateIntegrity = updateIntegrity, DeleteIntegrity = deleteIntegrity, Description = description });
+        }
+
+        public void DropIndex(string name)
+        {
+            if (Indexes[name] == null)
+                throw new VistaDBException(130, "Index not found: " + name);
+            if (foreignKeys[name] != null)
+                throw new VistaDBException(140, "Index " + name + " belongs to a foreign key");
+            indexes.Remove(name);
+        }
+
+        public void DropConstraint(string name)
+        {
+            if (constraints[name] == null)
+                throw new VistaDBException(130, "Constraint not found: " + name);
+            constraints.Remove(name);
+        }
+
+        public void DropForeignKey(string name)
+        {
+            if (foreignKeys[name] == null)
+                throw new VistaDBException(130, "Foreign key not found: " + name);
+            foreignKeys.Remove(name);
+            indexes.Remove(name);
         }
 
         public void DropColumn(string name)
@@ -252,5 +298,9 @@ namespace VistaDB.DDA
                     foreignKeys.Remove(index.Name);
                 }
         }
+
+        public void DropIdentity(string columnName) => identities.Remove(Get(columnName).Name);
+
+        public void DropDefaultValue(string columnName) => defaults.Remove(Get(columnName).Name);
     }
 }

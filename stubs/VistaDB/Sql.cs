@@ -75,6 +75,8 @@ namespace VistaDB.Engine
                     Exec("DELETE FROM __vdb_meta WHERE owner = '' AND kind = 'view' AND name = @p0", oldName ?? name);
                 }
                 Exec("CREATE VIEW " + Q(name) + (string.IsNullOrEmpty(aliases) ? "" : " (" + aliases + ")") + " AS " + select);
+                // SQLite takes a view over unknown columns; VistaDB refuses it
+                Query("SELECT * FROM " + Q(name) + " LIMIT 0");
                 MetaPut("", "view", name, description);
             });
         }

@@ -89,7 +89,7 @@ namespace DBASampleTool
 
                 if (item.Checked)
                 {
-                    if (!CreateCLRProcedure(e.Item.Text, e.Item.SubItems[1].Text, tableName, e.Item.SubItems[1].Text))
+                    if (!CreateCLRProcedure(e.Item.Text, e.Item.SubItems[1].Text, tableName, e.Item.SubItems[3].Text))
                     {
                         listViewReady = false;
                         item.Checked = !item.Checked;
@@ -337,7 +337,7 @@ namespace DBASampleTool
             }
             finally
             {
-                if (copySchemaFlag)
+                if (copySchemaFlag && tblSchema.Name != initialName)
                 {
                     LoadTableSchema(newTblName, true);
                     TreeNode tblsNode = mainTreeView.Nodes[0].Nodes[KeyTbls];
@@ -353,9 +353,9 @@ namespace DBASampleTool
                     TreeNode tblNode = GetNodeByText(tblsNode.Nodes, initialName, database.Culture);
                     Debug.Assert(tblNode != null, "Cannot find table node");
                     tblNode.Nodes.Clear();
-                    if (currentTableSchema.Name.CompareTo(tblNode.Text) != 0)
+                    if (tblSchema.Name.CompareTo(tblNode.Text) != 0)
                     {
-                        tblNode.Text = currentTableSchema.Name;
+                        tblNode.Text = tblSchema.Name;
                         tblsNode.Nodes.Remove(tblNode);
                         int ind = GetAlphaBetickalNodePosition(tblsNode.Nodes, tblNode.Text, database.Culture);
                         tblsNode.Nodes.Insert(ind, tblNode);
@@ -380,7 +380,7 @@ namespace DBASampleTool
             {
                 alter = true;
             }
-            if (text.CompareTo(cmCopyTblStruct.Text) == 0)
+            if (text.CompareTo(cmCopyTblStruct.Text) == 0 || item == copyStructToolStripMenuItem)
             {
                 alter = true; copySchemaFlag = true;
             }
@@ -582,6 +582,7 @@ namespace DBASampleTool
             TreeNode node = mainTreeView.Nodes[0].Nodes[4];
             node.Nodes.Clear();
             FillTreeViewNode(TypeOfInfo.Programmability, node);
+            mainTreeView.SelectedNode = node;
             ShowInfoGrid(TypeOfInfo.Programmability);
             return true;
         }
@@ -632,7 +633,7 @@ namespace DBASampleTool
         private void DropCLRProc(object sender, EventArgs e)
         {
             string procName = String.Empty;
-            if (e == EventArgs.Empty)
+            if (sender is string)
                 procName = sender.ToString();
             else
             {
@@ -677,6 +678,7 @@ namespace DBASampleTool
         /// </summary>
         private void CreateColumnForm(object sender, EventArgs e)
         {
+            copySchemaFlag = false;
             CreateTableForm frm = CreateChildForm(TypeOfInfo.Table, true) as CreateTableForm;
             if (frm == null)
                 return;
@@ -697,12 +699,12 @@ namespace DBASampleTool
             {
                 case TypeOfInfo.Table:
                     if (alter)
-                        title = (copySchemaFlag ? cmCopyTblStruct.Text : cmAlterTbl.Text) + " - " + mainTreeView.SelectedNode.Text;
+                        title = (copySchemaFlag ? cmCopyTblStruct.Text : cmAlterTbl.Text) + " - " + FindParent(mainTreeView.SelectedNode, KeyTbl).Text;
                     else
                         title = cmCreateTbl.Text;
                     break;
                 case TypeOfInfo.View:
-                    title = alter ? alterViewToolStripMenuItem.Text + " - " + mainTreeView.SelectedNode.Text :
+                    title = alter ? alterViewToolStripMenuItem.Text + " " + mainTreeView.SelectedNode.Text :
                                     createNewVIewToolStripMenuItem.Text;
                     break;
                 case TypeOfInfo.Assembly:
@@ -1028,7 +1030,7 @@ namespace DBASampleTool
                 }
                 else
                 {
-                    TreeNode assNode = GetNodeByText(mainTreeView.Nodes[0].Nodes[4].Nodes, assName, database.Culture);
+                    TreeNode assNode = GetNodeByText(mainTreeView.Nodes[0].Nodes[4].Nodes[0].Nodes, assName, database.Culture);
                     if (assNode != null)
                     {
                         assNode.Nodes.Clear();

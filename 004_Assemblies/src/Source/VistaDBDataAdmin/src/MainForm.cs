@@ -108,6 +108,7 @@ namespace DBASampleTool
                     TreeNode node = mainTreeView.Nodes[0].Nodes[2];
                     node.Nodes.Clear();
                     FillTreeViewNode(TypeOfInfo.Views, node);
+                    mainTreeView.SelectedNode = GetNodeByText(node.Nodes, viewName, database.Culture);
                     return true;
                 }
                 else
@@ -175,6 +176,7 @@ namespace DBASampleTool
                     TreeNode node = mainTreeView.Nodes[0].Nodes[KeyViews];
                     node.Nodes.Clear();
                     FillTreeViewNode(TypeOfInfo.Views, node);
+                    mainTreeView.SelectedNode = GetNodeByText(node.Nodes, viewName, database.Culture);
                     return true;
                 }
                 else
@@ -248,7 +250,7 @@ namespace DBASampleTool
             }
         }
 
-        private IVistaDBTableSchema ConvertToTblStructure(DataTable tbl, string tblName, string pkExpression)
+        internal IVistaDBTableSchema ConvertToTblStructure(DataTable tbl, string tblName, string pkExpression)
         {
             try
             {
@@ -318,7 +320,7 @@ namespace DBASampleTool
         {
             string table = mainTreeView.SelectedNode.Text;
 
-            if (childForms[cmAlterTbl.Text + " " + table] != null)
+            if (childForms[cmAlterTbl.Text + " - " + table] != null)
             {
                 MessageBox.Show("Table " + mainTreeView.SelectedNode.Text + " cannot be deleted because it is currently being edited", WindowTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
@@ -419,7 +421,7 @@ namespace DBASampleTool
 
         private void DropFK()
         {
-            string tableName = currentTableSchema.Name;
+            string tableName = currentTableSchema?.Name;
             if (currentInfo == TypeOfInfo.Relationship)
                 tableName = listViewMain.Items[1].SubItems[1].Text;
 
@@ -472,7 +474,7 @@ namespace DBASampleTool
                 case TypeOfInfo.Columns:
                     foreach (IVistaDBColumnAttributes attr in currentTableSchema)
                     {
-                        table.Rows.Add(new object[] { attr.Name, attr.Type.ToString(), attr.MaxLength, attr.IsNull, false, attr.Caption, attr.Description });
+                        table.Rows.Add(new object[] { attr.Name, attr.Type.ToString(), attr.MaxLength, attr.AllowNull, currentTableSchema.Identities[attr.Name] != null, attr.Caption, attr.Description });
                     }
                     break;
 
