@@ -162,9 +162,11 @@ namespace VistaDB.Engine
             {
                 columns = "COLUMN_NAME NVarChar COLLATE NOCASE, COLUMN_ORDINAL Int, BASE_TABLE_NAME NVarChar, BASE_COLUMN_NAME NVarChar, DATA_TYPE_NAME NVarChar, IS_EXTENDED_TYPE Bit, COLUMN_SIZE Int, CODE_PAGE Int, ENCRYPTED Bit, "
                     + "COLUMN_CAPTION NVarChar, COLUMN_DESCRIPTION NVarChar, IS_UNIQUE Bit, IS_KEY Bit, ALLOW_NULL Bit, IDENTITY_VALUE NVarChar, IDENTITY_STEP NVarChar, IDENTITY_SEED NVarChar, DEFAULT_VALUE NVarChar, USE_DEFVAL_IN_UPDATE Bit";
-                DataTable info = Guard(() =>
+                string view = f.Groups[2].Value.Replace("''", "'");
+                // a view that is not correct (its table or column was dropped) has no columns to describe
+                DataTable info = View(view) != null && !Works("SELECT * FROM " + Q(view) + " LIMIT 0") ? new DataTable() : Guard(() =>
                 {
-                    using (SqliteCommand c = Cmd("SELECT * FROM " + Q(f.Groups[2].Value.Replace("''", "'")) + " LIMIT 0"))
+                    using (SqliteCommand c = Cmd("SELECT * FROM " + Q(view) + " LIMIT 0"))
                     using (SqliteDataReader r = c.ExecuteReader(CommandBehavior.KeyInfo))
                         return r.GetSchemaTable();
                 });
