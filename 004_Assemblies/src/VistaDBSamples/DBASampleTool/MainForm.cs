@@ -307,9 +307,10 @@ namespace DBASampleTool
         }
 
         /// <summary>
-        /// Fills the children of a node with the database objects it stands for.
+        /// Fills the children of a node with the database objects it stands for; a table's lists read the table's
+        /// schema once (tableSchema), or on their own when filled alone.
         /// </summary>
-        public void FillTreeViewNode(TypeOfInfo type, TreeNode node)
+        public void FillTreeViewNode(TypeOfInfo type, TreeNode node, IVistaDBTableSchema tableSchema = null)
         {
             try
             {
@@ -329,28 +330,29 @@ namespace DBASampleTool
                             FillTreeViewNode(TypeOfInfo.Table, AddNode(node, table, KeyTbl, 5));
                         break;
                     case TypeOfInfo.Table:
-                        FillTreeViewNode(TypeOfInfo.Columns, AddNode(node, "Columns", KeyColumns, 2));
-                        FillTreeViewNode(TypeOfInfo.Indexes, AddNode(node, "Indexes", KeyIdxs, 2));
-                        FillTreeViewNode(TypeOfInfo.Constraints, AddNode(node, "Constraints", KeyConstrs, 2));
-                        FillTreeViewNode(TypeOfInfo.ForeignKeys, AddNode(node, "Foreign Keys", KeyFKeys, 2));
+                        tableSchema = database.TableSchema(node.Text);
+                        FillTreeViewNode(TypeOfInfo.Columns, AddNode(node, "Columns", KeyColumns, 2), tableSchema);
+                        FillTreeViewNode(TypeOfInfo.Indexes, AddNode(node, "Indexes", KeyIdxs, 2), tableSchema);
+                        FillTreeViewNode(TypeOfInfo.Constraints, AddNode(node, "Constraints", KeyConstrs, 2), tableSchema);
+                        FillTreeViewNode(TypeOfInfo.ForeignKeys, AddNode(node, "Foreign Keys", KeyFKeys, 2), tableSchema);
                         AddNode(node, "Data", KeyData, 5);
                         FillTreeViewNode(TypeOfInfo.Triggers, AddNode(node, "Triggers", KeyTriggers, 2));
                         break;
                     case TypeOfInfo.Columns:
-                        IVistaDBTableSchema schema = database.TableSchema(node.Parent.Text);
+                        IVistaDBTableSchema schema = tableSchema ?? database.TableSchema(node.Parent.Text);
                         for (int i = 0; i < schema.ColumnCount; i++)
                             AddNode(node, schema[i].Name, KeyColumn, 0);
                         break;
                     case TypeOfInfo.Indexes:
-                        foreach (IVistaDBIndexInformation index in database.TableSchema(node.Parent.Text).Indexes.Values)
+                        foreach (IVistaDBIndexInformation index in (tableSchema ?? database.TableSchema(node.Parent.Text)).Indexes.Values)
                             AddNode(node, index.Name, KeyIdx, index.Primary ? 4 : index.Unique ? 6 : 3);
                         break;
                     case TypeOfInfo.Constraints:
-                        foreach (IVistaDBConstraintInformation constraint in database.TableSchema(node.Parent.Text).Constraints.Values)
+                        foreach (IVistaDBConstraintInformation constraint in (tableSchema ?? database.TableSchema(node.Parent.Text)).Constraints.Values)
                             AddNode(node, constraint.Name, KeyConstr, 7);
                         break;
                     case TypeOfInfo.ForeignKeys:
-                        foreach (IVistaDBRelationshipInformation foreignKey in database.TableSchema(node.Parent.Text).ForeignKeys.Values)
+                        foreach (IVistaDBRelationshipInformation foreignKey in (tableSchema ?? database.TableSchema(node.Parent.Text)).ForeignKeys.Values)
                             AddNode(node, foreignKey.Name, KeyRel, 8);
                         break;
                     case TypeOfInfo.Triggers:
