@@ -36,12 +36,34 @@ namespace DBASampleTool
 
         protected Label AddRow(int row, string caption, Control control, int width)
         {
+            return AddRow(this, row, caption, control, width);
+        }
+
+        /// <summary>
+        /// Lays out a captioned control in the given row of a dialog.
+        /// </summary>
+        internal static Label AddRow(Control parent, int row, string caption, Control control, int width)
+        {
             Label label = new Label();
             label.Text = caption;
             label.SetBounds(10, 13 + row * 30, 100, 20);
             control.SetBounds(115, 10 + row * 30, width, 22);
-            Controls.AddRange(new Control[] { label, control });
+            parent.Controls.AddRange(new Control[] { label, control });
             return label;
+        }
+
+        /// <summary>
+        /// Lets the user choose a file to write (an existing one too) into the text box.
+        /// </summary>
+        internal static void BrowseToSave(IWin32Window owner, TextBox fileTextBox, string filter)
+        {
+            using (SaveFileDialog dialog = new SaveFileDialog())
+            {
+                dialog.Filter = filter;
+                dialog.OverwritePrompt = false;
+                if (dialog.ShowDialog(owner) == DialogResult.OK)
+                    fileTextBox.Text = dialog.FileName;
+            }
         }
     }
 }

@@ -26,17 +26,17 @@ namespace DBASampleTool
             MinimizeBox = MaximizeBox = ShowInTaskbar = false;
             ClientSize = new Size(460, 230);
 
-            AddRow(0, "File name:", fileTextBox, 300);
+            ChildForm.AddRow(this, 0, "File name:", fileTextBox, 300);
             Button browse = new Button();
             browse.Text = "...";
             browse.SetBounds(420, 10, 30, 22);
-            browse.Click += Browse;
+            browse.Click += (sender, e) => ChildForm.BrowseToSave(this, fileTextBox, "VistaDB databases (*.vdb6)|*.vdb6|All files (*.*)|*.*");
             Controls.Add(browse);
 
             pageSizeComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
             pageSizeComboBox.Items.AddRange(new object[] { 1, 2, 4, 8, 16, 32 });
             pageSizeComboBox.SelectedItem = 4;
-            AddRow(1, "Page size (Kb):", pageSizeComboBox, 80);
+            ChildForm.AddRow(this, 1, "Page size (Kb):", pageSizeComboBox, 80);
 
             localeComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
             localeComboBox.DisplayMember = "DisplayName";
@@ -44,13 +44,13 @@ namespace DBASampleTool
             Array.Sort(cultures, (x, y) => string.Compare(x.DisplayName, y.DisplayName, StringComparison.CurrentCulture));
             localeComboBox.Items.AddRange(cultures);
             localeComboBox.SelectedItem = Array.Find(cultures, c => c.LCID == CultureInfo.CurrentCulture.LCID) ?? cultures[0];
-            AddRow(2, "Locale:", localeComboBox, 330);
+            ChildForm.AddRow(this, 2, "Locale:", localeComboBox, 330);
 
             caseSensitiveCheckBox.Text = "Case sensitive";
-            AddRow(3, string.Empty, caseSensitiveCheckBox, 200);
+            ChildForm.AddRow(this, 3, string.Empty, caseSensitiveCheckBox, 200);
             passwordTextBox.UseSystemPasswordChar = true;
-            AddRow(4, "Password:", passwordTextBox, 200);
-            AddRow(5, "Description:", descriptionTextBox, 330);
+            ChildForm.AddRow(this, 4, "Password:", passwordTextBox, 200);
+            ChildForm.AddRow(this, 5, "Description:", descriptionTextBox, 330);
 
             Button ok = new Button();
             ok.Text = "OK";
@@ -67,26 +67,6 @@ namespace DBASampleTool
             Controls.AddRange(new Control[] { ok, cancel });
             AcceptButton = ok;
             CancelButton = cancel;
-        }
-
-        private void AddRow(int row, string caption, Control control, int width)
-        {
-            Label label = new Label();
-            label.Text = caption;
-            label.SetBounds(10, 13 + row * 30, 100, 20);
-            control.SetBounds(115, 10 + row * 30, width, 22);
-            Controls.AddRange(new Control[] { label, control });
-        }
-
-        private void Browse(object sender, EventArgs e)
-        {
-            using (SaveFileDialog dialog = new SaveFileDialog())
-            {
-                dialog.Filter = "VistaDB databases (*.vdb6)|*.vdb6|All files (*.*)|*.*";
-                dialog.OverwritePrompt = false;
-                if (dialog.ShowDialog(this) == DialogResult.OK)
-                    fileTextBox.Text = dialog.FileName;
-            }
         }
 
         public string FileName

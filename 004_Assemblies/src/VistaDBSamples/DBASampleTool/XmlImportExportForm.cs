@@ -39,7 +39,7 @@ namespace DBASampleTool
             Button browse = new Button();
             browse.Text = "...";
             browse.SetBounds(420, 224, 30, 22);
-            browse.Click += Browse;
+            browse.Click += (sender, e) => ChildForm.BrowseToSave(this, fileTextBox, "XML files (*.xml)|*.xml|All files (*.*)|*.*");
             statusLabel.SetBounds(10, 255, 440, 20);
 
             Button export = new Button();
@@ -77,17 +77,6 @@ namespace DBASampleTool
             foreach (string table in mainForm.database.GetTableNames())
                 tablesListBox.Items.Add(table, true);
             tablesListBox.Invalidate();
-        }
-
-        private void Browse(object sender, EventArgs e)
-        {
-            using (SaveFileDialog dialog = new SaveFileDialog())
-            {
-                dialog.Filter = "XML files (*.xml)|*.xml|All files (*.*)|*.*";
-                dialog.OverwritePrompt = false;
-                if (dialog.ShowDialog(this) == DialogResult.OK)
-                    fileTextBox.Text = dialog.FileName;
-            }
         }
 
         public string FileName
