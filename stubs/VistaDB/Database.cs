@@ -306,7 +306,7 @@ namespace VistaDB.Engine
             {
                 string type = (string)info[2];
                 int paren = type.IndexOf('(');
-                Column c = (Column)s.AddColumn((string)info[1], Enum.TryParse(paren < 0 ? type : type.Substring(0, paren), true, out VistaDBType t) ? t : VistaDBType.Unknown,
+                Column c = (Column)s.AddColumn((string)info[1], TypeOf(type),
                     paren < 0 ? 0 : Int(type.Substring(paren + 1).TrimEnd(')').Split(',')[0]), 0);
                 c.Source = c.Name;
                 c.AllowNull = Int(info[3]) == 0;
@@ -341,6 +341,10 @@ namespace VistaDB.Engine
                 ((Index)s.SetIndex(indexName, m != null ? (string)m[1] : key.ToString(), m != null ? Flag(m[2]) : (string)info[3] == "pk", Flag(info[2]), m != null && Flag(m[4])))
                     .FullTextSearch = m != null && Flag(m[3]);
             }
+            // a PRIMARY KEY declared in SQL on an INTEGER column is SQLite's rowid, which has no index of its own
+            List<object[]> pk = Query("PRAGMA table_info(" + Q(name) + ")").FindAll(info => Int(info[5]) > 0);
+            if (pk.Count > 0 && !s.Indexes.Values.Any(i => i.Primary))
+                s.SetIndex("PK_" + name, string.Join("; ", pk.OrderBy(info => Int(info[5])).Select(info => (string)info[1])), true, true, false);
             foreach (object[] m in Meta(name, "constraint"))
                 s.DefineConstraint((string)m[0], Str(m[1]), Str(m[2]), Flag(m[3]), Flag(m[4]), Flag(m[5]));
             foreach (object[] m in Meta(name, "fk"))

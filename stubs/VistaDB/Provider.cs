@@ -157,7 +157,8 @@ namespace VistaDB.Provider
         public override DataTable GetSchemaTable() => r.GetSchemaTable();
         public override void Close() => r.Close();
         public override bool NextResult() => Guard(r.NextResult);
-        public override bool Read() => Guard(r.Read);
+        // a statement that the stand-in ran itself leaves SQLite only a comment, which has no result set to read
+        public override bool Read() => r.FieldCount > 0 && Guard(r.Read);
 
         private static bool Guard(Func<bool> f) => Engine.Database.Guard(f);
     }

@@ -95,7 +95,18 @@ namespace VistaDB.Engine
 
         #region Stored procedures and UDFs
 
-        private static VistaDBType TypeOf(string name) => Enum.TryParse(Regex.Match(name, @"^\s*([A-Za-z]\w*)").Groups[1].Value, true, out VistaDBType t) ? t : VistaDBType.Unknown;
+        // the usual SQL names that VistaDB's SQL takes beside its own type names
+        private static readonly Dictionary<string, VistaDBType> sqlTypes = new Dictionary<string, VistaDBType>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "INTEGER", VistaDBType.Int }, { "NUMERIC", VistaDBType.Decimal }, { "DEC", VistaDBType.Decimal }, { "DOUBLE", VistaDBType.Float },
+            { "CHARACTER", VistaDBType.Char }, { "BINARY", VistaDBType.VarBinary }
+        };
+
+        internal static VistaDBType TypeOf(string name)
+        {
+            string word = Regex.Match(name, @"^\s*([A-Za-z]\w*)").Groups[1].Value;
+            return sqlTypes.TryGetValue(word, out VistaDBType t) || Enum.TryParse(word, true, out t) ? t : VistaDBType.Unknown;
+        }
 
         // Parameters (name, type, output, default) from the text between a procedure's or function's name and AS.
         private static List<object[]> Routine(string header, out VistaDBType returns)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Data;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.IO;
@@ -90,6 +91,25 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void XmlCarriesATableMadeInSqlWithItsTypesAndColumnKey()
+        {
+            string file = TempFile("fruit.xml");
+            using (MainForm form = NewFormWithDatabase())
+            {
+                form.RunDDLSQL("CREATE TABLE Fruit (Id INTEGER PRIMARY KEY, Name NVARCHAR(20), Price MONEY); INSERT INTO Fruit VALUES (1, 'Apple', 2.5)");
+                Assert.Equal("1 table(s) exported to " + file, Xml(form, file, "Export"));
+                form.CreateDatabase(TempFile("target.vdb6"), null, 4, 1033, false, null);
+                Assert.Equal("1 table(s) imported from " + file, Xml(form, file, "Import"));
+
+                IVistaDBTableSchema schema = form.database.TableSchema("Fruit");
+                Assert.Equal(new[] { "Int", "NVarChar", "Money" }, schema.Select(column => column.Type.ToString()));
+                Assert.Equal(20, schema["Name"].MaxLength);
+                Assert.Equal("Id", schema.Indexes.Values.Single(index => index.Primary).KeyExpression);
+                Assert.Equal("1", ListValue(form, "Fruit"));
+            }
+        }
+
+        [Fact]
         public void XmlImportReportsAFileThatIsNotAnExportAndKeepsNothingOfAFailedOne()
         {
             string file = TempFile("tables.xml");
@@ -157,6 +177,16 @@ namespace BackEnd.Tests
                 Select(form, "Tables", "Customers");
                 Assert.Equal(new[] { false }, PrintedPages(form, out string title));
                 Assert.Equal(form.mainTreeView.SelectedNode.FullPath, title);
+
+                Select(form, "Tables");
+                Assert.Equal(new[] { "Table", "Row Count" }, form.PaneTable().Columns.Cast<DataColumn>().Select(column => column.ColumnName));
+                Select(form, "SQL");
+                form.queryPane.sqlBox.Text = "SELECT Name, Id FROM Customers ORDER BY Id";
+                form.queryPane.runButton.PerformClick();
+                DataTable printed = form.PaneTable();
+                Assert.Equal(new object[] { "Name", "Id", "Alda", "1", "Vio", "2" },
+                    printed.Columns.Cast<DataColumn>().Select(column => (object)column.ColumnName).Concat(printed.Rows.Cast<DataRow>().SelectMany(row => row.ItemArray)));
+                Assert.Equal(new[] { false }, PrintedPages(form, out title));
 
                 AddTable(form, "Wide", 80);
                 Select(form, "Tables");

@@ -81,6 +81,26 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void QueryWindowRunsTheStatementsTheEngineCarriesOutItself()
+        {
+            using (MainForm form = NewFormWithCustomers())
+            {
+                Select(form, "SQL");
+                Assert.Empty(Rows(form, "CREATE VIEW Cities AS SELECT City FROM Customers"));
+                Assert.Equal("0 row(s) affected", form.queryPane.status.Text);
+                Assert.Empty(Rows(form, "-- only a comment"));
+                Select(form, "Views");
+                form.cmRefresh.PerformClick();
+                Assert.Equal(new[] { "Cities" }, Texts(form.mainTreeView.SelectedNode));
+
+                Select(form, "SQL");
+                Assert.Empty(Rows(form, "DROP VIEW Cities"));
+                Assert.Equal(new object[] { 4L }, Rows(form, "SELECT COUNT(*) FROM Customers"));
+                Assert.Empty(form.database.GetTableNames().FindAll(name => name == "Cities"));
+            }
+        }
+
+        [Fact]
         public void QueryIsSavedAndOpenedAgain()
         {
             string file = TempFile("query.sql");

@@ -1001,6 +1001,7 @@ namespace DBASampleTool
                 return;
             frm.Visible = true;
             frm.Activate();
+            frm.BringToFront();
         }
 
         #region Dropping a trigger

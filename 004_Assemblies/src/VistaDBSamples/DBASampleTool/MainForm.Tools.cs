@@ -218,25 +218,7 @@ namespace DBASampleTool
             TreeNode node = mainTreeView.SelectedNode;
             if (database == null || node == null)
                 return;
-            DataTable table = CreateStandartPropertyTable();
-            if (currentInfo == TypeOfInfo.Columns)
-            {
-                table.Columns[0].ColumnName = "Name";
-                table.Columns[1].ColumnName = "Type";
-                foreach (string column in new[] { "Length", "Allow Null", "Identity", "Caption", "Description" })
-                    table.Columns.Add(column);
-            }
-            FillPropertyTable(table, currentInfo);
-            if (table.Rows.Count == 0)
-            {
-                // what FillPropertyTable leaves out is printed as the list shows it
-                table = new DataTable();
-                foreach (ColumnHeader header in listViewMain.Columns)
-                    table.Columns.Add(header.Text);
-                foreach (ListViewItem item in listViewMain.Items)
-                    table.Rows.Add(item.SubItems.Cast<ListViewItem.ListViewSubItem>().Take(table.Columns.Count).Select(sub => (object)sub.Text).ToArray());
-            }
-
+            DataTable table = PaneTable();
             using (PrintDocument document = new PrintDocument())
             using (PrintPreviewDialog preview = new PrintPreviewDialog())
             {
@@ -251,6 +233,66 @@ namespace DBASampleTool
                 preview.Document = document;
                 preview.ShowDialog(this);
             }
+        }
+
+        // the rows of the grid on screen, as the grid shows them
+        private static DataTable GridTable(DataGridView grid)
+        {
+            DataTable table = new DataTable();
+            foreach (DataGridViewColumn column in grid.Columns)
+                table.Columns.Add(column.HeaderText);
+            foreach (DataGridViewRow row in grid.Rows)
+            {
+                if (row.IsNewRow)
+                    continue;
+                object[] values = new object[grid.Columns.Count];
+                for (int i = 0; i < values.Length; i++)
+                    values[i] = Convert.ToString(row.Cells[i].FormattedValue);
+                table.Rows.Add(values);
+            }
+            return table;
+        }
+
+        /// <summary>
+        /// What the right-hand pane shows: the rows of the grid on screen, else the properties in the list view, headed as the list heads them.
+        /// </summary>
+        internal DataTable PaneTable()
+        {
+            if (queryPane != null && queryPane.Visible)
+                return GridTable(queryPane.grid);
+            if (dataPane != null && dataPane.Visible)
+                return GridTable(dataPane.grid);
+            if (viewDataGrid != null && viewDataGrid.Visible)
+                return GridTable(viewDataGrid);
+            DataTable table = CreateStandartPropertyTable();
+            if (currentInfo == TypeOfInfo.Columns)
+            {
+                table.Columns[0].ColumnName = "Name";
+                table.Columns[1].ColumnName = "Type";
+                foreach (string column in new string[] { "Length", "Allow Null", "Identity", "Caption", "Description" })
+                    table.Columns.Add(column);
+            }
+            else if (currentInfo == TypeOfInfo.Tables)
+            {
+                table.Columns[0].ColumnName = listViewMain.Columns[0].Text;
+                table.Columns[1].ColumnName = listViewMain.Columns[1].Text;
+            }
+            FillPropertyTable(table, currentInfo);
+            if (table.Rows.Count == 0)
+            {
+                // what FillPropertyTable leaves out is printed as the list shows it
+                table = new DataTable();
+                foreach (ColumnHeader header in listViewMain.Columns)
+                    table.Columns.Add(header.Text);
+                foreach (ListViewItem item in listViewMain.Items)
+                {
+                    object[] values = new object[table.Columns.Count];
+                    for (int i = 0; i < values.Length && i < item.SubItems.Count; i++)
+                        values[i] = item.SubItems[i].Text;
+                    table.Rows.Add(values);
+                }
+            }
+            return table;
         }
 
         // Draws the title, the column names and the rows from 'first' on that fit the page; returns the next row to print.
