@@ -241,6 +241,8 @@ namespace BackEnd.Tests
             Assert.True(rows > script.IndexOf("CREATE TABLE [Orders]\n(\n[ID] Int NULL IDENTITY(100, 10),\n[CustomerID] Int NULL,\n[Amount] Money NULL,\n[Picture] Image NULL\n);"));
             Assert.True(rows < script.IndexOf("ALTER TABLE [Orders]\nADD\nCONSTRAINT [PK_Orders] PRIMARY KEY ([ID]);"));
             Assert.True(rows < script.IndexOf("ALTER TABLE [Orders]\nALTER COLUMN [ID] Int NULL IDENTITY(100, 10);"));
+            structure[0].Indexes[0].Checked = false; // a primary key unchecked after a script is left out of the next
+            Assert.Contains("ALTER TABLE [Customers]\nADD\nCONSTRAINT [CK_Name]", Script(structure, reader, true));
 
             structure[1].Columns[0].Checked = false;
             script = Script(structure, reader);

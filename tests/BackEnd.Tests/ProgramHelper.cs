@@ -60,6 +60,9 @@ namespace BackEnd.Tests
             {
                 timer.Stop();
                 timer.Dispose();
+                // Mono leaves a message box to its finalizer, which fails once the program ends
+                foreach (Form dialog in answered)
+                    dialog.Dispose();
             }
             if (next != answers.Length)
                 throw new InvalidOperationException(string.Format("{0} of {1} dialogs were shown", next, answers.Length));

@@ -41,11 +41,15 @@ namespace BackEnd.Tests
             using (MainForm form = new MainForm())
             {
                 form.Show();
-                WithDialogs(() => form.newToolStripMenuItem.PerformClick(), dialog =>
+                List<string> texts = new List<string>();
+                WithDialogs(() => form.newToolStripMenuItem.PerformClick(), dialog => dialog.BeginInvoke((System.Action)(() =>
                 {
+                    ((Button)dialog.AcceptButton).PerformClick(); // without a file name
                     ((NewDatabaseForm)dialog).FileName = file;
                     ((Button)dialog.AcceptButton).PerformClick();
-                });
+                })), Read(texts, DialogResult.OK));
+
+                Assert.Contains("Enter a file name.", texts);
 
                 Assert.True(File.Exists(file));
                 Assert.Equal("new.vdb6", form.mainTreeView.Nodes[0].Text);

@@ -114,6 +114,11 @@ namespace BackEnd.Tests
                 Assert.Equal("Orders", trigger.tableComboBox.SelectedItem);
                 trigger.methodComboBox.SelectedItem = "Sample.Procs.OnOrderChanged";
                 trigger.deleteCheckBox.Checked = true;
+                trigger.TriggerName = "";
+                List<string> texts = new List<string>();
+                WithDialogs(() => Ok(trigger), Read(texts, DialogResult.OK));
+                Assert.Contains("Enter a name.", texts);
+                trigger.TriggerName = "NewTrigger1";
                 Ok(trigger);
 
                 Reopen(form);
@@ -138,7 +143,8 @@ namespace BackEnd.Tests
                 (udf ? form.cmCreateUdf : form.cmCreateSP).PerformClick();
                 CreateStoredProcForm created = Child<CreateStoredProcForm>(form, title);
                 created.nameTextBox.Text = "Total";
-                created.parametersGrid.Rows.Add("@order", "Int", "In", null);
+                created.newParameterButton.PerformClick();
+                created.parametersGrid.CurrentCell.Value = "@order";
                 created.parametersGrid.Rows.Add("total", "Money", "Out", "0");
                 created.bodyTextBox.Text = "SELECT 1;";
                 if (udf)
@@ -147,6 +153,7 @@ namespace BackEnd.Tests
 
                 Reopen(form);
                 Assert.Equal(new[] { "@order", "@total" }, Texts(Select(form, "Programmability", folder, "Total", "Parameters")));
+                Assert.Equal(VistaDB.VistaDBType.Int, form.ReadSPparameterInfo("Total", "@order", !udf).Type);
                 VistaDBParameterInformation total = form.ReadSPparameterInfo("Total", "@total", !udf);
                 Assert.True(total.OutParameter && total.Type == VistaDB.VistaDBType.Money && total.DefaultValue == "0");
 
@@ -200,9 +207,11 @@ namespace BackEnd.Tests
                 File.WriteAllText(file, "text");
                 form.createNewAssemblyToolStripMenuItem.PerformClick();
                 CreateAsmForm asm = Child<CreateAsmForm>(form, "Add Assembly");
+                List<string> texts = new List<string>();
+                WithDialogs(() => Ok(asm), Read(texts, DialogResult.OK));
+                Assert.Contains("Enter a name.", texts);
                 asm.fileTextBox.Text = file;
 
-                List<string> texts = new List<string>();
                 WithDialogs(() => Ok(asm), Read(texts, DialogResult.OK));
                 Assert.Contains(texts, text => text.Contains("140"));
                 Assert.Same(asm, form.childForms["Add Assembly"]);

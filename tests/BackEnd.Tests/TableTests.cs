@@ -60,7 +60,8 @@ namespace BackEnd.Tests
                 designer.nameTextBox.Text = "Products";
                 designer.descriptionTextBox.Text = "what we sell";
                 designer.columns.Rows.Add("Id", VistaDBType.Int, 0, false, true, true, "10", "5");
-                designer.columns.Rows.Add()["Column Name"] = "Title";
+                designer.newColumnButton.PerformClick();
+                designer.grid.CurrentCell.Value = "Title";
                 Ok(designer);
 
                 Assert.Empty(form.childForms);
@@ -93,17 +94,23 @@ namespace BackEnd.Tests
                 designer.nameTextBox.Text = "Clients";
                 designer.columns.Rows[1]["Width"] = 40;
                 designer.columns.Rows[2].Delete();
+                List<string> error = new List<string>();
+                WithDialogs(() => Ok(designer), Read(error, DialogResult.OK)); // IX_City is on the column dropped
+                Assert.Contains(error, text => text.Contains("City"));
+                Assert.Equal(3, form.database.TableSchema("Customers").ColumnCount);
+                designer.columns.RejectChanges();
+                designer.columns.Rows[1]["Width"] = 40;
                 designer.columns.Rows.Add()["Column Name"] = "Phone";
                 Ok(designer);
 
                 Assert.Equal(new[] { "Clients" }, Texts(form.mainTreeView.Nodes[0].Nodes[1]));
                 IVistaDBTableSchema schema = form.database.TableSchema("Clients");
-                Assert.Equal(new[] { "Id", "Name", "Phone" }, schema.Select(column => column.Name));
+                Assert.Equal(new[] { "Id", "Name", "City", "Phone" }, schema.Select(column => column.Name));
                 Assert.Equal(40, schema["Name"].MaxLength);
                 Assert.NotNull(schema.Identities["Id"]);
                 Assert.NotNull(schema.Constraints["CK_Name"]);
-                Assert.Null(schema.Indexes["IX_City"]);
-                Assert.Equal("1,Alda,; 2,Vio,", Rows(form, "Clients"));
+                Assert.NotNull(schema.Indexes["IX_City"]);
+                Assert.Equal("1,Alda,Oslo,; 2,Vio,Bergen,", Rows(form, "Clients"));
             }
         }
 

@@ -67,6 +67,7 @@ namespace BackEnd.Tests
                 Assert.True(view.IsDisposed);
                 Assert.Equal("Who, Town", ListValue(form, "Column Aliases"));
                 Assert.Equal(new[] { "Who", "Town" }, Texts(Select(form, "Views", "Names", "Columns")));
+                Assert.Equal("System.String", form.listViewMain.Items[1].SubItems[3].Text); // the System Type of Town
 
                 Select(form, "Views", "Names", "Data");
                 Assert.True(form.viewDataGrid.Visible && form.viewDataGrid.ReadOnly);

@@ -846,6 +846,7 @@ namespace DBStructure
         /// <returns></returns>
         bool HasPk()
         {
+            pkIdx = null;
             foreach (IndexStructure idx in this.indexes)
             {
                 if (!idx.Checked)

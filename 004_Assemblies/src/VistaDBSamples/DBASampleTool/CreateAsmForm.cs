@@ -38,7 +38,12 @@ namespace DBASampleTool
         protected override bool Apply()
         {
             string name = nameTextBox.Text.Trim(), description = descriptionTextBox.Text.Trim();
-            return name.Length > 0 && mainForm.CreateAssembly(name, fileTextBox.Text.Trim(), description.Length == 0 ? null : description);
+            if (name.Length == 0)
+            {
+                MessageBox.Show(this, "Enter a name.", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return false;
+            }
+            return mainForm.CreateAssembly(name, fileTextBox.Text.Trim(), description.Length == 0 ? null : description);
         }
     }
 }

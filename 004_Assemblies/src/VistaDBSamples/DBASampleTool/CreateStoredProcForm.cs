@@ -14,6 +14,7 @@ namespace DBASampleTool
         protected static readonly string[] TypeNames = Array.FindAll(Enum.GetNames(typeof(VistaDBType)), n => n != "Unknown");
         internal readonly TextBox nameTextBox = new TextBox();
         internal readonly DataGridView parametersGrid = new DataGridView();
+        internal readonly Button newParameterButton = new Button();
         internal readonly TextBox bodyTextBox = new TextBox();
         private readonly StoredProcApiDelegate api;
         private readonly bool alter;
@@ -40,17 +41,26 @@ namespace DBASampleTool
             direction.Items.AddRange("In", "Out");
             parametersGrid.Columns.AddRange(type, direction);
             parametersGrid.Columns.Add("ParamDefault", "Default");
-            parametersGrid.DefaultValuesNeeded += (sender, e) =>
-            {
-                e.Row.Cells[1].Value = "Int";
-                e.Row.Cells[2].Value = "In";
-            };
+            parametersGrid.AllowUserToAddRows = false;
+            newParameterButton.Text = "New parameter";
+            newParameterButton.SetBounds(10, 70, 100, 25);
+            newParameterButton.Click += new EventHandler(newParameterButton_Click);
+            Controls.Add(newParameterButton);
 
             AddRow(6, "Body:", bodyTextBox, 435);
             bodyTextBox.Multiline = bodyTextBox.AcceptsReturn = bodyTextBox.AcceptsTab = true;
             bodyTextBox.ScrollBars = ScrollBars.Both;
             bodyTextBox.Height = 225;
             bodyTextBox.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+        }
+
+        // a parameter is added by the button, with the type and direction a new one takes: Mono's grid shows no defaults in its new-row line
+        private void newParameterButton_Click(object sender, EventArgs e)
+        {
+            parametersGrid.EndEdit();
+            int row = parametersGrid.Rows.Add(null, "Int", "In", null);
+            parametersGrid.CurrentCell = parametersGrid.Rows[row].Cells[0];
+            parametersGrid.Focus();
         }
 
         public void SetSpAttributes(ArrayList parameters, string body)

@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
+using Extra;
 using VistaDB;
 using VistaDB.DDA;
 using VistaDB.Diagnostic;
@@ -17,6 +18,7 @@ namespace DBASampleTool
         internal readonly TextBox nameTextBox = new TextBox(), descriptionTextBox = new TextBox();
         internal readonly DataGridView grid = new DataGridView();
         internal readonly DataTable columns = new DataTable("Columns");
+        internal readonly Button newColumnButton = new Button();
         private readonly MainForm mainForm;
         private readonly IVistaDBTableSchema tableSchema;
         private readonly CreateTableDelegate createTable;
@@ -71,6 +73,7 @@ namespace DBASampleTool
             columns.AcceptChanges();
 
             grid.AutoGenerateColumns = false;
+            grid.AllowUserToAddRows = false;
             grid.DataSource = columns;
             grid.SetBounds(10, 70, 740, 305);
             grid.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
@@ -78,6 +81,25 @@ namespace DBASampleTool
             grid.CellBeginEdit += (sender, e) => e.Cancel = e.ColumnIndex == 0 && alter && !copy
                 && grid.Rows[e.RowIndex].DataBoundItem is DataRowView row && (row.Row.RowState & (DataRowState.Unchanged | DataRowState.Modified)) != 0;
             Controls.Add(grid);
+            newColumnButton.Text = "New column";
+            newColumnButton.SetBounds(10, 385, 90, 25);
+            newColumnButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
+            newColumnButton.Click += new EventHandler(newColumnButton_Click);
+            Controls.Add(newColumnButton);
+        }
+
+        // a column is added as a row of the table, with the defaults of its columns: Mono's grid loses what is typed into its new-row line
+        private void newColumnButton_Click(object sender, EventArgs e)
+        {
+            grid.EndEdit();
+            DataRow added = columns.Rows.Add();
+            foreach (DataGridViewRow row in grid.Rows)
+            {
+                DataRowView view = row.DataBoundItem as DataRowView;
+                if (view != null && view.Row == added)
+                    grid.CurrentCell = row.Cells[0];
+            }
+            grid.Focus();
         }
 
         public void SelectColumn(string columnName)
@@ -105,35 +127,33 @@ namespace DBASampleTool
             if (alter)
             {
                 // what the grid does not show stays: other indexes, constraints and, unless copying (foreign key names are the database's), foreign keys
-                foreach (IVistaDBIndexInformation i in tableSchema.Indexes.Values)
+                try
                 {
-                    if (!i.Primary && !i.FKConstraint && tableSchema[i.Name] == null)
-                        Keep(() =>
-                        {
-                            if (i.FullTextSearch)
-                                schema.DefineFullTextIndex(i.Name, i.KeyExpression);
-                            else
-                                schema.DefineIndex(i.Name, i.KeyExpression, false, i.Unique);
-                        });
+                    foreach (IVistaDBIndexInformation i in tableSchema.Indexes.Values)
+                    {
+                        if (i.Primary || i.FKConstraint || tableSchema[i.Name] != null)
+                            continue;
+                        if (i.FullTextSearch)
+                            schema.DefineFullTextIndex(i.Name, i.KeyExpression);
+                        else
+                            schema.DefineIndex(i.Name, i.KeyExpression, false, i.Unique);
+                    }
+                    foreach (IVistaDBConstraintInformation c in tableSchema.Constraints.Values)
+                        schema.DefineConstraint(c.Name, c.Expression, c.Description, c.AffectsInsertion, c.AffectsUpdate, c.AffectsDelete);
+                    if (!copy)
+                    {
+                        foreach (IVistaDBRelationshipInformation r in tableSchema.ForeignKeys.Values)
+                            schema.DefineForeignKey(r.Name, r.ForeignKey, r.PrimaryTable, r.UpdateIntegrity, r.DeleteIntegrity, r.Description);
+                    }
                 }
-                foreach (IVistaDBConstraintInformation c in tableSchema.Constraints.Values)
-                    schema.DefineConstraint(c.Name, c.Expression, c.Description, c.AffectsInsertion, c.AffectsUpdate, c.AffectsDelete);
-                foreach (IVistaDBRelationshipInformation r in copy ? new IVistaDBRelationshipInformation[0] : tableSchema.ForeignKeys.Values)
-                    Keep(() => schema.DefineForeignKey(r.Name, r.ForeignKey, r.PrimaryTable, r.UpdateIntegrity, r.DeleteIntegrity, r.Description));
+                catch (VistaDBException ex)
+                {
+                    VistaDBErrorBox.Show(ex, Text);
+                    return false;
+                }
             }
             mainForm.CopySchemaFlag = copy;
             return alter ? alterTable(schema, nameTextBox.Text) : createTable(schema, nameTextBox.Text);
-        }
-
-        private static void Keep(Action define)
-        {
-            try
-            {
-                define();
-            }
-            catch (VistaDBException)
-            {
-            }
         }
     }
 
@@ -151,7 +171,7 @@ namespace DBASampleTool
             else
                 columns.DefaultView.RowFilter = "[Column Name] = '" + columnName.Replace("'", "''") + "'";
             columns.DefaultView.RowStateFilter = columnName == null ? DataViewRowState.Added : DataViewRowState.CurrentRows;
-            grid.AllowUserToAddRows = false;
+            newColumnButton.Visible = false;
             nameTextBox.Enabled = descriptionTextBox.Enabled = false;
         }
     }

@@ -88,9 +88,14 @@ namespace DBASampleTool
 
         protected override bool Apply()
         {
+            if (TriggerName.Length == 0)
+            {
+                MessageBox.Show(this, "Enter a name.", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return false;
+            }
             TriggerAction action = (insertCheckBox.Checked ? TriggerAction.AfterInsert : 0) | (updateCheckBox.Checked ? TriggerAction.AfterUpdate : 0)
                 | (deleteCheckBox.Checked ? TriggerAction.AfterDelete : 0);
-            return TriggerName.Length > 0 && action != 0 && methodComboBox.SelectedItem != null && tableComboBox.SelectedItem != null
+            return action != 0 && methodComboBox.SelectedItem != null && tableComboBox.SelectedItem != null
                 && mainForm.CreateTrigger(TriggerName, (string)methodComboBox.SelectedItem, (string)assemblyComboBox.SelectedItem,
                     (string)tableComboBox.SelectedItem, action, descriptionTextBox.Text.Trim());
         }

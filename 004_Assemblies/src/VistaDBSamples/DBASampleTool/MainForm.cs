@@ -641,13 +641,24 @@ namespace DBASampleTool
         private void GetViewColumnsInformation()
         {
             PrepareListView(TypeOfInfo.ViewColumns, true);
-            foreach (DataRow row in LoadViewsInformation(mainTreeView.SelectedNode.Parent.Text, false).Rows)
+            string view = mainTreeView.SelectedNode.Parent.Text;
+            DataTable columns = LoadViewsInformation(view, false);
+            // the columns' system types, from the schema of the view's rows
+            DataTable types = new DataTable();
+            if (columns.Rows.Count > 0)
+            {
+                using (VistaDBConnection cnn = new VistaDBConnection(database))
+                using (VistaDBDataAdapter adapter = new VistaDBDataAdapter("SELECT * FROM [" + view.Replace("]", "]]") + "]", cnn))
+                    adapter.FillSchema(types, SchemaType.Source);
+            }
+            foreach (DataRow row in columns.Rows)
             {
                 ListViewItem item = listViewMain.Items.Add(row["COLUMN_NAME"].ToString(), 0);
                 item.Group = listViewMain.Groups[2];
                 item.SubItems.Add(row["DATA_TYPE_NAME"].ToString());
                 item.SubItems.Add(row["COLUMN_SIZE"].ToString());
-                item.SubItems.Add(row["BASE_COLUMN_NAME"].ToString());
+                DataColumn data = types.Columns[row["COLUMN_NAME"].ToString()];
+                item.SubItems.Add(data == null ? string.Empty : data.DataType.ToString());
                 item.SubItems.Add(row["CODE_PAGE"].ToString());
                 item.SubItems.Add(Convert.ToBoolean(row["ALLOW_NULL"]) ? "Yes" : "No");
                 item.SubItems.Add(string.IsNullOrEmpty(row["IDENTITY_SEED"].ToString()) ? "No" : "Yes");

@@ -55,11 +55,7 @@ namespace DBASampleTool
             Button ok = new Button();
             ok.Text = "OK";
             ok.SetBounds(294, 195, 75, 25);
-            ok.Click += (sender, e) =>
-            {
-                if (FileName.Length > 0)
-                    DialogResult = DialogResult.OK;
-            };
+            ok.Click += new EventHandler(ok_Click);
             Button cancel = new Button();
             cancel.Text = "Cancel";
             cancel.DialogResult = DialogResult.Cancel;
@@ -67,6 +63,14 @@ namespace DBASampleTool
             Controls.AddRange(new Control[] { ok, cancel });
             AcceptButton = ok;
             CancelButton = cancel;
+        }
+
+        private void ok_Click(object sender, EventArgs e)
+        {
+            if (FileName.Length > 0)
+                DialogResult = DialogResult.OK;
+            else
+                MessageBox.Show(this, "Enter a file name.", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
 
         public string FileName
