@@ -422,7 +422,7 @@ namespace DBASampleTool
             }
         }
 
-        private int NameComparison(string x, string y)
+        internal int NameComparison(string x, string y)
         {
             return string.Compare(x, y, !database.CaseSensitive, database.Culture);
         }
