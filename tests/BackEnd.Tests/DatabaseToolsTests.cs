@@ -66,7 +66,7 @@ namespace BackEnd.Tests
             Action<Form> answer = dialog =>
             {
                 ((XmlImportExportForm)dialog).FileName = file;
-                Click(dialog, button, () => status = ((XmlImportExportForm)dialog).Status);
+                Click(dialog, button, () => status = ((XmlImportExportForm)dialog).statusLabel.Text);
             };
             WithDialogs(() => form.xMLImportAndExportToolStripMenuItem.PerformClick(), errors.Prepend(answer).ToArray());
             return status;

@@ -582,7 +582,6 @@ namespace DBASampleTool
             TreeNode node = mainTreeView.Nodes[0].Nodes[4];
             node.Nodes.Clear();
             FillTreeViewNode(TypeOfInfo.Programmability, node);
-            mainTreeView.SelectedNode = node;
             ShowInfoGrid(TypeOfInfo.Programmability);
             return true;
         }
@@ -704,7 +703,7 @@ namespace DBASampleTool
                         title = cmCreateTbl.Text;
                     break;
                 case TypeOfInfo.View:
-                    title = alter ? alterViewToolStripMenuItem.Text + " " + mainTreeView.SelectedNode.Text :
+                    title = alter ? alterViewToolStripMenuItem.Text + " - " + mainTreeView.SelectedNode.Text :
                                     createNewVIewToolStripMenuItem.Text;
                     break;
                 case TypeOfInfo.Assembly:

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Windows.Forms;
 
@@ -17,22 +18,26 @@ namespace DBASampleTool
         {
             this.mainForm = mainForm;
             AddRow(0, "File name:", fileTextBox, 300);
-            fileTextBox.TextChanged += (sender, e) => nameTextBox.Text = Path.GetFileNameWithoutExtension(fileTextBox.Text.Trim());
+            fileTextBox.TextChanged += new EventHandler(fileTextBox_TextChanged);
             Button browse = new Button();
             browse.Text = "...";
             browse.SetBounds(420, 10, 30, 22);
-            browse.Click += (sender, e) =>
-            {
-                using (OpenFileDialog dialog = new OpenFileDialog())
-                {
-                    dialog.Filter = "Assemblies (*.dll;*.exe)|*.dll;*.exe|All files (*.*)|*.*";
-                    if (dialog.ShowDialog(this) == DialogResult.OK)
-                        fileTextBox.Text = dialog.FileName;
-                }
-            };
+            browse.Click += new EventHandler(browse_Click);
             Controls.Add(browse);
             AddRow(1, "Assembly name:", nameTextBox, 200);
             AddRow(2, "Description:", descriptionTextBox, 335);
+        }
+
+        private void fileTextBox_TextChanged(object sender, EventArgs e)
+        {
+            nameTextBox.Text = Path.GetFileNameWithoutExtension(fileTextBox.Text.Trim());
+        }
+
+        private void browse_Click(object sender, EventArgs e)
+        {
+            string file = ChildForm.AskOpenFile(this, "Assemblies (*.dll;*.exe)|*.dll;*.exe", fileTextBox.Text);
+            if (file != null)
+                fileTextBox.Text = file;
         }
 
         protected override bool Apply()

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Windows.Forms;
 using VistaDB.DDA;
 
@@ -37,7 +36,13 @@ namespace DBASampleTool
             IVistaDBClrProcedureCollection registered = database.GetClrProcedures();
             foreach (IVistaDBClrProcedureInformation proc in assembly.Procedures)
             {
-                if (!registered.Any(p => string.Compare(p.AssemblyName, assemblyName, true) == 0 && p.FullHostedName == proc.FullHostedName))
+                bool found = false;
+                foreach (IVistaDBClrProcedureInformation p in registered)
+                {
+                    if (NameComparison(p.AssemblyName, assemblyName) == 0 && p.FullHostedName == proc.FullHostedName)
+                        found = true;
+                }
+                if (!found)
                     list.Add(GetCLRFromHostedName(proc.FullHostedName), proc.FullHostedName, proc.Signature, proc.Description, null);
             }
             return list;

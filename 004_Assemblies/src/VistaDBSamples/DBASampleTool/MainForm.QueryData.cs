@@ -63,7 +63,7 @@ namespace DBASampleTool
 
         private void OpenQuery()
         {
-            string file = AskFile(false, SqlFilter, queryFile);
+            string file = ChildForm.AskOpenFile(this, SqlFilter, queryFile);
             if (file != null)
                 ShowQuery(File.ReadAllText(file), file);
         }
@@ -71,21 +71,11 @@ namespace DBASampleTool
         private void SaveQuery()
         {
             ShowQuery(null, queryFile);
-            string file = AskFile(true, SqlFilter, queryFile);
+            string file = ChildForm.AskSaveFile(this, SqlFilter, queryFile);
             if (file == null)
                 return;
             File.WriteAllText(file, queryPane.sqlBox.Text);
             queryFile = file;
-        }
-
-        private string AskFile(bool save, string filter, string file)
-        {
-            using (FileDialog dialog = save ? (FileDialog)new SaveFileDialog() : new OpenFileDialog())
-            {
-                dialog.Filter = filter + "|All files (*.*)|*.*";
-                dialog.FileName = file == null ? null : Path.GetFileName(file);
-                return dialog.ShowDialog(this) == DialogResult.OK ? dialog.FileName : null;
-            }
         }
 
         private void newQueryToolStripMenuItem_Click_1(object sender, EventArgs e)
@@ -154,7 +144,7 @@ namespace DBASampleTool
         private void openDatabaseConfigurationToolStripMenuItem_Click(object sender, EventArgs e)
         {
             DataBaseConfiguration config = Configuration;
-            string file = AskFile(false, ConfigFilter, configFile);
+            string file = ChildForm.AskOpenFile(this, ConfigFilter, configFile);
             if (file == null)
                 return;
             if (!config.LoadConfigurationFromFile(file))
@@ -173,7 +163,9 @@ namespace DBASampleTool
             DataBaseConfiguration config = Configuration;
             if (dataPane != null)
                 dataPane.Store();
-            string file = ask || configFile == null ? AskFile(true, ConfigFilter, configFile ?? Path.ChangeExtension(fileName, ".xml")) : configFile;
+            string file = configFile;
+            if (ask || configFile == null)
+                file = ChildForm.AskSaveFile(this, ConfigFilter, configFile == null ? Path.ChangeExtension(fileName, ".xml") : configFile);
             if (file == null)
                 return;
             config.SaveConfigurationToFile(file);
@@ -194,13 +186,19 @@ namespace DBASampleTool
 
         #region Transactions
 
-        private void Transaction(Action<IVistaDBDatabase> action)
+        // begins, commits or rolls back a transaction, as the button says
+        private void Transaction(object button)
         {
             if (dataPane != null)
                 dataPane.Flush();
             try
             {
-                action(database);
+                if (button == toolStripButtonStart)
+                    database.BeginTransaction();
+                else if (button == toolStripButtonCommit)
+                    database.CommitTransaction();
+                else
+                    database.RollbackTransaction();
             }
             catch (VistaDBException ex)
             {
@@ -211,17 +209,17 @@ namespace DBASampleTool
 
         private void toolStripButton2_Click_1(object sender, EventArgs e)
         {
-            Transaction(db => db.BeginTransaction());
+            Transaction(sender);
         }
 
         private void toolStripButton3_Click_1(object sender, EventArgs e)
         {
-            Transaction(db => db.CommitTransaction());
+            Transaction(sender);
         }
 
         private void toolStripButton4_Click_1(object sender, EventArgs e)
         {
-            Transaction(db => db.RollbackTransaction());
+            Transaction(sender);
             ReloadDataPane();
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Windows.Forms;
 
 namespace DBASampleTool
@@ -34,14 +35,17 @@ namespace DBASampleTool
             TreeNode root = mainTreeView.Nodes[0], selected = mainTreeView.SelectedNode;
             TreeNode list = selected.Name == KeyIdx || selected.Name == KeyConstr || selected.Name == KeyRel ? selected.Parent : selected;
             TreeNode table = GetNodeByText(root.Nodes[KeyTbls].Nodes, tableName, database.Culture);
-            foreach (TreeNode node in new[] { root.Nodes[KeyRels], table?.Nodes[KeyIdxs], table?.Nodes[KeyConstrs], table?.Nodes[KeyFKeys] })
+            ArrayList lists = new ArrayList();
+            lists.Add(root.Nodes[KeyRels]);
+            if (table != null)
+                lists.AddRange(new TreeNode[] { table.Nodes[KeyIdxs], table.Nodes[KeyConstrs], table.Nodes[KeyFKeys] });
+            foreach (TreeNode node in lists)
             {
-                if (node == null)
-                    continue;
                 node.Nodes.Clear();
-                FillTreeViewNode(parentNodes[node.Name], node);
+                FillTreeViewNode(parentTypes[Array.IndexOf(parentKeys, node.Name)], node);
             }
-            mainTreeView.SelectedNode = (name == null || list == selected ? null : GetNodeByText(list.Nodes, name, database.Culture)) ?? list;
+            TreeNode changed = name == null || list == selected ? null : GetNodeByText(list.Nodes, name, database.Culture);
+            mainTreeView.SelectedNode = changed == null ? list : changed;
             OnSelectedNode(true);
         }
 

@@ -31,36 +31,44 @@ namespace DBASampleTool
             string seed = InputForm.Ask(this, "Set Identity", "Seed value of " + columnName + ":", "1", false);
             string step = seed == null ? null : InputForm.Ask(this, "Set Identity", "Step expression:", "1", false);
             if (step != null)
-                ChangeColumn(tableName, schema => schema.DefineIdentity(columnName, seed, step), "Set Identity");
+                ChangeColumn("Set Identity", tableName, columnName, seed, step, false);
         }
 
         private void DropIdentity(string tableName, string columnName)
         {
-            ChangeColumn(tableName, schema => schema.DropIdentity(columnName), "Drop Identity");
+            ChangeColumn("Drop Identity", tableName, columnName, null, null, false);
         }
 
         private void SetDefaultValue(string tableName, string columnName)
         {
             IVistaDBDefaultValueInformation old = currentTableSchema.DefaultValues[columnName];
-            string expression = InputForm.Ask(this, "Set Default Value", "Default value expression of " + columnName + ":", old?.Expression ?? "", false);
+            string expression = InputForm.Ask(this, "Set Default Value", "Default value expression of " + columnName + ":", old == null ? "" : old.Expression, false);
             DialogResult inUpdate = expression == null ? DialogResult.Cancel
                 : MessageBox.Show(this, "Use the default value in updates?", "Set Default Value", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
             if (inUpdate != DialogResult.Cancel)
-                ChangeColumn(tableName, schema => schema.DefineDefaultValue(columnName, expression, inUpdate == DialogResult.Yes, old?.Description), "Set Default Value");
+                ChangeColumn("Set Default Value", tableName, columnName, expression, old == null ? null : old.Description, inUpdate == DialogResult.Yes);
         }
 
         private void DropDefaultValue(string tableName, string columnName)
         {
-            ChangeColumn(tableName, schema => schema.DropDefaultValue(columnName), "Drop Default Value");
+            ChangeColumn("Drop Default Value", tableName, columnName, null, null, false);
         }
 
-        // changes the table's schema, then shows the selected column again
-        private void ChangeColumn(string tableName, Action<IVistaDBTableSchema> change, string caption)
+        // makes the change its caption names on a column (value and detail: the identity's seed and step, or the default value's
+        // expression and description), then shows the selected column again
+        private void ChangeColumn(string caption, string tableName, string columnName, string value, string detail, bool inUpdate)
         {
             try
             {
                 IVistaDBTableSchema schema = database.TableSchema(tableName);
-                change(schema);
+                if (caption == "Set Identity")
+                    schema.DefineIdentity(columnName, value, detail);
+                else if (caption == "Drop Identity")
+                    schema.DropIdentity(columnName);
+                else if (caption == "Set Default Value")
+                    schema.DefineDefaultValue(columnName, value, inUpdate, detail);
+                else
+                    schema.DropDefaultValue(columnName);
                 database.AlterTable(tableName, schema);
             }
             catch (VistaDBException ex)

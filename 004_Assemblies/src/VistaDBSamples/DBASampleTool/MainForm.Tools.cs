@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.Drawing.Printing;
-using System.Linq;
+using System.Text;
 using System.Windows.Forms;
 using Extra;
 using VistaDB;
@@ -23,7 +23,7 @@ namespace DBASampleTool
         {
             using (DatabasePropertiesForm form = new DatabasePropertiesForm(this))
             {
-                if (form.ShowDialog(this) != DialogResult.OK || ReadOnly || form.Description == (database.Description ?? string.Empty))
+                if (form.ShowDialog(this) != DialogResult.OK || ReadOnly || form.Description == (database.Description == null ? string.Empty : database.Description))
                     return;
                 try
                 {
@@ -93,18 +93,20 @@ namespace DBASampleTool
                     {
                         IVistaDBTableSchema schema = database.TableSchema(name);
                         DataTable table = set.Tables.Add(schema.Name);
-                        table.ExtendedProperties["Description"] = schema.Description ?? string.Empty;
-                        IVistaDBIndexInformation primary = schema.Indexes.Values.FirstOrDefault(index => index.Primary);
-                        if (primary != null)
-                            table.ExtendedProperties["PrimaryKey"] = primary.KeyExpression;
+                        table.ExtendedProperties["Description"] = schema.Description == null ? string.Empty : schema.Description;
+                        foreach (IVistaDBIndexInformation index in schema.Indexes.Values)
+                        {
+                            if (index.Primary && !table.ExtendedProperties.ContainsKey("PrimaryKey"))
+                                table.ExtendedProperties["PrimaryKey"] = index.KeyExpression;
+                        }
                         foreach (IVistaDBColumnAttributes column in schema)
                         {
                             DataColumn dataColumn = table.Columns.Add(column.Name, column.SystemType);
                             dataColumn.AllowDBNull = column.AllowNull;
-                            dataColumn.Caption = column.Caption ?? column.Name;
+                            dataColumn.Caption = column.Caption == null ? column.Name : column.Caption;
                             dataColumn.ExtendedProperties["VistaDBType"] = column.Type.ToString();
                             dataColumn.ExtendedProperties["MaxLength"] = column.MaxLength.ToString();
-                            dataColumn.ExtendedProperties["Description"] = column.Description ?? string.Empty;
+                            dataColumn.ExtendedProperties["Description"] = column.Description == null ? string.Empty : column.Description;
                             IVistaDBIdentityInformation identity = schema.Identities[column.Name];
                             if (identity != null)
                                 dataColumn.ExtendedProperties["Identity"] = identity.SeedValue + ";" + identity.StepExpression;
@@ -120,8 +122,10 @@ namespace DBASampleTool
             {
                 VistaDBErrorBox.Show(ex, "XML Export");
             }
-            catch (Exception ex) when (ex is System.IO.IOException || ex is UnauthorizedAccessException || ex is ArgumentException)
+            catch (Exception ex)
             {
+                if (!(ex is System.IO.IOException || ex is UnauthorizedAccessException || ex is ArgumentException))
+                    throw;
                 MessageBox.Show(this, ex.Message, "XML Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             return false;
@@ -139,9 +143,11 @@ namespace DBASampleTool
                 if (set.Tables.Count == 0)
                     throw new System.Xml.XmlException("The file holds no tables.");
             }
-            catch (Exception ex) when (ex is System.Xml.XmlException || ex is System.IO.IOException || ex is UnauthorizedAccessException
-                || ex is ArgumentException || ex is InvalidOperationException || ex is DataException)
+            catch (Exception ex)
             {
+                if (!(ex is System.Xml.XmlException || ex is System.IO.IOException || ex is UnauthorizedAccessException
+                    || ex is ArgumentException || ex is InvalidOperationException || ex is DataException))
+                    throw;
                 MessageBox.Show(this, file + " is not an XML file of tables:" + Environment.NewLine + ex.Message, "XML Import", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return -1;
             }
@@ -153,16 +159,26 @@ namespace DBASampleTool
                 {
                     foreach (DataTable table in set.Tables)
                     {
-                        if (!database.GetTableNames().Exists(name => string.Compare(name, table.TableName, !database.CaseSensitive, database.Culture) == 0))
+                        bool exists = false;
+                        foreach (string name in database.GetTableNames())
+                        {
+                            if (NameComparison(name, table.TableName) == 0)
+                                exists = true;
+                        }
+                        if (!exists)
                             database.CreateTable(XmlTableSchema(table), false, false).Dispose();
-                        List<DataColumn> columns = table.Columns.Cast<DataColumn>().ToList();
-                        string sql = "INSERT INTO [" + table.TableName.Replace("]", "]]") + "] (" + string.Join(", ", columns.Select(c => "[" + c.ColumnName.Replace("]", "]]") + "]"))
-                            + ") VALUES (" + string.Join(", ", columns.Select(c => "@p" + c.Ordinal)) + ")";
+                        StringBuilder names = new StringBuilder(), values = new StringBuilder();
+                        foreach (DataColumn column in table.Columns)
+                        {
+                            names.Append(names.Length == 0 ? "" : ", ").Append("[" + column.ColumnName.Replace("]", "]]") + "]");
+                            values.Append(values.Length == 0 ? "" : ", ").Append("@p" + column.Ordinal);
+                        }
+                        string sql = "INSERT INTO [" + table.TableName.Replace("]", "]]") + "] (" + names + ") VALUES (" + values + ")";
                         foreach (DataRow row in table.Rows)
                         {
                             using (VistaDBCommand cmd = new VistaDBCommand(sql, cnn))
                             {
-                                foreach (DataColumn column in columns)
+                                foreach (DataColumn column in table.Columns)
                                     cmd.Parameters.AddWithValue("@p" + column.Ordinal, row[column]);
                                 cmd.ExecuteNonQuery();
                             }
@@ -194,17 +210,20 @@ namespace DBASampleTool
             schema.Description = table.ExtendedProperties["Description"] as string;
             foreach (DataColumn column in table.Columns)
             {
-                if (!Enum.TryParse(column.ExtendedProperties["VistaDBType"] as string, out VistaDBType type))
+                VistaDBType type;
+                if (!Enum.TryParse(column.ExtendedProperties["VistaDBType"] as string, out type))
                     type = VistaDBType.NText;
-                int.TryParse(column.ExtendedProperties["MaxLength"] as string, out int maxLength);
+                int maxLength;
+                int.TryParse(column.ExtendedProperties["MaxLength"] as string, out maxLength);
                 schema.AddColumn(column.ColumnName, type, maxLength, 0);
                 schema.DefineColumnAttributes(column.ColumnName, column.AllowDBNull, false, false, false,
                     column.Caption == column.ColumnName ? null : column.Caption, column.ExtendedProperties["Description"] as string);
-                string[] identity = (column.ExtendedProperties["Identity"] as string ?? string.Empty).Split(';');
+                string[] identity = Convert.ToString(column.ExtendedProperties["Identity"]).Split(';');
                 if (identity.Length == 2)
                     schema.DefineIdentity(column.ColumnName, identity[0], identity[1]);
             }
-            if (table.ExtendedProperties["PrimaryKey"] is string key)
+            string key = table.ExtendedProperties["PrimaryKey"] as string;
+            if (key != null)
                 schema.DefineIndex("PK_" + table.TableName, key, true, true);
             return schema;
         }
@@ -213,19 +232,22 @@ namespace DBASampleTool
 
         #region Print
 
+        // the rows being printed and the next one to print
+        private DataTable printTable;
+        private int printNext;
+
         private void printMainWindowToolStripMenuItem_Click(object sender, EventArgs e)
         {
             TreeNode node = mainTreeView.SelectedNode;
             if (database == null || node == null)
                 return;
-            DataTable table = PaneTable();
+            printTable = PaneTable();
             using (PrintDocument document = new PrintDocument())
             using (PrintPreviewDialog preview = new PrintPreviewDialog())
             {
                 document.DocumentName = node.FullPath;
-                int next = 0;
-                document.BeginPrint += (s, args) => next = 0;
-                document.PrintPage += (s, args) => next = PrintTablePage(args, document.DocumentName, table, next);
+                document.BeginPrint += new PrintEventHandler(document_BeginPrint);
+                document.PrintPage += new PrintPageEventHandler(document_PrintPage);
                 preview.Name = "PrintPreviewDialog";
                 preview.Text = "Print Preview - " + node.FullPath;
                 preview.StartPosition = FormStartPosition.CenterParent;
@@ -233,6 +255,16 @@ namespace DBASampleTool
                 preview.Document = document;
                 preview.ShowDialog(this);
             }
+        }
+
+        private void document_BeginPrint(object sender, PrintEventArgs e)
+        {
+            printNext = 0;
+        }
+
+        private void document_PrintPage(object sender, PrintPageEventArgs e)
+        {
+            printNext = PrintTablePage(e, ((PrintDocument)sender).DocumentName, printTable, printNext);
         }
 
         // the rows of the grid on screen, as the grid shows them
@@ -300,8 +332,9 @@ namespace DBASampleTool
         {
             Rectangle bounds = e.MarginBounds;
             using (Font bold = new Font(Font, FontStyle.Bold))
-            using (StringFormat format = new StringFormat(StringFormatFlags.NoWrap) { Trimming = StringTrimming.EllipsisCharacter })
+            using (StringFormat format = new StringFormat(StringFormatFlags.NoWrap))
             {
+                format.Trimming = StringTrimming.EllipsisCharacter;
                 float height = Font.GetHeight(e.Graphics) + 4, width = (float)bounds.Width / table.Columns.Count, y = bounds.Top;
                 e.Graphics.DrawString(title, bold, Brushes.Black, bounds.Left, y);
                 y += 2 * height;

@@ -55,15 +55,17 @@ namespace DBASampleTool
         internal const string KeyParameter = "Parameter";
 
         // the nodes whose children FillTreeViewNode fills
-        private static readonly Dictionary<string, TypeOfInfo> parentNodes = new Dictionary<string, TypeOfInfo>
+        private static readonly string[] parentKeys =
         {
-            { KeyDb, TypeOfInfo.Database }, { KeyTbls, TypeOfInfo.Tables }, { KeyTbl, TypeOfInfo.Table },
-            { KeyColumns, TypeOfInfo.Columns }, { KeyIdxs, TypeOfInfo.Indexes }, { KeyConstrs, TypeOfInfo.Constraints },
-            { KeyFKeys, TypeOfInfo.ForeignKeys }, { KeyTriggers, TypeOfInfo.Triggers }, { KeyViews, TypeOfInfo.Views },
-            { KeyView, TypeOfInfo.View }, { KeyViewColumns, TypeOfInfo.ViewColumns }, { KeyRels, TypeOfInfo.Relationships },
-            { KeyProgrammability, TypeOfInfo.Programmability }, { KeyAssms, TypeOfInfo.Assemblies }, { KeyAss, TypeOfInfo.Assembly },
-            { KeyProcs, TypeOfInfo.ClrProcs }, { KeyStoredProcs, TypeOfInfo.StoredProcs }, { KeyStoredProc, TypeOfInfo.StoredProc },
-            { KeyUdfs, TypeOfInfo.Udfs }, { KeyUdf, TypeOfInfo.Udf }, { KeyProcParameters, TypeOfInfo.StoredProcParams }
+            KeyDb, KeyTbls, KeyTbl, KeyColumns, KeyIdxs, KeyConstrs, KeyFKeys, KeyTriggers, KeyViews, KeyView, KeyViewColumns,
+            KeyRels, KeyProgrammability, KeyAssms, KeyAss, KeyProcs, KeyStoredProcs, KeyStoredProc, KeyUdfs, KeyUdf, KeyProcParameters
+        };
+        private static readonly TypeOfInfo[] parentTypes =
+        {
+            TypeOfInfo.Database, TypeOfInfo.Tables, TypeOfInfo.Table, TypeOfInfo.Columns, TypeOfInfo.Indexes, TypeOfInfo.Constraints,
+            TypeOfInfo.ForeignKeys, TypeOfInfo.Triggers, TypeOfInfo.Views, TypeOfInfo.View, TypeOfInfo.ViewColumns, TypeOfInfo.Relationships,
+            TypeOfInfo.Programmability, TypeOfInfo.Assemblies, TypeOfInfo.Assembly, TypeOfInfo.ClrProcs, TypeOfInfo.StoredProcs,
+            TypeOfInfo.StoredProc, TypeOfInfo.Udfs, TypeOfInfo.Udf, TypeOfInfo.StoredProcParams
         };
 
         #endregion
@@ -98,7 +100,7 @@ namespace DBASampleTool
             {
                 ToolStripMenuItem item = new ToolStripMenuItem(mode.ToString());
                 item.Tag = mode;
-                item.Click += (sender, e) => AccessMode = (VistaDBDatabaseOpenMode)((ToolStripItem)sender).Tag;
+                item.Click += new EventHandler(accessModeItem_Click);
                 toolStripDropDownButtonAccessMode.DropDownItems.Add(item);
             }
             AccessMode = Settings.Default.AccessMode;
@@ -133,6 +135,11 @@ namespace DBASampleTool
             }
         }
 
+        private void accessModeItem_Click(object sender, EventArgs e)
+        {
+            AccessMode = (VistaDBDatabaseOpenMode)((ToolStripItem)sender).Tag;
+        }
+
         internal static bool IsReadOnlyMode(VistaDBDatabaseOpenMode mode)
         {
             return mode == VistaDBDatabaseOpenMode.ExclusiveReadOnly || mode == VistaDBDatabaseOpenMode.NonexclusiveReadOnly
@@ -158,7 +165,8 @@ namespace DBASampleTool
             CloseDatabase();
             try
             {
-                dda = dda ?? VistaDBEngine.Connections.OpenDDA();
+                if (dda == null)
+                    dda = VistaDBEngine.Connections.OpenDDA();
                 database = dda.CreateDatabase(file, password, pageSize, lcid, caseSensitive, description);
             }
             catch (VistaDBException ex)
@@ -172,12 +180,9 @@ namespace DBASampleTool
 
         private void OpenDatabase()
         {
-            using (OpenFileDialog dialog = new OpenFileDialog())
-            {
-                dialog.Filter = "VistaDB databases (*.vdb6;*.vdb5)|*.vdb6;*.vdb5|All files (*.*)|*.*";
-                if (dialog.ShowDialog(this) == DialogResult.OK)
-                    OpenDatabase(dialog.FileName, null);
-            }
+            string file = ChildForm.AskOpenFile(this, "VistaDB databases (*.vdb6;*.vdb5)|*.vdb6;*.vdb5", fileName);
+            if (file != null)
+                OpenDatabase(file, null);
         }
 
         /// <summary>
@@ -188,7 +193,8 @@ namespace DBASampleTool
             CloseDatabase();
             try
             {
-                dda = dda ?? VistaDBEngine.Connections.OpenDDA();
+                if (dda == null)
+                    dda = VistaDBEngine.Connections.OpenDDA();
                 database = dda.OpenDatabase(file, AccessMode, password);
             }
             catch (VistaDBException ex)
@@ -259,7 +265,9 @@ namespace DBASampleTool
 
         private void AddRecentDatabase(string file)
         {
-            StringCollection recent = Settings.Default.RecentDatabases ?? new StringCollection();
+            StringCollection recent = Settings.Default.RecentDatabases;
+            if (recent == null)
+                recent = new StringCollection();
             recent.Remove(file);
             recent.Insert(0, file);
             while (recent.Count > 10)
@@ -310,10 +318,17 @@ namespace DBASampleTool
         /// Fills the children of a node with the database objects it stands for; a table's lists read the table's
         /// schema once (tableSchema), or on their own when filled alone.
         /// </summary>
-        public void FillTreeViewNode(TypeOfInfo type, TreeNode node, IVistaDBTableSchema tableSchema = null)
+        public void FillTreeViewNode(TypeOfInfo type, TreeNode node)
+        {
+            FillTreeViewNode(type, node, null);
+        }
+
+        private void FillTreeViewNode(TypeOfInfo type, TreeNode node, IVistaDBTableSchema tableSchema)
         {
             try
             {
+                if (tableSchema == null && (type == TypeOfInfo.Columns || type == TypeOfInfo.Indexes || type == TypeOfInfo.Constraints || type == TypeOfInfo.ForeignKeys))
+                    tableSchema = database.TableSchema(node.Parent.Text);
                 switch (type)
                 {
                     case TypeOfInfo.Database:
@@ -325,7 +340,7 @@ namespace DBASampleTool
                         break;
                     case TypeOfInfo.Tables:
                         List<string> tables = new List<string>(database.GetTableNames());
-                        tables.Sort(NameComparison);
+                        tables.Sort(new Comparison<string>(NameComparison));
                         foreach (string table in tables)
                             FillTreeViewNode(TypeOfInfo.Table, AddNode(node, table, KeyTbl, 5));
                         break;
@@ -339,20 +354,19 @@ namespace DBASampleTool
                         FillTreeViewNode(TypeOfInfo.Triggers, AddNode(node, "Triggers", KeyTriggers, 2));
                         break;
                     case TypeOfInfo.Columns:
-                        IVistaDBTableSchema schema = tableSchema ?? database.TableSchema(node.Parent.Text);
-                        for (int i = 0; i < schema.ColumnCount; i++)
-                            AddNode(node, schema[i].Name, KeyColumn, 0);
+                        for (int i = 0; i < tableSchema.ColumnCount; i++)
+                            AddNode(node, tableSchema[i].Name, KeyColumn, 0);
                         break;
                     case TypeOfInfo.Indexes:
-                        foreach (IVistaDBIndexInformation index in (tableSchema ?? database.TableSchema(node.Parent.Text)).Indexes.Values)
+                        foreach (IVistaDBIndexInformation index in tableSchema.Indexes.Values)
                             AddNode(node, index.Name, KeyIdx, index.Primary ? 4 : index.Unique ? 6 : 3);
                         break;
                     case TypeOfInfo.Constraints:
-                        foreach (IVistaDBConstraintInformation constraint in (tableSchema ?? database.TableSchema(node.Parent.Text)).Constraints.Values)
+                        foreach (IVistaDBConstraintInformation constraint in tableSchema.Constraints.Values)
                             AddNode(node, constraint.Name, KeyConstr, 7);
                         break;
                     case TypeOfInfo.ForeignKeys:
-                        foreach (IVistaDBRelationshipInformation foreignKey in (tableSchema ?? database.TableSchema(node.Parent.Text)).ForeignKeys.Values)
+                        foreach (IVistaDBRelationshipInformation foreignKey in tableSchema.ForeignKeys.Values)
                             AddNode(node, foreignKey.Name, KeyRel, 8);
                         break;
                     case TypeOfInfo.Triggers:
@@ -360,7 +374,7 @@ namespace DBASampleTool
                         foreach (IVistaDBClrTriggerInformation trigger in database.GetClrTriggers())
                         {
                             string owner = ofTable ? trigger.TableName : trigger.AssemblyName;
-                            if (string.Compare(owner, node.Parent.Text, !database.CaseSensitive, database.Culture) == 0)
+                            if (NameComparison(owner, node.Parent.Text) == 0)
                                 AddNode(node, trigger.Name, KeyTrigger, 14);
                         }
                         break;
@@ -396,7 +410,7 @@ namespace DBASampleTool
                     case TypeOfInfo.ClrProcs:
                         foreach (IVistaDBClrProcedureInformation proc in database.GetClrProcedures())
                         {
-                            if (string.Compare(proc.AssemblyName, node.Parent.Text, !database.CaseSensitive, database.Culture) == 0)
+                            if (NameComparison(proc.AssemblyName, node.Parent.Text) == 0)
                                 AddNode(node, proc.Name, KeyProc, 11);
                         }
                         break;
@@ -431,7 +445,7 @@ namespace DBASampleTool
         {
             foreach (TreeNode node in nodes)
             {
-                if (string.Compare(node.Text, text, !database.CaseSensitive, culture) == 0)
+                if (NameComparison(node.Text, text) == 0)
                     return node;
             }
             return null;
@@ -440,7 +454,7 @@ namespace DBASampleTool
         public int GetAlphaBetickalNodePosition(TreeNodeCollection nodes, string text, CultureInfo culture)
         {
             int position = 0;
-            while (position < nodes.Count && string.Compare(nodes[position].Text, text, !database.CaseSensitive, culture) < 0)
+            while (position < nodes.Count && NameComparison(nodes[position].Text, text) < 0)
                 position++;
             return position;
         }
@@ -452,7 +466,7 @@ namespace DBASampleTool
         {
             if (database == null || tableName == null)
                 return currentTableSchema;
-            if (reload || currentTableSchema == null || string.Compare(currentTableSchema.Name, tableName, !database.CaseSensitive, database.Culture) != 0)
+            if (reload || currentTableSchema == null || NameComparison(currentTableSchema.Name, tableName) != 0)
                 currentTableSchema = database.TableSchema(tableName);
             return currentTableSchema;
         }
@@ -490,11 +504,12 @@ namespace DBASampleTool
             TreeNode table = FindParent(node, KeyTbl);
             if (table != null)
                 LoadTableSchema(table.Text, true);
-            if (parentNodes.TryGetValue(node.Name, out TypeOfInfo type))
+            int parent = Array.IndexOf(parentKeys, node.Name);
+            if (parent >= 0)
             {
                 bool expanded = node.IsExpanded;
                 node.Nodes.Clear();
-                FillTreeViewNode(type, node);
+                FillTreeViewNode(parentTypes[parent], node);
                 if (expanded)
                     node.Expand();
             }
@@ -717,7 +732,7 @@ namespace DBASampleTool
         private void GetProgrammabilityInformation()
         {
             PrepareListView(TypeOfInfo.Programmability, true);
-            foreach (TreeNode node in mainTreeView.SelectedNode.Nodes)
+            foreach (TreeNode node in mainTreeView.Nodes[0].Nodes[KeyProgrammability].Nodes)
             {
                 ListViewItem item = listViewMain.Items.Add(node.Text + " (" + node.Nodes.Count + ")", 2);
                 item.Group = listViewMain.Groups[21];
@@ -762,7 +777,7 @@ namespace DBASampleTool
             {
                 foreach (DataRow row in LoadStoredObjects(procedure).Rows)
                 {
-                    if (string.Compare(row["PROC_NAME"].ToString(), name, !database.CaseSensitive, database.Culture) != 0)
+                    if (NameComparison(row["PROC_NAME"].ToString(), name) != 0)
                         continue;
                     int group = procedure ? 18 : 22;
                     AddInfoItem("Name", name, group);
@@ -810,16 +825,16 @@ namespace DBASampleTool
 
         #region Menus and toolbar
 
-        private static void SetItems(bool visible, params ToolStripItem[] items)
+        // shows (in the context menu) or enables (in the main menu and the toolbar) the items
+        private static void SetItems(bool on, bool contextMenu, params ToolStripItem[] items)
         {
             foreach (ToolStripItem item in items)
-                item.Available = visible;
-        }
-
-        private static void EnableItems(bool enabled, params ToolStripItem[] items)
-        {
-            foreach (ToolStripItem item in items)
-                item.Enabled = enabled;
+            {
+                if (contextMenu)
+                    item.Available = on;
+                else
+                    item.Enabled = on;
+            }
         }
 
         /// <summary>
@@ -833,29 +848,29 @@ namespace DBASampleTool
             string key = open && node != null ? node.Name : null;
 
             cmNewDatabase.Visible = !open;
-            SetItems(write && (key == KeyTbls || key == KeyTbl), cmCreateTbl);
-            SetItems(write && key == KeyTbl, cmCopyTblStruct, cmAlterTbl, cmDelRecords, cmDropTbl);
-            SetItems(write && (key == KeyViews || key == KeyView), cmCreateView);
-            SetItems(write && key == KeyView, cmRenameView, cmAlterView, cmDropView);
-            SetItems(write && (key == KeyIdxs || key == KeyIdx), cmCreateIdx);
-            SetItems(write && key == KeyIdx, cmAlterIdx, cmDropIdx);
-            SetItems(write && (key == KeyConstrs || key == KeyConstr), cmCreateConstr);
-            SetItems(write && key == KeyConstr, cmAlterConstr, cmDropConstr);
-            SetItems(write && (key == KeyFKeys || (key == KeyRel && node.Parent.Name == KeyFKeys)), cmCreateFK);
-            SetItems(write && key == KeyRel, cmAlterFK, cmDropFK);
-            SetItems(write && (key == KeyAssms || key == KeyAss), cmCreateAssem);
-            SetItems(write && key == KeyAss, cmDropAssem);
-            SetItems(write && (key == KeyTriggers || key == KeyTrigger), cmNewTrigger);
-            SetItems(write && key == KeyTrigger, cmDropTrigger);
-            SetItems(write && (key == KeyAss || key == KeyProc), cmRegProc);
-            SetItems(write && key == KeyProc, cmUnregProc);
-            SetItems(write && (key == KeyColumns || key == KeyColumn), cmAddColumn);
-            SetItems(write && key == KeyColumn, cmAlterColumn, cmDropColumn);
-            SetItems(write && key == KeyStoredProcs, cmCreateSP);
-            SetItems(write && key == KeyStoredProc, cmAlterSP, cmDropSp);
-            SetItems(write && key == KeyUdfs, cmCreateUdf);
-            SetItems(write && key == KeyUdf, cmAlterUdf, cmDropUdf);
-            SetItems(key != null, cmRefresh);
+            SetItems(write && (key == KeyTbls || key == KeyTbl), true, cmCreateTbl);
+            SetItems(write && key == KeyTbl, true, cmCopyTblStruct, cmAlterTbl, cmDelRecords, cmDropTbl);
+            SetItems(write && (key == KeyViews || key == KeyView), true, cmCreateView);
+            SetItems(write && key == KeyView, true, cmRenameView, cmAlterView, cmDropView);
+            SetItems(write && (key == KeyIdxs || key == KeyIdx), true, cmCreateIdx);
+            SetItems(write && key == KeyIdx, true, cmAlterIdx, cmDropIdx);
+            SetItems(write && (key == KeyConstrs || key == KeyConstr), true, cmCreateConstr);
+            SetItems(write && key == KeyConstr, true, cmAlterConstr, cmDropConstr);
+            SetItems(write && (key == KeyFKeys || (key == KeyRel && node.Parent.Name == KeyFKeys)), true, cmCreateFK);
+            SetItems(write && key == KeyRel, true, cmAlterFK, cmDropFK);
+            SetItems(write && (key == KeyAssms || key == KeyAss), true, cmCreateAssem);
+            SetItems(write && key == KeyAss, true, cmDropAssem);
+            SetItems(write && (key == KeyTriggers || key == KeyTrigger), true, cmNewTrigger);
+            SetItems(write && key == KeyTrigger, true, cmDropTrigger);
+            SetItems(write && (key == KeyAss || key == KeyProc), true, cmRegProc);
+            SetItems(write && key == KeyProc, true, cmUnregProc);
+            SetItems(write && (key == KeyColumns || key == KeyColumn), true, cmAddColumn);
+            SetItems(write && key == KeyColumn, true, cmAlterColumn, cmDropColumn);
+            SetItems(write && key == KeyStoredProcs, true, cmCreateSP);
+            SetItems(write && key == KeyStoredProc, true, cmAlterSP, cmDropSp);
+            SetItems(write && key == KeyUdfs, true, cmCreateUdf);
+            SetItems(write && key == KeyUdf, true, cmAlterUdf, cmDropUdf);
+            SetItems(key != null, true, cmRefresh);
 
             // a separator shows only between two groups of shown items
             ToolStripItem pending = null;
@@ -889,28 +904,28 @@ namespace DBASampleTool
             string key = open && node != null ? node.Name : null;
             bool inTable = open && FindParent(node, KeyTbl) != null;
 
-            EnableItems(open, closeDBtoolStripMenuItem, toolStripClose, newQueryToolStripMenuItem, loadQueryToolStripMenuItem,
+            SetItems(open, false, closeDBtoolStripMenuItem, toolStripClose, newQueryToolStripMenuItem, loadQueryToolStripMenuItem,
                 saveQueryToolStripMenuItem, toolStripButtonNewQuery, toolStripButtonOpenQuery, toolStripButtonSaveSQL,
                 xMLImportAndExportToolStripMenuItem, openDatabaseConfigurationToolStripMenuItem, saveConfigurationToolStripMenuItem,
                 saveConfigurationAsToolStripMenuItem, printMainWindowToolStripMenuItem, databasePropertiesToolStripMenuItem,
                 toolStripButtonStart);
-            EnableItems(write, encryptionSettingsToolStripMenuItem, createToolStripMenuItem, toolStripCreateTable,
+            SetItems(write, false, encryptionSettingsToolStripMenuItem, createToolStripMenuItem, toolStripCreateTable,
                 defineCLRTriggerToolStripMenuItem, createNewVIewToolStripMenuItem, toolStripButtonNewView,
                 createNewAssemblyToolStripMenuItem, toolStripButtonCreateAss);
-            EnableItems(write && key == KeyTbl, copyStructToolStripMenuItem, toolStripMenuItemAlterTbl, DelAlltoolStripMenuItem,
+            SetItems(write && key == KeyTbl, false, copyStructToolStripMenuItem, toolStripMenuItemAlterTbl, DelAlltoolStripMenuItem,
                 dropTableToolStripMenuItem, toolStripDropTableButton);
-            EnableItems(write && inTable, createNewIndexToolStripMenuItem, toolStripMngIndexButton, CreateConstraintsToolStripMenuItem,
+            SetItems(write && inTable, false, createNewIndexToolStripMenuItem, toolStripMngIndexButton, CreateConstraintsToolStripMenuItem,
                 toolStripMngConstraintsButton, createFKMenuItem, toolStripMngFKButton);
-            EnableItems(write && key == KeyIdx, DelIndexToolStripMenuItem, toolStripDelIndex);
-            EnableItems(write && key == KeyConstr, deleteConstraintToolStripMenuItem, toolStripDelConstraint);
-            EnableItems(write && key == KeyRel, deleteFKToolStripMenuItem, toolStripDelFK);
-            EnableItems(write && key == KeyTrigger, dropCLRTriggerToolStripMenuItem);
-            EnableItems(write && key == KeyView, deleteNewViewToolStripMenuItem, alterViewToolStripMenuItem, toolStripButtonDropView);
-            EnableItems(write && key == KeyAss, dropAssemblyToolStripMenuItem, toolStripButtonDropAss);
-            EnableItems(write && (key == KeyAss || key == KeyProc), registerNewProcedureToolStripMenuItem, toolStripButtonCreateCLR);
-            EnableItems(write && key == KeyProc, dropProcedureToolStripMenuItem, toolStripButtonDropCLR);
+            SetItems(write && key == KeyIdx, false, DelIndexToolStripMenuItem, toolStripDelIndex);
+            SetItems(write && key == KeyConstr, false, deleteConstraintToolStripMenuItem, toolStripDelConstraint);
+            SetItems(write && key == KeyRel, false, deleteFKToolStripMenuItem, toolStripDelFK);
+            SetItems(write && key == KeyTrigger, false, dropCLRTriggerToolStripMenuItem);
+            SetItems(write && key == KeyView, false, deleteNewViewToolStripMenuItem, alterViewToolStripMenuItem, toolStripButtonDropView);
+            SetItems(write && key == KeyAss, false, dropAssemblyToolStripMenuItem, toolStripButtonDropAss);
+            SetItems(write && (key == KeyAss || key == KeyProc), false, registerNewProcedureToolStripMenuItem, toolStripButtonCreateCLR);
+            SetItems(write && key == KeyProc, false, dropProcedureToolStripMenuItem, toolStripButtonDropCLR);
             bool inTransaction = open && database.TransactionLevel > 0;
-            EnableItems(inTransaction, toolStripButtonCommit, toolStripButtonRollBack);
+            SetItems(inTransaction, false, toolStripButtonCommit, toolStripButtonRollBack);
             toolStripLabel1.Visible = toolStripLabelTransLevel.Visible = inTransaction;
             toolStripLabelTransLevel.Text = open ? database.TransactionLevel.ToString() : "0";
 

@@ -30,7 +30,7 @@ namespace DBASampleTool
             Button browse = new Button();
             browse.Text = "...";
             browse.SetBounds(420, 10, 30, 22);
-            browse.Click += (sender, e) => ChildForm.BrowseToSave(this, fileTextBox, "VistaDB databases (*.vdb6)|*.vdb6|All files (*.*)|*.*");
+            browse.Click += new EventHandler(browse_Click);
             Controls.Add(browse);
 
             pageSizeComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
@@ -41,9 +41,17 @@ namespace DBASampleTool
             localeComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
             localeComboBox.DisplayMember = "DisplayName";
             CultureInfo[] cultures = CultureInfo.GetCultures(CultureTypes.SpecificCultures);
-            Array.Sort(cultures, (x, y) => string.Compare(x.DisplayName, y.DisplayName, StringComparison.CurrentCulture));
+            Array.Sort(cultures, new Comparison<CultureInfo>(CompareDisplayNames));
             localeComboBox.Items.AddRange(cultures);
-            localeComboBox.SelectedItem = Array.Find(cultures, c => c.LCID == CultureInfo.CurrentCulture.LCID) ?? cultures[0];
+            localeComboBox.SelectedItem = cultures[0];
+            foreach (CultureInfo culture in cultures)
+            {
+                if (culture.LCID == CultureInfo.CurrentCulture.LCID)
+                {
+                    localeComboBox.SelectedItem = culture;
+                    break;
+                }
+            }
             ChildForm.AddRow(this, 2, "Locale:", localeComboBox, 330);
 
             caseSensitiveCheckBox.Text = "Case sensitive";
@@ -63,6 +71,18 @@ namespace DBASampleTool
             Controls.AddRange(new Control[] { ok, cancel });
             AcceptButton = ok;
             CancelButton = cancel;
+        }
+
+        private static int CompareDisplayNames(CultureInfo x, CultureInfo y)
+        {
+            return string.Compare(x.DisplayName, y.DisplayName, StringComparison.CurrentCulture);
+        }
+
+        private void browse_Click(object sender, EventArgs e)
+        {
+            string file = ChildForm.AskSaveFile(this, "VistaDB databases (*.vdb6)|*.vdb6", FileName);
+            if (file != null)
+                FileName = file;
         }
 
         private void ok_Click(object sender, EventArgs e)

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
 
 namespace DBASampleTool
@@ -13,7 +12,7 @@ namespace DBASampleTool
         private readonly MainForm mainForm;
         private readonly CheckedListBox tablesListBox = new CheckedListBox();
         private readonly TextBox fileTextBox = new TextBox();
-        private readonly Label statusLabel = new Label();
+        internal readonly Label statusLabel = new Label();
 
         public XmlImportExportForm(MainForm mainForm)
         {
@@ -39,36 +38,48 @@ namespace DBASampleTool
             Button browse = new Button();
             browse.Text = "...";
             browse.SetBounds(420, 224, 30, 22);
-            browse.Click += (sender, e) => ChildForm.BrowseToSave(this, fileTextBox, "XML files (*.xml)|*.xml|All files (*.*)|*.*");
+            browse.Click += new EventHandler(browse_Click);
             statusLabel.SetBounds(10, 255, 440, 20);
 
             Button export = new Button();
             export.Text = "Export";
             export.SetBounds(213, 285, 75, 25);
-            export.Click += (sender, e) =>
-            {
-                string[] tables = tablesListBox.CheckedItems.Cast<string>().ToArray();
-                if (FileName.Length > 0 && tables.Length > 0 && mainForm.ExportXml(FileName, tables))
-                    statusLabel.Text = tables.Length + " table(s) exported to " + FileName;
-            };
+            export.Click += new EventHandler(export_Click);
             Button import = new Button();
             import.Text = "Import";
             import.Enabled = !mainForm.ReadOnly;
             import.SetBounds(294, 285, 75, 25);
-            import.Click += (sender, e) =>
-            {
-                int count = FileName.Length > 0 ? mainForm.ImportXml(FileName) : -1;
-                if (count < 0)
-                    return;
-                statusLabel.Text = count + " table(s) imported from " + FileName;
-                FillTables();
-            };
+            import.Click += new EventHandler(import_Click);
             Button close = new Button();
             close.Text = "Close";
             close.DialogResult = DialogResult.Cancel;
             close.SetBounds(375, 285, 75, 25);
             Controls.AddRange(new Control[] { tablesLabel, tablesListBox, fileLabel, fileTextBox, browse, statusLabel, export, import, close });
             CancelButton = close;
+        }
+
+        private void browse_Click(object sender, EventArgs e)
+        {
+            string file = ChildForm.AskSaveFile(this, "XML files (*.xml)|*.xml", FileName);
+            if (file != null)
+                FileName = file;
+        }
+
+        private void export_Click(object sender, EventArgs e)
+        {
+            string[] tables = new string[tablesListBox.CheckedItems.Count];
+            tablesListBox.CheckedItems.CopyTo(tables, 0);
+            if (FileName.Length > 0 && tables.Length > 0 && mainForm.ExportXml(FileName, tables))
+                statusLabel.Text = tables.Length + " table(s) exported to " + FileName;
+        }
+
+        private void import_Click(object sender, EventArgs e)
+        {
+            int count = FileName.Length > 0 ? mainForm.ImportXml(FileName) : -1;
+            if (count < 0)
+                return;
+            statusLabel.Text = count + " table(s) imported from " + FileName;
+            FillTables();
         }
 
         private void FillTables()
@@ -83,11 +94,6 @@ namespace DBASampleTool
         {
             get { return fileTextBox.Text.Trim(); }
             set { fileTextBox.Text = value; }
-        }
-
-        public string Status
-        {
-            get { return statusLabel.Text; }
         }
     }
 }

@@ -421,7 +421,7 @@ namespace DBASampleTool
 
         private void DropFK()
         {
-            string tableName = currentTableSchema?.Name;
+            string tableName = currentTableSchema == null ? null : currentTableSchema.Name;
             if (currentInfo == TypeOfInfo.Relationship)
                 tableName = listViewMain.Items[1].SubItems[1].Text;
 
