@@ -24,15 +24,21 @@ namespace DBASampleTool
         {
             this.owner = owner;
             Name = "QueryPane";
-            Panel top = new Panel { Dock = DockStyle.Top, Height = 30 };
+            Panel top = new Panel();
+            top.Dock = DockStyle.Top;
+            top.Height = 30;
             runButton.Text = "Run (F5)";
             runButton.SetBounds(4, 3, 80, 24);
-            runButton.Click += (sender, e) => Run();
-            Label label = new Label { Text = "History:", AutoSize = true, Left = 96, Top = 8 };
+            runButton.Click += new EventHandler(runButton_Click);
+            Label label = new Label();
+            label.Text = "History:";
+            label.AutoSize = true;
+            label.Left = 96;
+            label.Top = 8;
             historyBox.DropDownStyle = ComboBoxStyle.DropDownList;
             historyBox.SetBounds(150, 4, 400, 22);
             historyBox.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top;
-            historyBox.SelectedIndexChanged += (sender, e) => { if (historyBox.SelectedItem != null) sqlBox.Text = (string)historyBox.SelectedItem; };
+            historyBox.SelectedIndexChanged += new EventHandler(historyBox_SelectedIndexChanged);
             top.Controls.AddRange(new Control[] { runButton, label, historyBox });
 
             sqlBox.Multiline = true;
@@ -40,16 +46,39 @@ namespace DBASampleTool
             sqlBox.ScrollBars = ScrollBars.Both;
             sqlBox.Dock = DockStyle.Fill;
             sqlBox.Font = new System.Drawing.Font(System.Drawing.FontFamily.GenericMonospace, 10);
-            sqlBox.KeyDown += (sender, e) => { if (e.KeyCode == Keys.F5) Run(); };
+            sqlBox.KeyDown += new KeyEventHandler(sqlBox_KeyDown);
             grid.Dock = DockStyle.Fill;
             grid.ReadOnly = true;
             grid.AllowUserToAddRows = grid.AllowUserToDeleteRows = false;
-            grid.DataError += (sender, e) => { };
-            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
+            grid.DataError += new DataGridViewDataErrorEventHandler(grid_DataError);
+            SplitContainer split = new SplitContainer();
+            split.Dock = DockStyle.Fill;
+            split.Orientation = Orientation.Horizontal;
             split.Panel1.Controls.Add(sqlBox);
             split.Panel2.Controls.Add(grid);
             status.Dock = DockStyle.Bottom;
             Controls.AddRange(new Control[] { split, top, status });
+        }
+
+        private void runButton_Click(object sender, EventArgs e)
+        {
+            Run();
+        }
+
+        private void historyBox_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (historyBox.SelectedItem != null)
+                sqlBox.Text = (string)historyBox.SelectedItem;
+        }
+
+        private void sqlBox_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.F5)
+                Run();
+        }
+
+        private void grid_DataError(object sender, DataGridViewDataErrorEventArgs e)
+        {
         }
 
         internal void FillHistory()

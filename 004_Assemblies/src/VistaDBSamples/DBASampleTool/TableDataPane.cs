@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 using System.Windows.Forms;
 using Extra;
 using VistaDB.DDA;
@@ -37,7 +36,7 @@ namespace DBASampleTool
             this.owner = owner;
             Name = "TableDataPane";
             grid.Dock = DockStyle.Fill;
-            grid.CurrentCellChanged += (sender, e) => { ShowBlob(); Store(); };
+            grid.CurrentCellChanged += new EventHandler(grid_CurrentCellChanged);
             split.Dock = DockStyle.Fill;
             split.Orientation = Orientation.Horizontal;
             split.FixedPanel = FixedPanel.Panel2;
@@ -48,41 +47,80 @@ namespace DBASampleTool
             TabPage dataPage = new TabPage("Data");
             // rows are added through the currency manager: Mono's grid fails to add them through its new-row line
             ToolStrip rowTools = new ToolStrip();
-            newRowButton = (ToolStripButton)rowTools.Items.Add("New row", null, (sender, e) => { BindingContext[table].AddNew(); grid.Focus(); });
-            deleteRowButton = (ToolStripButton)rowTools.Items.Add("Delete row", null, (sender, e) =>
-            {
-                if (BindingContext[table].Count > 0)
-                    BindingContext[table].RemoveAt(BindingContext[table].Position);
-            });
+            newRowButton = (ToolStripButton)rowTools.Items.Add("New row", null, new EventHandler(newRowButton_Click));
+            deleteRowButton = (ToolStripButton)rowTools.Items.Add("Delete row", null, new EventHandler(deleteRowButton_Click));
             dataPage.Controls.AddRange(new Control[] { split, rowTools });
 
-            filterCheck = Add(new CheckBox(), "Filter:", 10, 10, 90);
-            filterBox = Add(new TextBox(), "", 100, 10, 400);
+            filterCheck = (CheckBox)Add(new CheckBox(), "Filter:", 10, 10, 90);
+            filterBox = (TextBox)Add(new TextBox(), "", 100, 10, 400);
             Add(new Label(), "Order by index:", 10, 40, 90);
-            indexBox = Add(new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList }, "", 100, 40, 200);
-            scopeCheck = Add(new CheckBox(), "Scope:", 10, 70, 90);
-            lowBox = Add(new TextBox(), "", 100, 70, 150);
+            indexBox = new ComboBox();
+            indexBox.DropDownStyle = ComboBoxStyle.DropDownList;
+            Add(indexBox, "", 100, 40, 200);
+            scopeCheck = (CheckBox)Add(new CheckBox(), "Scope:", 10, 70, 90);
+            lowBox = (TextBox)Add(new TextBox(), "", 100, 70, 150);
             Add(new Label(), "to:", 260, 70, 30);
-            highBox = Add(new TextBox(), "", 290, 70, 150);
-            ftsCheck = Add(new CheckBox(), "Full text in:", 10, 100, 90);
-            ftsFieldBox = Add(new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList }, "", 100, 100, 150);
+            highBox = (TextBox)Add(new TextBox(), "", 290, 70, 150);
+            ftsCheck = (CheckBox)Add(new CheckBox(), "Full text in:", 10, 100, 90);
+            ftsFieldBox = new ComboBox();
+            ftsFieldBox.DropDownStyle = ComboBoxStyle.DropDownList;
+            Add(ftsFieldBox, "", 100, 100, 150);
             Add(new Label(), "words:", 260, 100, 50);
-            patternBox = Add(new TextBox(), "", 310, 100, 190);
-            applyButton = Add(new Button(), "Apply", 100, 130, 80);
-            applyButton.Click += (sender, e) => Apply();
+            patternBox = (TextBox)Add(new TextBox(), "", 310, 100, 190);
+            applyButton = (Button)Add(new Button(), "Apply", 100, 130, 80);
+            applyButton.Click += new EventHandler(applyButton_Click);
             Add(new Label(), "Find:", 10, 170, 90);
-            findBox = Add(new TextBox(), "", 100, 170, 310);
-            findButton = Add(new Button(), "Find next", 420, 168, 80);
-            findButton.Click += (sender, e) => Find();
+            findBox = (TextBox)Add(new TextBox(), "", 100, 170, 310);
+            findButton = (Button)Add(new Button(), "Find next", 420, 168, 80);
+            findButton.Click += new EventHandler(findButton_Click);
 
-            tabs.TabPages.AddRange(new[] { dataPage, settingsPage });
+            tabs.TabPages.AddRange(new TabPage[] { dataPage, settingsPage });
             tabs.Dock = DockStyle.Fill;
-            tabs.SelectedIndexChanged += (sender, e) => Store();
+            tabs.SelectedIndexChanged += new EventHandler(tabs_SelectedIndexChanged);
             Controls.Add(tabs);
-            VisibleChanged += (sender, e) => { if (!Visible) Flush(); };
+            VisibleChanged += new EventHandler(TableDataPane_VisibleChanged);
         }
 
-        private T Add<T>(T control, string text, int x, int y, int width) where T : Control
+        private void grid_CurrentCellChanged(object sender, EventArgs e)
+        {
+            ShowBlob();
+            Store();
+        }
+
+        private void newRowButton_Click(object sender, EventArgs e)
+        {
+            BindingContext[table].AddNew();
+            grid.Focus();
+        }
+
+        private void deleteRowButton_Click(object sender, EventArgs e)
+        {
+            if (BindingContext[table].Count > 0)
+                BindingContext[table].RemoveAt(BindingContext[table].Position);
+        }
+
+        private void applyButton_Click(object sender, EventArgs e)
+        {
+            Apply();
+        }
+
+        private void findButton_Click(object sender, EventArgs e)
+        {
+            Find();
+        }
+
+        private void tabs_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            Store();
+        }
+
+        private void TableDataPane_VisibleChanged(object sender, EventArgs e)
+        {
+            if (!Visible)
+                Flush();
+        }
+
+        private Control Add(Control control, string text, int x, int y, int width)
         {
             control.Text = text;
             control.SetBounds(x, y, width, 22);
@@ -99,20 +137,24 @@ namespace DBASampleTool
             IVistaDBTableSchema schema = owner.database.TableSchema(name);
             loading = true;
             tableName = name;
-            info = owner.Configuration[name] ?? new TableConfigInfo();
+            info = owner.Configuration[name].GetValueOrDefault();
             indexBox.Items.Clear();
             indexBox.Items.Add("");
-            indexBox.Items.AddRange(schema.Indexes.Values.Select(i => (object)i.Name).ToArray());
+            foreach (IVistaDBIndexInformation index in schema.Indexes.Values)
+                indexBox.Items.Add(index.Name);
             ftsFieldBox.Items.Clear();
-            ftsFieldBox.Items.AddRange(schema.Select(c => (object)c.Name).ToArray());
+            foreach (IVistaDBColumnAttributes column in schema)
+                ftsFieldBox.Items.Add(column.Name);
             filterCheck.Checked = info.IsFilter;
             filterBox.Text = info.Filter;
-            indexBox.SelectedItem = schema.Indexes[info.IndexName ?? ""]?.Name ?? "";
+            IVistaDBIndexInformation chosenIndex = schema.Indexes[info.IndexName == null ? "" : info.IndexName];
+            indexBox.SelectedItem = chosenIndex == null ? "" : chosenIndex.Name;
             scopeCheck.Checked = info.IsScope;
             lowBox.Text = info.ScopeLow;
             highBox.Text = info.ScopeHigh;
             ftsCheck.Checked = info.IsFts;
-            ftsFieldBox.SelectedItem = schema[info.FtsField ?? ""]?.Name;
+            IVistaDBColumnAttributes ftsColumn = schema[info.FtsField == null ? "" : info.FtsField];
+            ftsFieldBox.SelectedItem = ftsColumn == null ? null : ftsColumn.Name;
             patternBox.Text = info.FtsPattern;
             findBox.Text = info.FindExpression;
             grid.ReadOnly = owner.ReadOnly;
@@ -120,7 +162,7 @@ namespace DBASampleTool
             grid.AllowUserToDeleteRows = newRowButton.Enabled = deleteRowButton.Enabled = !owner.ReadOnly;
             Fill(schema);
             if (info.RecNo > 0 && info.RecNo < grid.Rows.Count)
-                grid.CurrentCell = grid.Rows[info.RecNo].Cells.Cast<DataGridViewCell>().First(c => c.Visible);
+                grid.CurrentCell = FirstVisibleCell(grid.Rows[info.RecNo]);
             tabs.SelectedIndex = Math.Min(Math.Max(info.SelectedTab, 0), tabs.TabCount - 1);
             loading = false;
             ShowBlob();
@@ -133,8 +175,15 @@ namespace DBASampleTool
             List<string> where = new List<string>();
             if (filterCheck.Checked && !string.IsNullOrWhiteSpace(filterBox.Text))
                 where.Add("(" + filterBox.Text + ")");
-            IVistaDBIndexInformation index = schema.Indexes[(string)indexBox.SelectedItem ?? ""];
-            List<string> keys = index == null ? new List<string>() : index.KeyStructure.Select(k => "[" + schema[k.RowIndex].Name + "]").ToList();
+            IVistaDBIndexInformation index = schema.Indexes[indexBox.SelectedItem == null ? "" : (string)indexBox.SelectedItem];
+            List<string> keys = new List<string>();
+            List<string> order = new List<string>();
+            if (index != null)
+                foreach (IVistaDBKeyColumn key in index.KeyStructure)
+                {
+                    keys.Add("[" + schema[key.RowIndex].Name + "]");
+                    order.Add(keys[keys.Count - 1] + (key.Descending ? " DESC" : ""));
+                }
             if (scopeCheck.Checked && keys.Count > 0)
             {
                 Scope(cmd, where, keys, ">=", lowBox.Text);
@@ -149,7 +198,7 @@ namespace DBASampleTool
                 }
             }
             cmd.CommandText = "SELECT * FROM [" + schema.Name + "]" + (where.Count > 0 ? " WHERE " + string.Join(" AND ", where) : "")
-                + " ORDER BY " + (index == null ? "rowid" : string.Join(", ", index.KeyStructure.Select((k, i) => keys[i] + (k.Descending ? " DESC" : ""))));
+                + " ORDER BY " + (index == null ? "rowid" : string.Join(", ", order));
             adapter = new VistaDBDataAdapter(cmd);
             new VistaDBCommandBuilder(adapter);
             table = new DataTable(schema.Name);
@@ -161,23 +210,59 @@ namespace DBASampleTool
             {
                 VistaDBErrorBox.Show(ex, "Table Data");
             }
-            table.RowChanged += (sender, e) => { if (e.Action == DataRowAction.Add || e.Action == DataRowAction.Change) BeginInvoke((Action)Save); };
-            table.RowDeleted += (sender, e) => BeginInvoke((Action)Save);
+            table.RowChanged += new DataRowChangeEventHandler(table_RowChanged);
+            table.RowDeleted += new DataRowChangeEventHandler(table_RowDeleted);
             grid.DataSource = table;
-            split.Panel2Collapsed = !table.Columns.Cast<DataColumn>().Any(c => c.DataType == typeof(byte[]));
+            split.Panel2Collapsed = BlobColumn() == null;
             split.SplitterDistance = Math.Max(split.Panel1MinSize, split.Height - 160);
+        }
+
+        private void table_RowChanged(object sender, DataRowChangeEventArgs e)
+        {
+            if (e.Action == DataRowAction.Add || e.Action == DataRowAction.Change)
+                BeginInvoke(new Action(Save));
+        }
+
+        private void table_RowDeleted(object sender, DataRowChangeEventArgs e)
+        {
+            BeginInvoke(new Action(Save));
+        }
+
+        private DataColumn BlobColumn()
+        {
+            foreach (DataColumn column in table.Columns)
+                if (column.DataType == typeof(byte[]))
+                    return column;
+            return null;
+        }
+
+        private static DataGridViewCell FirstVisibleCell(DataGridViewRow row)
+        {
+            foreach (DataGridViewCell cell in row.Cells)
+                if (cell.Visible)
+                    return cell;
+            throw new InvalidOperationException("The row has no visible cell.");
         }
 
         // key values "a; b" on the first key columns of the index: (k1, k2) >= (a, b)
         private static void Scope(VistaDBCommand cmd, List<string> where, List<string> keys, string op, string text)
         {
-            string[] values = (text ?? "").Split(';').Select(v => v.Trim()).Take(keys.Count).ToArray();
-            if (values.All(v => v.Length == 0))
-                return;
-            string names = string.Join(", ", values.Select((v, i) => "@s" + where.Count + "_" + i));
+            string[] values = (text == null ? "" : text).Split(';');
+            if (values.Length > keys.Count)
+                Array.Resize(ref values, keys.Count);
+            bool empty = true;
+            string[] names = new string[values.Length];
             for (int i = 0; i < values.Length; i++)
-                cmd.Parameters.AddWithValue("@s" + where.Count + "_" + i, values[i]);
-            where.Add("(" + string.Join(", ", keys.Take(values.Length)) + ") " + op + " (" + names + ")");
+            {
+                values[i] = values[i].Trim();
+                empty = empty && values[i].Length == 0;
+                names[i] = "@s" + where.Count + "_" + i;
+            }
+            if (empty)
+                return;
+            for (int i = 0; i < values.Length; i++)
+                cmd.Parameters.AddWithValue(names[i], values[i]);
+            where.Add("(" + string.Join(", ", keys.GetRange(0, values.Length)) + ") " + op + " (" + string.Join(", ", names) + ")");
         }
 
         private void Apply()
@@ -195,17 +280,27 @@ namespace DBASampleTool
             {
                 HashSet<DataRow> found = new HashSet<DataRow>(table.Select(findBox.Text));
                 int start = grid.CurrentRow == null ? -1 : grid.CurrentRow.Index;
-                DataGridViewRow row = grid.Rows.Cast<DataGridViewRow>().Where(r => r.DataBoundItem is DataRowView v && found.Contains(v.Row))
-                    .OrderBy(r => r.Index <= start).FirstOrDefault();
+                // the first row after the current one that meets it, else the first one
+                DataGridViewRow row = null;
+                foreach (DataGridViewRow r in grid.Rows)
+                {
+                    DataRowView view = r.DataBoundItem as DataRowView;
+                    if (view != null && found.Contains(view.Row) && (row == null || (r.Index > start && row.Index <= start)))
+                        row = r;
+                }
                 if (row == null)
                 {
                     MessageBox.Show(this, "No row meets " + findBox.Text, MainForm.WindowTitle);
                     return;
                 }
                 tabs.SelectedIndex = 0;
-                grid.CurrentCell = row.Cells.Cast<DataGridViewCell>().First(c => c.Visible);
+                grid.CurrentCell = FirstVisibleCell(row);
             }
-            catch (Exception ex) when (ex is EvaluateException || ex is SyntaxErrorException)
+            catch (EvaluateException ex)
+            {
+                VistaDBErrorBox.Show(ex, "Find");
+            }
+            catch (SyntaxErrorException ex)
             {
                 VistaDBErrorBox.Show(ex, "Find");
             }
@@ -219,8 +314,9 @@ namespace DBASampleTool
             // the current cell's BLOB column, else the first one
             DataColumn column = grid.CurrentCell == null ? null : table.Columns[grid.Columns[grid.CurrentCell.ColumnIndex].DataPropertyName];
             if (column == null || column.DataType != typeof(byte[]))
-                column = table.Columns.Cast<DataColumn>().First(c => c.DataType == typeof(byte[]));
-            picture.ImageFromByteArray = grid.CurrentRow.DataBoundItem is DataRowView view ? view.Row[column] : null;
+                column = BlobColumn();
+            DataRowView view = grid.CurrentRow.DataBoundItem as DataRowView;
+            picture.ImageFromByteArray = view == null ? null : view.Row[column];
         }
 
         /// <summary>
@@ -254,7 +350,12 @@ namespace DBASampleTool
                 return;
             grid.EndEdit();
             CurrencyManager rows = (CurrencyManager)BindingContext[table];
-            if (rows.Count > 0 && rows.Current is DataRowView row && row.IsNew && row.Row.ItemArray.All(value => value is DBNull))
+            DataRowView row = rows.Count > 0 ? rows.Current as DataRowView : null;
+            bool untouched = row != null && row.IsNew;
+            if (untouched)
+                foreach (object value in row.Row.ItemArray)
+                    untouched = untouched && value is DBNull;
+            if (untouched)
                 rows.CancelCurrentEdit();
             else
                 rows.EndCurrentEdit();
@@ -273,7 +374,12 @@ namespace DBASampleTool
             {
                 adapter.Update(table);
             }
-            catch (Exception ex) when (ex is VistaDB.Diagnostic.VistaDBException || ex is DBConcurrencyException)
+            catch (VistaDB.Diagnostic.VistaDBException ex)
+            {
+                table.RejectChanges();
+                VistaDBErrorBox.Show(ex, "Save Data");
+            }
+            catch (DBConcurrencyException ex)
             {
                 table.RejectChanges();
                 VistaDBErrorBox.Show(ex, "Save Data");
