@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
 using VistaDB;
 using VistaDB.DDA;
@@ -19,28 +18,30 @@ namespace DBASampleTool
             OnInsert = Check("Insert"), OnUpdate = Check("Update"), OnDelete = Check("Delete");
         internal readonly ComboBox PrimaryTable = Combo(), UpdateIntegrity = Combo(), DeleteIntegrity = Combo();
         private readonly TypeOfInfo type;
+        private readonly Func<TableObjectForm, bool> save;
         private int y = 10;
 
         public TableObjectForm(TypeOfInfo type, IVistaDBTableSchema schema, List<string> tables, string name, Func<TableObjectForm, bool> save)
         {
             this.type = type;
+            this.save = save;
             string kind = TableObjectsManagerForm.KindName(type);
             Text = (name == null ? "New " : "Modify ") + kind + " of " + schema.Name;
             Name = "TableObjectForm";
             FormBorderStyle = FormBorderStyle.FixedDialog;
             StartPosition = FormStartPosition.CenterParent;
             MinimizeBox = MaximizeBox = ShowInTaskbar = false;
-            Row("Name:", NameBox);
+            Row("Name:", NameBox, 22);
             NameBox.Text = name;
             if (type == TypeOfInfo.Constraints)
             {
                 IVistaDBConstraintInformation c = name == null ? null : schema.Constraints[name];
                 ExpressionBox.Multiline = true;
-                Row("Expression:", ExpressionBox, 60).Text = c?.Expression;
-                Row("Description:", DescriptionBox).Text = c?.Description;
+                Row("Expression:", ExpressionBox, 60).Text = c == null ? null : c.Expression;
+                Row("Description:", DescriptionBox, 22).Text = c == null ? null : c.Description;
                 Row("Checks:", OnInsert, OnUpdate, OnDelete);
-                OnInsert.Checked = c?.AffectsInsertion ?? true;
-                OnUpdate.Checked = c?.AffectsUpdate ?? true;
+                OnInsert.Checked = c == null || c.AffectsInsertion;
+                OnUpdate.Checked = c == null || c.AffectsUpdate;
                 OnDelete.Checked = c != null && c.AffectsDelete;
             }
             else
@@ -53,38 +54,49 @@ namespace DBASampleTool
                 KeyList.Columns.Add("Key column", 180);
                 if (index)
                     KeyList.Columns.Add("Order", 60);
-                foreach (IVistaDBKeyColumn k in i?.KeyStructure ?? new IVistaDBKeyColumn[0])
-                    AddKey(schema[k.RowIndex].Name, k.Descending, true);
+                IVistaDBKeyColumn[] keys = i == null ? null : i.KeyStructure;
+                if (keys != null)
+                    foreach (IVistaDBKeyColumn k in keys)
+                        AddKey(schema[k.RowIndex].Name, k.Descending, true);
                 foreach (IVistaDBColumnAttributes column in schema)
                     if (!KeyList.Items.ContainsKey(column.Name))
                         AddKey(column.Name, false, false);
                 Row("Key:", KeyList, 130);
-                List<Control> buttons = new List<Control> { Button("Up", (s, e) => MoveKey(-1)), Button("Down", (s, e) => MoveKey(1)) };
+                List<Control> buttons = new List<Control>();
+                buttons.Add(Button("Up", new EventHandler(upButton_Click)));
+                buttons.Add(Button("Down", new EventHandler(downButton_Click)));
                 if (index)
-                    buttons.Add(Button("Asc/Desc", (s, e) => { foreach (ListViewItem item in KeyList.SelectedItems) item.SubItems[1].Text = Desc(item) ? "ASC" : "DESC"; }));
+                    buttons.Add(Button("Asc/Desc", new EventHandler(ascDescButton_Click)));
                 Row(null, buttons.ToArray());
                 if (index)
                 {
                     Row("Type:", Primary, Unique, FullText);
                     Primary.Checked = i != null && i.Primary;
                     Unique.Checked = i != null && i.Unique;
-                    FullText.CheckedChanged += (s, e) => Primary.Enabled = Unique.Enabled = !FullText.Checked;
+                    FullText.CheckedChanged += new EventHandler(FullText_CheckedChanged);
                     FullText.Checked = i != null && i.FullTextSearch;
                 }
                 else
                 {
                     IVistaDBRelationshipInformation r = name == null ? null : schema.ForeignKeys[name];
                     PrimaryTable.Items.AddRange(tables.ToArray());
-                    Row("Primary table:", PrimaryTable).SelectedItem = tables.Find(t => string.Equals(t, r?.PrimaryTable, StringComparison.OrdinalIgnoreCase));
-                    foreach (ComboBox combo in new[] { UpdateIntegrity, DeleteIntegrity })
+                    string primaryTable = null;
+                    foreach (string table in tables)
+                        if (string.Equals(table, r == null ? null : r.PrimaryTable, StringComparison.OrdinalIgnoreCase))
+                        {
+                            primaryTable = table;
+                            break;
+                        }
+                    ((ComboBox)Row("Primary table:", PrimaryTable, 22)).SelectedItem = primaryTable;
+                    foreach (ComboBox combo in new ComboBox[] { UpdateIntegrity, DeleteIntegrity })
                         foreach (object value in Enum.GetValues(typeof(VistaDBReferentialIntegrity)))
                             combo.Items.Add(value);
-                    Row("On update:", UpdateIntegrity).SelectedItem = r?.UpdateIntegrity ?? VistaDBReferentialIntegrity.None;
-                    Row("On delete:", DeleteIntegrity).SelectedItem = r?.DeleteIntegrity ?? VistaDBReferentialIntegrity.None;
-                    Row("Description:", DescriptionBox).Text = r?.Description;
+                    ((ComboBox)Row("On update:", UpdateIntegrity, 22)).SelectedItem = r == null ? VistaDBReferentialIntegrity.None : r.UpdateIntegrity;
+                    ((ComboBox)Row("On delete:", DeleteIntegrity, 22)).SelectedItem = r == null ? VistaDBReferentialIntegrity.None : r.DeleteIntegrity;
+                    Row("Description:", DescriptionBox, 22).Text = r == null ? null : r.Description;
                 }
             }
-            Button ok = Button("OK", (s, e) => { if (save(this)) DialogResult = DialogResult.OK; });
+            Button ok = Button("OK", new EventHandler(okButton_Click));
             Button cancel = Button("Cancel", null);
             cancel.DialogResult = DialogResult.Cancel;
             Row(null, ok, cancel);
@@ -93,23 +105,66 @@ namespace DBASampleTool
             ClientSize = new Size(400, y);
         }
 
-        private static CheckBox Check(string text) => new CheckBox { Text = text };
+        private void okButton_Click(object sender, EventArgs e)
+        {
+            if (save(this))
+                DialogResult = DialogResult.OK;
+        }
 
-        private static ComboBox Combo() => new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
+        private void upButton_Click(object sender, EventArgs e)
+        {
+            MoveKey(-1);
+        }
+
+        private void downButton_Click(object sender, EventArgs e)
+        {
+            MoveKey(1);
+        }
+
+        private void ascDescButton_Click(object sender, EventArgs e)
+        {
+            foreach (ListViewItem item in KeyList.SelectedItems)
+                item.SubItems[1].Text = Desc(item) ? "ASC" : "DESC";
+        }
+
+        private void FullText_CheckedChanged(object sender, EventArgs e)
+        {
+            Primary.Enabled = Unique.Enabled = !FullText.Checked;
+        }
+
+        private static CheckBox Check(string text)
+        {
+            CheckBox check = new CheckBox();
+            check.Text = text;
+            return check;
+        }
+
+        private static ComboBox Combo()
+        {
+            ComboBox combo = new ComboBox();
+            combo.DropDownStyle = ComboBoxStyle.DropDownList;
+            return combo;
+        }
 
         private static Button Button(string text, EventHandler click)
         {
-            Button button = new Button { Text = text };
+            Button button = new Button();
+            button.Text = text;
             if (click != null)
                 button.Click += click;
             return button;
         }
 
         // a labelled row; several controls side by side
-        private T Row<T>(string label, T control, int height = 22) where T : Control
+        private Control Row(string label, Control control, int height)
         {
             if (label != null)
-                Controls.Add(new Label { Text = label, Bounds = new Rectangle(10, y + 3, 95, 20) });
+            {
+                Label text = new Label();
+                text.Text = label;
+                text.Bounds = new Rectangle(10, y + 3, 95, 20);
+                Controls.Add(text);
+            }
             control.SetBounds(110, y, 280, height);
             Controls.Add(control);
             y += height + 8;
@@ -133,7 +188,10 @@ namespace DBASampleTool
             item.Checked = key;
         }
 
-        private static bool Desc(ListViewItem item) => item.SubItems[1].Text == "DESC";
+        private static bool Desc(ListViewItem item)
+        {
+            return item.SubItems[1].Text == "DESC";
+        }
 
         private void MoveKey(int step)
         {
@@ -151,8 +209,17 @@ namespace DBASampleTool
         /// <summary>
         /// The checked key columns in their order: "a; [b c] DESC".
         /// </summary>
-        internal string KeyExpression => string.Join("; ", KeyList.Items.Cast<ListViewItem>().Where(i => i.Checked).Select(i =>
-            (i.Text.IndexOfAny(" ;,[\"".ToCharArray()) < 0 ? i.Text : "[" + i.Text.Replace("]", "]]") + "]") + (Desc(i) && type == TypeOfInfo.Indexes ? " DESC" : "")));
+        internal string KeyExpression
+        {
+            get
+            {
+                List<string> keys = new List<string>();
+                foreach (ListViewItem i in KeyList.Items)
+                    if (i.Checked)
+                        keys.Add((i.Text.IndexOfAny(" ;,[\"".ToCharArray()) < 0 ? i.Text : "[" + i.Text.Replace("]", "]]") + "]") + (Desc(i) && type == TypeOfInfo.Indexes ? " DESC" : ""));
+                return string.Join("; ", keys.ToArray());
+            }
+        }
 
         /// <summary>
         /// Defines the object the dialog shows in the schema under the given name.

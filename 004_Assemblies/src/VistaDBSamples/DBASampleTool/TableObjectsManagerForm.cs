@@ -14,9 +14,9 @@ namespace DBASampleTool
     {
         private static readonly string[][] headers =
         {
-            new[] { "Name", "Key", "Primary", "Unique", "Full-text", "Foreign key" },
-            new[] { "Name", "Expression", "On insert", "On update", "On delete", "Description" },
-            new[] { "Name", "Key", "Primary table", "On update", "On delete", "Description" }
+            new string[] { "Name", "Key", "Primary", "Unique", "Full-text", "Foreign key" },
+            new string[] { "Name", "Expression", "On insert", "On update", "On delete", "Description" },
+            new string[] { "Name", "Key", "Primary table", "On update", "On delete", "Description" }
         };
 
         private readonly MainForm mainForm;
@@ -27,6 +27,7 @@ namespace DBASampleTool
         private IVistaDBDatabase database;
         private string tableName;
         private bool readOnly;
+        private string oldName;
 
         public TableObjectsManagerForm(MainForm mainForm)
         {
@@ -36,26 +37,38 @@ namespace DBASampleTool
             objectList.View = View.Details;
             objectList.FullRowSelect = true;
             objectList.MultiSelect = objectList.HideSelection = false;
-            objectList.DoubleClick += (s, e) => { if (!readOnly) Modify(); };
+            objectList.DoubleClick += new EventHandler(objectList_DoubleClick);
             caption.Dock = DockStyle.Top;
             caption.Padding = new Padding(4);
             caption.Height = 24;
             buttons.Dock = DockStyle.Bottom;
             buttons.Height = 34;
-            foreach (string text in new[] { "Add", "Modify", "Delete" })
+            foreach (string text in new string[] { "Add", "Modify", "Delete" })
             {
-                Button button = new Button { Text = text, Name = text };
-                button.Click += Button_Click;
+                Button button = new Button();
+                button.Text = text;
+                button.Name = text;
+                button.Click += new EventHandler(Button_Click);
                 buttons.Controls.Add(button);
             }
             Controls.AddRange(new Control[] { objectList, buttons, caption });
         }
 
-        internal static string KindName(TypeOfInfo type) => type == TypeOfInfo.Indexes ? "Index" : type == TypeOfInfo.Constraints ? "Constraint" : "Foreign Key";
+        internal static string KindName(TypeOfInfo type)
+        {
+            return type == TypeOfInfo.Indexes ? "Index" : type == TypeOfInfo.Constraints ? "Constraint" : "Foreign Key";
+        }
 
-        private static string YesNo(bool value) => value ? "Yes" : "No";
+        private static string YesNo(bool value)
+        {
+            return value ? "Yes" : "No";
+        }
 
-        private static bool Same(string x, string y) => string.Equals(x, y, StringComparison.OrdinalIgnoreCase);
+        private void objectList_DoubleClick(object sender, EventArgs e)
+        {
+            if (!readOnly)
+                Modify();
+        }
 
         private void Button_Click(object sender, EventArgs e)
         {
@@ -97,13 +110,13 @@ namespace DBASampleTool
                 IVistaDBTableSchema schema = database.TableSchema(tableName);
                 if (type == TypeOfInfo.Indexes)
                     foreach (IVistaDBIndexInformation i in schema.Indexes)
-                        objectList.Items.Add(new ListViewItem(new[] { i.Name, i.KeyExpression, YesNo(i.Primary), YesNo(i.Unique), YesNo(i.FullTextSearch), YesNo(i.FKConstraint) }));
+                        objectList.Items.Add(new ListViewItem(new string[] { i.Name, i.KeyExpression, YesNo(i.Primary), YesNo(i.Unique), YesNo(i.FullTextSearch), YesNo(i.FKConstraint) }));
                 else if (type == TypeOfInfo.Constraints)
                     foreach (IVistaDBConstraintInformation c in schema.Constraints)
-                        objectList.Items.Add(new ListViewItem(new[] { c.Name, c.Expression, YesNo(c.AffectsInsertion), YesNo(c.AffectsUpdate), YesNo(c.AffectsDelete), c.Description }));
+                        objectList.Items.Add(new ListViewItem(new string[] { c.Name, c.Expression, YesNo(c.AffectsInsertion), YesNo(c.AffectsUpdate), YesNo(c.AffectsDelete), c.Description }));
                 else
                     foreach (IVistaDBRelationshipInformation r in schema.ForeignKeys)
-                        objectList.Items.Add(new ListViewItem(new[] { r.Name, r.ForeignKey, r.PrimaryTable, r.UpdateIntegrity.ToString(), r.DeleteIntegrity.ToString(), r.Description }));
+                        objectList.Items.Add(new ListViewItem(new string[] { r.Name, r.ForeignKey, r.PrimaryTable, r.UpdateIntegrity.ToString(), r.DeleteIntegrity.ToString(), r.Description }));
             }
             catch (VistaDBException ex)
             {
@@ -118,7 +131,7 @@ namespace DBASampleTool
         public void SelectCurrentObject(string name)
         {
             foreach (ListViewItem item in objectList.Items)
-                item.Selected = Same(item.Text, name);
+                item.Selected = mainForm.NameComparison(item.Text, name) == 0;
         }
 
         public void Add()
@@ -134,9 +147,10 @@ namespace DBASampleTool
 
         private void Edit(string name)
         {
+            oldName = name;
             try
             {
-                using (TableObjectForm form = new TableObjectForm(type, database.TableSchema(tableName), database.GetTableNames(), name, f => Save(f, name)))
+                using (TableObjectForm form = new TableObjectForm(type, database.TableSchema(tableName), database.GetTableNames(), name, new Func<TableObjectForm, bool>(Save)))
                     form.ShowDialog(mainForm);
             }
             catch (VistaDBException ex)
@@ -146,14 +160,14 @@ namespace DBASampleTool
         }
 
         // drops the old object (when modified), defines the new one and alters the table
-        private bool Save(TableObjectForm form, string oldName)
+        private bool Save(TableObjectForm form)
         {
             string name = form.NameBox.Text.Trim();
             try
             {
                 IVistaDBTableSchema schema = database.TableSchema(tableName);
                 bool taken = type == TypeOfInfo.Constraints ? schema.Constraints[name] != null : schema.Indexes[name] != null || schema.ForeignKeys[name] != null;
-                if (name.Length == 0 || (taken && !Same(name, oldName)))
+                if (name.Length == 0 || (taken && mainForm.NameComparison(name, oldName) != 0))
                 {
                     MessageBox.Show(form, name.Length == 0 ? "Enter a name." : "The name " + name + " is already used.", form.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return false;
@@ -207,7 +221,7 @@ namespace DBASampleTool
         private void Changed(IVistaDBDatabase database, string tableName, string name)
         {
             mainForm.TableObjectsChanged(tableName, name);
-            if (database == this.database && Same(tableName, this.tableName))
+            if (database == this.database && mainForm.NameComparison(tableName, this.tableName) == 0)
             {
                 LoadList();
                 SelectCurrentObject(name);
