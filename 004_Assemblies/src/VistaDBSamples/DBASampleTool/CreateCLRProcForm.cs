@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Windows.Forms;
 
@@ -42,28 +43,39 @@ namespace DBASampleTool
                 item.Checked = info.Checked;
                 item.Tag = info;
             }
-            procsListView.ItemChecked += (sender, e) => ((CLRProcInfo)e.Item.Tag).Checked = e.Item.Checked;
-            procsListView.AfterLabelEdit += (sender, e) =>
-            {
-                if (!string.IsNullOrEmpty(e.Label))
-                    ((CLRProcInfo)procsListView.Items[e.Item].Tag).Name = e.Label;
-            };
-            procsListView.SelectedIndexChanged += (sender, e) =>
-            {
-                descriptionTextBox.Enabled = procsListView.SelectedItems.Count == 1;
-                descriptionTextBox.Text = descriptionTextBox.Enabled ? ((CLRProcInfo)procsListView.SelectedItems[0].Tag).Description : null;
-            };
-            descriptionTextBox.TextChanged += (sender, e) =>
-            {
-                if (procsListView.SelectedItems.Count != 1)
-                    return;
-                ListViewItem item = procsListView.SelectedItems[0];
-                ((CLRProcInfo)item.Tag).Description = item.SubItems[3].Text = descriptionTextBox.Text;
-            };
+            procsListView.ItemChecked += new ItemCheckedEventHandler(procsListView_ItemChecked);
+            procsListView.AfterLabelEdit += new LabelEditEventHandler(procsListView_AfterLabelEdit);
+            procsListView.SelectedIndexChanged += new EventHandler(procsListView_SelectedIndexChanged);
+            descriptionTextBox.TextChanged += new EventHandler(descriptionTextBox_TextChanged);
             descriptionTextBox.Enabled = false;
             Controls.AddRange(new Control[] { label, procsListView });
             AddRow(8, "Description:", descriptionTextBox, 575).Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
             descriptionTextBox.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+        }
+
+        private void procsListView_ItemChecked(object sender, ItemCheckedEventArgs e)
+        {
+            ((CLRProcInfo)e.Item.Tag).Checked = e.Item.Checked;
+        }
+
+        private void procsListView_AfterLabelEdit(object sender, LabelEditEventArgs e)
+        {
+            if (!string.IsNullOrEmpty(e.Label))
+                ((CLRProcInfo)procsListView.Items[e.Item].Tag).Name = e.Label;
+        }
+
+        private void procsListView_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            descriptionTextBox.Enabled = procsListView.SelectedItems.Count == 1;
+            descriptionTextBox.Text = descriptionTextBox.Enabled ? ((CLRProcInfo)procsListView.SelectedItems[0].Tag).Description : null;
+        }
+
+        private void descriptionTextBox_TextChanged(object sender, EventArgs e)
+        {
+            if (procsListView.SelectedItems.Count != 1)
+                return;
+            ListViewItem item = procsListView.SelectedItems[0];
+            ((CLRProcInfo)item.Tag).Description = item.SubItems[3].Text = descriptionTextBox.Text;
         }
 
         protected override bool Apply()

@@ -11,7 +11,7 @@ namespace DBASampleTool
     /// </summary>
     public class CreateStoredProcForm : ChildForm
     {
-        protected static readonly string[] TypeNames = Array.FindAll(Enum.GetNames(typeof(VistaDBType)), n => n != "Unknown");
+        protected static readonly string[] TypeNames = GetTypeNames();
         internal readonly TextBox nameTextBox = new TextBox();
         internal readonly DataGridView parametersGrid = new DataGridView();
         internal readonly Button newParameterButton = new Button();
@@ -54,6 +54,17 @@ namespace DBASampleTool
             bodyTextBox.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
         }
 
+        private static string[] GetTypeNames()
+        {
+            List<string> names = new List<string>();
+            foreach (string name in Enum.GetNames(typeof(VistaDBType)))
+            {
+                if (name != "Unknown")
+                    names.Add(name);
+            }
+            return names.ToArray();
+        }
+
         // a parameter is added by the button, with the type and direction a new one takes: Mono's grid shows no defaults in its new-row line
         private void newParameterButton_Click(object sender, EventArgs e)
         {
@@ -70,9 +81,15 @@ namespace DBASampleTool
             bodyTextBox.Text = body;
         }
 
-        protected virtual string Kind => "PROCEDURE";
+        protected virtual string Kind
+        {
+            get { return "PROCEDURE"; }
+        }
 
-        protected virtual string Returns => null;
+        protected virtual string Returns
+        {
+            get { return null; }
+        }
 
         protected override bool Apply()
         {
@@ -123,8 +140,14 @@ namespace DBASampleTool
             returnTypeComboBox.Text = returnType.ToString();
         }
 
-        protected override string Kind => "FUNCTION";
+        protected override string Kind
+        {
+            get { return "FUNCTION"; }
+        }
 
-        protected override string Returns => returnTypeComboBox.Text.Trim();
+        protected override string Returns
+        {
+            get { return returnTypeComboBox.Text.Trim(); }
+        }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Extra;
@@ -40,17 +39,31 @@ namespace DBASampleTool
             nameTextBox.Text = tableSchema.Name;
             descriptionTextBox.Text = tableSchema.Description;
 
-            foreach (var (name, type, value) in new (string, Type, object)[] { ("Column Name", typeof(string), null),
-                ("Column Type", typeof(VistaDBType), VistaDBType.NVarChar), ("Width", typeof(int), 50), ("AllowNull", typeof(bool), true),
-                ("Primary", typeof(bool), false), ("Identity", typeof(bool), false), ("IdentStartFrom", typeof(string), "1"),
-                ("IdentIncrement", typeof(string), "1"), ("Default Value", typeof(string), null), ("UseDefaultInUpdates", typeof(bool), false),
-                ("Caption", typeof(string), null), ("Description", typeof(string), null), ("ReadOnly", typeof(bool), false),
-                ("Packed", typeof(bool), false), ("Indexed", typeof(bool), false), ("IndexUnique", typeof(bool), false),
-                ("Encrypted", typeof(bool), false), ("IndexDescending", typeof(bool), false), ("Encoding", typeof(Encoding), null) })
+            string[] names = new string[] { "Column Name", "Column Type", "Width", "AllowNull", "Primary", "Identity", "IdentStartFrom",
+                "IdentIncrement", "Default Value", "UseDefaultInUpdates", "Caption", "Description", "ReadOnly", "Packed", "Indexed",
+                "IndexUnique", "Encrypted", "IndexDescending", "Encoding" };
+            Type[] types = new Type[] { typeof(string), typeof(VistaDBType), typeof(int), typeof(bool), typeof(bool), typeof(bool), typeof(string),
+                typeof(string), typeof(string), typeof(bool), typeof(string), typeof(string), typeof(bool), typeof(bool), typeof(bool),
+                typeof(bool), typeof(bool), typeof(bool), typeof(Encoding) };
+            object[] values = new object[] { null, VistaDBType.NVarChar, 50, true, false, false, "1",
+                "1", null, false, null, null, false, false, false, false, false, false, null };
+            for (int k = 0; k < names.Length; k++)
             {
-                columns.Columns.Add(name, type).DefaultValue = value ?? DBNull.Value;
-                DataGridViewColumn column = type == typeof(bool) ? new DataGridViewCheckBoxColumn() : type == typeof(string) || type == typeof(int)
-                    ? new DataGridViewTextBoxColumn() : type == typeof(VistaDBType) ? new DataGridViewComboBoxColumn { DataSource = Enum.GetValues(type), ValueType = type } : null;
+                string name = names[k];
+                Type type = types[k];
+                columns.Columns.Add(name, type).DefaultValue = values[k] == null ? DBNull.Value : values[k];
+                DataGridViewColumn column = null;
+                if (type == typeof(bool))
+                    column = new DataGridViewCheckBoxColumn();
+                else if (type == typeof(string) || type == typeof(int))
+                    column = new DataGridViewTextBoxColumn();
+                else if (type == typeof(VistaDBType))
+                {
+                    DataGridViewComboBoxColumn combo = new DataGridViewComboBoxColumn();
+                    combo.DataSource = Enum.GetValues(type);
+                    combo.ValueType = type;
+                    column = combo;
+                }
                 if (column == null || name == "IndexDescending" || (name == "Encrypted" && !isDbEncrypted))
                     continue;
                 column.Name = column.DataPropertyName = column.HeaderText = name;
@@ -58,7 +71,15 @@ namespace DBASampleTool
                 grid.Columns.Add(column);
             }
 
-            IVistaDBIndexInformation pk = tableSchema.Indexes.Values.FirstOrDefault(i => i.Primary);
+            IVistaDBIndexInformation pk = null;
+            foreach (IVistaDBIndexInformation i in tableSchema.Indexes.Values)
+            {
+                if (i.Primary)
+                {
+                    pk = i;
+                    break;
+                }
+            }
             for (int n = 0; n < tableSchema.ColumnCount; n++)
             {
                 IVistaDBColumnAttributes c = tableSchema[n];
@@ -66,8 +87,21 @@ namespace DBASampleTool
                 IVistaDBDefaultValueInformation d = tableSchema.DefaultValues[c.Name];
                 IVistaDBIndexInformation ix = tableSchema.Indexes[c.Name];
                 bool indexed = ix != null && !ix.Primary && !ix.FKConstraint;
-                columns.Rows.Add(c.Name, c.Type, c.MaxLength, c.AllowNull, pk != null && pk.KeyStructure.Any(k => k.RowIndex == n), id != null,
-                    id?.SeedValue ?? "1", id?.StepExpression ?? "1", d?.Expression, d != null && d.UseInUpdate, c.Caption, c.Description, c.ReadOnly,
+                bool primary = false;
+                if (pk != null)
+                {
+                    foreach (IVistaDBKeyColumn k in pk.KeyStructure)
+                    {
+                        if (k.RowIndex == n)
+                        {
+                            primary = true;
+                            break;
+                        }
+                    }
+                }
+                columns.Rows.Add(c.Name, c.Type, c.MaxLength, c.AllowNull, primary, id != null,
+                    id == null || id.SeedValue == null ? "1" : id.SeedValue, id == null || id.StepExpression == null ? "1" : id.StepExpression,
+                    d == null ? null : d.Expression, d != null && d.UseInUpdate, c.Caption, c.Description, c.ReadOnly,
                     c.Packed, indexed, indexed && ix.Unique, c.Encrypted, false, c.CodePage > 0 ? Encoding.GetEncoding(c.CodePage) : null);
             }
             columns.AcceptChanges();
@@ -78,14 +112,21 @@ namespace DBASampleTool
             grid.SetBounds(10, 70, 740, 305);
             grid.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             // an existing column keeps its name (its rows go with it); a copy or a new column may take any name
-            grid.CellBeginEdit += (sender, e) => e.Cancel = e.ColumnIndex == 0 && alter && !copy
-                && grid.Rows[e.RowIndex].DataBoundItem is DataRowView row && (row.Row.RowState & (DataRowState.Unchanged | DataRowState.Modified)) != 0;
+            grid.CellBeginEdit += new DataGridViewCellCancelEventHandler(grid_CellBeginEdit);
             Controls.Add(grid);
             newColumnButton.Text = "New column";
             newColumnButton.SetBounds(10, 385, 90, 25);
             newColumnButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
             newColumnButton.Click += new EventHandler(newColumnButton_Click);
             Controls.Add(newColumnButton);
+        }
+
+        private void grid_CellBeginEdit(object sender, DataGridViewCellCancelEventArgs e)
+        {
+            DataRowView row = null;
+            if (e.ColumnIndex == 0 && alter && !copy)
+                row = grid.Rows[e.RowIndex].DataBoundItem as DataRowView;
+            e.Cancel = row != null && (row.Row.RowState & (DataRowState.Unchanged | DataRowState.Modified)) != 0;
         }
 
         // a column is added as a row of the table, with the defaults of its columns: Mono's grid loses what is typed into its new-row line
@@ -119,8 +160,11 @@ namespace DBASampleTool
             foreach (DataRow row in table.Select("ISNULL([Column Name], '') = ''"))
                 row.Delete(); // the grid's new row, left empty
             table.AcceptChanges();
-            IVistaDBTableSchema schema = mainForm.ConvertToTblStructure(table, tableSchema.Name,
-                string.Join("; ", table.Select("Primary = true").Select(row => (string)row["Column Name"])));
+            DataRow[] primaryRows = table.Select("Primary = true");
+            string[] keys = new string[primaryRows.Length];
+            for (int n = 0; n < primaryRows.Length; n++)
+                keys[n] = (string)primaryRows[n]["Column Name"];
+            IVistaDBTableSchema schema = mainForm.ConvertToTblStructure(table, tableSchema.Name, string.Join("; ", keys));
             if (schema == null)
                 return false;
             schema.Description = descriptionTextBox.Text;

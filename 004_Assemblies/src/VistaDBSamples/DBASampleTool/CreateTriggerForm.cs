@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Windows.Forms;
 using VistaDB;
@@ -38,14 +39,16 @@ namespace DBASampleTool
             AddRow(4, "Actions:", actions, 335);
             actions.Height = 28;
             AddRow(5, "Description:", descriptionTextBox, 335);
-            assemblyComboBox.SelectedIndexChanged += (sender, e) =>
-            {
-                methodComboBox.Items.Clear();
-                foreach (IVistaDBClrProcedureInformation method in assemblies[(string)assemblyComboBox.SelectedItem].Procedures)
-                    methodComboBox.Items.Add(method.FullHostedName);
-                if (methodComboBox.Items.Count > 0)
-                    methodComboBox.SelectedIndex = 0;
-            };
+            assemblyComboBox.SelectedIndexChanged += new EventHandler(assemblyComboBox_SelectedIndexChanged);
+        }
+
+        private void assemblyComboBox_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            methodComboBox.Items.Clear();
+            foreach (IVistaDBClrProcedureInformation method in assemblies[(string)assemblyComboBox.SelectedItem].Procedures)
+                methodComboBox.Items.Add(method.FullHostedName);
+            if (methodComboBox.Items.Count > 0)
+                methodComboBox.SelectedIndex = 0;
         }
 
         public string TriggerName

@@ -12,20 +12,33 @@ namespace DBASampleTool
         internal readonly TextBox nameTextBox = new TextBox(), descriptionTextBox = new TextBox(), aliasesTextBox = new TextBox(), sqlTextBox = new TextBox();
         internal readonly Label testLabel = new Label();
         internal readonly Button testButton = new Button(), okButton = new Button(), cancelButton = new Button();
+        private readonly CreateViewDelegate createView;
+        private readonly AlterViewDelefate alterView;
+        private readonly TestViewDelegate testView;
+        private readonly CloseChildFormDelegate closeForm;
+        private readonly bool alter;
 
         public CreateViewForm(CreateViewDelegate createView, AlterViewDelefate alterView, TestViewDelegate testView,
             CloseChildFormDelegate closeForm, bool alter)
         {
+            this.createView = createView;
+            this.alterView = alterView;
+            this.testView = testView;
+            this.closeForm = closeForm;
+            this.alter = alter;
             Name = "CreateViewForm";
             ClientSize = new Size(560, 440);
             MinimumSize = new Size(400, 300);
             StartPosition = FormStartPosition.CenterParent;
 
             int top = 10;
-            foreach (var (text, box) in new[] { ("View name:", nameTextBox), ("Description:", descriptionTextBox), ("Column aliases:", aliasesTextBox), ("SELECT statement:", sqlTextBox) })
+            string[] captions = new string[] { "View name:", "Description:", "Column aliases:", "SELECT statement:" };
+            TextBox[] boxes = new TextBox[] { nameTextBox, descriptionTextBox, aliasesTextBox, sqlTextBox };
+            for (int i = 0; i < boxes.Length; i++)
             {
+                TextBox box = boxes[i];
                 Label label = new Label();
-                label.Text = text;
+                label.Text = captions[i];
                 label.SetBounds(10, top + 3, 110, 20);
                 box.SetBounds(125, top, 425, 20);
                 box.Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right;
@@ -41,9 +54,14 @@ namespace DBASampleTool
 
             testLabel.SetBounds(95, 408, 200, 20);
             testLabel.Anchor = AnchorStyles.Left | AnchorStyles.Bottom;
-            foreach (var (button, text, left) in new[] { (testButton, "Test", 10), (okButton, "OK", 394), (cancelButton, "Cancel", 475) })
+            Button[] buttons = new Button[] { testButton, okButton, cancelButton };
+            string[] texts = new string[] { "Test", "OK", "Cancel" };
+            int[] lefts = new int[] { 10, 394, 475 };
+            for (int i = 0; i < buttons.Length; i++)
             {
-                button.Text = text;
+                Button button = buttons[i];
+                int left = lefts[i];
+                button.Text = texts[i];
                 button.SetBounds(left, 405, 75, 25);
                 button.Anchor = AnchorStyles.Bottom | (left > 10 ? AnchorStyles.Right : AnchorStyles.Left);
                 Controls.Add(button);
@@ -52,18 +70,32 @@ namespace DBASampleTool
             AcceptButton = okButton;
             CancelButton = cancelButton;
 
-            testButton.Click += (sender, e) =>
-            {
-                int rows = testView(SqlExpression);
-                testLabel.Text = rows < 0 ? "The statement failed" : rows + " row(s) returned";
-            };
-            okButton.Click += (sender, e) =>
-            {
-                if (alter ? alterView(ViewName, Aliases, Description, SqlExpression) : createView(ViewName, Aliases, Description, SqlExpression))
-                    Close();
-            };
-            cancelButton.Click += (sender, e) => Close();
-            FormClosed += (sender, e) => closeForm(Text);
+            testButton.Click += new EventHandler(testButton_Click);
+            okButton.Click += new EventHandler(okButton_Click);
+            cancelButton.Click += new EventHandler(cancelButton_Click);
+            FormClosed += new FormClosedEventHandler(CreateViewForm_FormClosed);
+        }
+
+        private void testButton_Click(object sender, EventArgs e)
+        {
+            int rows = testView(SqlExpression);
+            testLabel.Text = rows < 0 ? "The statement failed" : rows + " row(s) returned";
+        }
+
+        private void okButton_Click(object sender, EventArgs e)
+        {
+            if (alter ? alterView(ViewName, Aliases, Description, SqlExpression) : createView(ViewName, Aliases, Description, SqlExpression))
+                Close();
+        }
+
+        private void cancelButton_Click(object sender, EventArgs e)
+        {
+            Close();
+        }
+
+        private void CreateViewForm_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            closeForm(Text);
         }
 
         public string ViewName

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -37,13 +38,7 @@ namespace DBASampleTool
             Button ok = new Button();
             ok.Text = "OK";
             ok.SetBounds(194, 115, 75, 25);
-            ok.Click += (sender, e) =>
-            {
-                if (passwordTextBox.Text == confirmTextBox.Text)
-                    DialogResult = DialogResult.OK;
-                else
-                    MessageBox.Show(this, "The passwords differ.", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-            };
+            ok.Click += new EventHandler(ok_Click);
             Button cancel = new Button();
             cancel.Text = "Cancel";
             cancel.DialogResult = DialogResult.Cancel;
@@ -51,6 +46,14 @@ namespace DBASampleTool
             Controls.AddRange(new Control[] { state, passwordLabel, passwordTextBox, confirmLabel, confirmTextBox, ok, cancel });
             AcceptButton = ok;
             CancelButton = cancel;
+        }
+
+        private void ok_Click(object sender, EventArgs e)
+        {
+            if (passwordTextBox.Text == confirmTextBox.Text)
+                DialogResult = DialogResult.OK;
+            else
+                MessageBox.Show(this, "The passwords differ.", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
 
         /// <summary>

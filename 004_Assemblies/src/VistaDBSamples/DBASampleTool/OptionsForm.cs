@@ -27,7 +27,8 @@ namespace DBASampleTool
             modeLabel.Text = "Access mode:";
             modeLabel.SetBounds(10, 13, 100, 20);
             accessModeComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
-            accessModeComboBox.Items.AddRange(Array.ConvertAll((VistaDBDatabaseOpenMode[])Enum.GetValues(typeof(VistaDBDatabaseOpenMode)), mode => (object)mode));
+            foreach (VistaDBDatabaseOpenMode mode in Enum.GetValues(typeof(VistaDBDatabaseOpenMode)))
+                accessModeComboBox.Items.Add(mode);
             accessModeComboBox.SelectedItem = accessMode;
             accessModeComboBox.SetBounds(115, 10, 200, 22);
 
@@ -42,15 +43,11 @@ namespace DBASampleTool
             Button remove = new Button();
             remove.Text = "Remove";
             remove.SetBounds(375, 68, 75, 25);
-            remove.Click += (sender, e) =>
-            {
-                if (recentListBox.SelectedIndex >= 0)
-                    recentListBox.Items.RemoveAt(recentListBox.SelectedIndex);
-            };
+            remove.Click += new EventHandler(remove_Click);
             Button clear = new Button();
             clear.Text = "Clear";
             clear.SetBounds(375, 99, 75, 25);
-            clear.Click += (sender, e) => recentListBox.Items.Clear();
+            clear.Click += new EventHandler(clear_Click);
 
             Button ok = new Button();
             ok.Text = "OK";
@@ -63,6 +60,17 @@ namespace DBASampleTool
             Controls.AddRange(new Control[] { modeLabel, accessModeComboBox, recentLabel, recentListBox, remove, clear, ok, cancel });
             AcceptButton = ok;
             CancelButton = cancel;
+        }
+
+        private void remove_Click(object sender, EventArgs e)
+        {
+            if (recentListBox.SelectedIndex >= 0)
+                recentListBox.Items.RemoveAt(recentListBox.SelectedIndex);
+        }
+
+        private void clear_Click(object sender, EventArgs e)
+        {
+            recentListBox.Items.Clear();
         }
 
         public VistaDBDatabaseOpenMode AccessMode

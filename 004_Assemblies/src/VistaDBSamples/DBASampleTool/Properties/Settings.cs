@@ -10,7 +10,12 @@ namespace DBASampleTool.Properties
     /// </summary>
     internal sealed class Settings : ApplicationSettingsBase
     {
-        public static Settings Default { get; } = (Settings)Synchronized(new Settings());
+        private static readonly Settings defaultInstance = (Settings)Synchronized(new Settings());
+
+        public static Settings Default
+        {
+            get { return defaultInstance; }
+        }
 
         [UserScopedSetting, DefaultSettingValue("0, 0, 0, 0")]
         public Rectangle WindowBounds
