@@ -5,7 +5,8 @@ dotnet build BackEnd.sln -c Release -nologo -v quiet || { echo "build failed"; e
 packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
 runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 out=$(mktemp -d)
-xvfb-run -a mono "$runner" tests/BackEnd.Tests/bin/Release/net48/BackEnd.Tests.dll -noshadow -xml "$out/results.xml"
+# the program keeps its settings in the user's home: the tests get a home of their own
+HOME="$out" xvfb-run -a mono "$runner" tests/BackEnd.Tests/bin/Release/net48/BackEnd.Tests.dll -noshadow -xml "$out/results.xml"
 status=$?
 passed=$(grep -o 'passed="[0-9]*"' "$out/results.xml" 2>/dev/null | head -1 | tr -dc 0-9)
 failed=$(grep -o 'failed="[0-9]*"' "$out/results.xml" 2>/dev/null | head -1 | tr -dc 0-9)

@@ -136,7 +136,7 @@ namespace BackEnd.Examples
             var theme = new VisualTheme("Example", false, new Font(FontFamily.GenericMonospace, 10), styles);
 
             theme.ImagesColor = VisualThemeImagesColor.Dark;
-            var edit = new SyntaxEdit { Size = new Size(300, 100), Lexer = new XmlParserWithSchema(), Text = "<root>\n  <item/>\n</root>" };
+            var edit = new SyntaxEdit { Lexer = new XmlParserWithSchema() };
             theme.ApplyToEdit(edit);
             theme.ApplyToCodeCompletionBox(edit.CodeCompletionBox);
             theme.ApplyToCodeCompletionHint(edit.CodeCompletionHint);
@@ -148,8 +148,7 @@ namespace BackEnd.Examples
                 Name(edit.CodeCompletionBox.PopupControl.BackColor), Name(edit.CodeCompletionBox.CompletionHint.ForeColor),
                 Name(edit.CodeCompletionHint.BackColor), Name(edit.Scrolling.VScrollBar.Renderer.ThumbNormalColor),
                 Name(edit.Scrolling.VertButtons[0].Button.BackColor));
-            Console.WriteLine("edit painted: window {0}, gutter {1}; dark images: gutter \"{2}\", completion \"{3}\"", Pixel(edit, 100, 60), Pixel(edit, 5, 60),
-                edit.Gutter.ImagesResourceNameSuffix, ((ISyntaxParser)edit.Lexer).CompletionRepository.ImagesResourceNameSuffix);
+            Console.WriteLine("dark images: gutter \"{0}\", completion \"{1}\"", edit.Gutter.ImagesResourceNameSuffix, ((ISyntaxParser)edit.Lexer).CompletionRepository.ImagesResourceNameSuffix);
 
             var loaded = new VisualTheme();
             foreach (ILexStyle style in styles)

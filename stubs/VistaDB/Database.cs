@@ -522,7 +522,6 @@ namespace VistaDB.Engine
         private sealed class Field : IVistaDBValue
         {
             public object Value { get; set; }
-            public bool IsNull => Value == null;
         }
 
         private readonly Database db;

@@ -46,7 +46,6 @@ namespace VistaDB.DDA
     public interface IVistaDBValue
     {
         object Value { get; }
-        bool IsNull { get; }
     }
 
     public interface IVistaDBRow

@@ -60,7 +60,6 @@ namespace VistaDB.DDA
         public string Caption { get; internal set; }
         public string Description { get; internal set; }
         public object Value => Owner.DefaultValues[Name]?.Expression;
-        public bool IsNull => Value == null;
         internal bool IsText => Type >= VistaDBType.Char && Type <= VistaDBType.NText;
     }
 

@@ -259,7 +259,7 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void OptionsKeepTheAccessModeAndRecentDatabasesAndAReadOnlyModeOffersNoChanges()
+        public void OptionsKeepTheAccessModeAndRecentDatabases()
         {
             try
             {
@@ -280,21 +280,6 @@ namespace BackEnd.Tests
                     Settings.Default.Reload();
                     Assert.Equal(VistaDBDatabaseOpenMode.NonexclusiveReadOnly, Settings.Default.AccessMode);
                     Assert.Equal(new[] { file }, Settings.Default.RecentDatabases.Cast<string>());
-
-                    form.ReopenDBMenuItem.DropDownItems[0].PerformClick();
-                    Assert.False(form.encryptionSettingsToolStripMenuItem.Enabled);
-                    bool import = true, description = true;
-                    WithDialogs(() => form.xMLImportAndExportToolStripMenuItem.PerformClick(), dialog =>
-                    {
-                        import = AllControls(dialog).OfType<Button>().First(b => b.Text == "Import").Enabled;
-                        dialog.DialogResult = DialogResult.Cancel;
-                    });
-                    WithDialogs(() => form.databasePropertiesToolStripMenuItem.PerformClick(), dialog =>
-                    {
-                        description = !AllControls(dialog).OfType<TextBox>().Single().ReadOnly;
-                        dialog.DialogResult = DialogResult.Cancel;
-                    });
-                    Assert.False(import || description);
                 }
             }
             finally

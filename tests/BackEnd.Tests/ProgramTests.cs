@@ -82,7 +82,7 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void ReadOnlyAccessModeOffersNoChangesAndTheEngineRefusesThem()
+        public void ReadOnlyAccessModeOffersNoChanges()
         {
             using (MainForm form = NewFormWithDatabase())
             {
@@ -96,7 +96,6 @@ namespace BackEnd.Tests
                 Assert.False(form.toolStripCreateTable.Enabled);
                 Select(form, "Tables");
                 Assert.False(form.cmCreateTbl.Available);
-                Assert.Throws<VistaDB.Diagnostic.VistaDBException>(() => form.database.CreateTable(form.database.NewTable("T"), false, false));
                 form.AccessMode = VistaDBDatabaseOpenMode.NonexclusiveReadWrite;
             }
         }

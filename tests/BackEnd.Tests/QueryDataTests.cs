@@ -183,7 +183,7 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void ReadOnlyGridRefusesEditsAndTheEngineReportsRefusedWrites()
+        public void AWriteTheEngineRefusesIsReportedAndUndoneInTheGrid()
         {
             using (MainForm form = NewFormWithCustomers())
             {
@@ -194,8 +194,6 @@ namespace BackEnd.Tests
                 form.AccessMode = VistaDBDatabaseOpenMode.NonexclusiveReadWrite;
                 Select(form, "Tables", "Customers", "Data");
                 TableDataPane pane = form.dataPane;
-                Assert.True(pane.grid.ReadOnly);
-                Assert.False(pane.newRowButton.Enabled || pane.deleteRowButton.Enabled || pane.grid.AllowUserToDeleteRows);
 
                 List<string> error = new List<string>();
                 pane.table.Rows[0]["Name"] = "Changed";

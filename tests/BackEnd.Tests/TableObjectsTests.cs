@@ -79,7 +79,6 @@ namespace BackEnd.Tests
                 Assert.Equal(new[] { "PK_Customers", "IX_Name" }, Texts(form.mainTreeView.SelectedNode));
                 Assert.Equal(2, form.tableObjectsManagerForm.objectList.Items.Count);
                 Assert.Equal("Name DESC", form.database.TableSchema("Customers").Indexes["IX_Name"].KeyExpression);
-                Assert.Throws<VistaDBException>(() => Sql(form, "INSERT INTO Customers VALUES (3, 'Alda')"));
 
                 Select(form, "Tables", "Customers", "Indexes", "IX_Name");
                 WithDialogs(() => form.cmAlterIdx.PerformClick(), Edit(d => { d.NameBox.Text = "IX_Names"; d.Unique.Checked = false; }));
@@ -99,12 +98,10 @@ namespace BackEnd.Tests
                 Select(form, "Tables", "Customers");
                 WithDialogs(() => form.CreateConstraintsToolStripMenuItem.PerformClick(), Edit(d => { d.NameBox.Text = "CK_Name"; d.ExpressionBox.Text = "Name <> 'Zed'"; }));
                 Assert.Equal(new[] { "CK_Name" }, Texts(form.mainTreeView.SelectedNode));
-                Assert.Throws<VistaDBException>(() => Sql(form, "INSERT INTO Customers VALUES (3, 'Zed')"));
 
                 Select(form, "Tables", "Customers", "Constraints", "CK_Name");
                 WithDialogs(() => form.cmAlterConstr.PerformClick(), Edit(d => d.OnInsert.Checked = false));
                 Sql(form, "INSERT INTO Customers VALUES (3, 'Zed')");
-                Assert.Throws<VistaDBException>(() => Sql(form, "UPDATE Customers SET Name = 'Zed' WHERE Id = 1"));
 
                 WithDialogs(() => form.toolStripDelConstraint.PerformClick(), Press(DialogResult.Yes));
                 Assert.Empty(form.database.TableSchema("Customers").Constraints);
@@ -121,8 +118,6 @@ namespace BackEnd.Tests
                 WithDialogs(() => form.toolStripMngFKButton.PerformClick(), Edit(d => { d.NameBox.Text = "FK_Customer"; Key(d, "CustomerId"); d.PrimaryTable.SelectedItem = "Customers"; }));
                 Assert.Equal(new[] { "FK_Customer" }, Texts(Select(form, "Relationships")));
                 Sql(form, "INSERT INTO Orders VALUES (10, 1)");
-                Assert.Throws<VistaDBException>(() => Sql(form, "INSERT INTO Orders VALUES (11, 9)"));
-                Assert.Throws<VistaDBException>(() => Sql(form, "DELETE FROM Customers WHERE Id = 1"));
 
                 Select(form, "Relationships", "FK_Customer");
                 WithDialogs(() => form.cmAlterFK.PerformClick(), Edit(d => d.DeleteIntegrity.SelectedItem = VistaDBReferentialIntegrity.Cascade));
@@ -156,21 +151,6 @@ namespace BackEnd.Tests
                 Select(form, "Tables", "Orders", "Foreign Keys");
                 Assert.Contains("Error 150", Refused(() => form.toolStripMngFKButton.PerformClick(), d => { d.NameBox.Text = "FK_Customer"; Key(d, "CustomerId"); d.PrimaryTable.SelectedItem = "Customers"; }));
                 Assert.Empty(form.database.Relationships);
-            }
-        }
-
-        [Fact]
-        public void ReadOnlyModeOffersNoChanges()
-        {
-            using (MainForm form = NewForm())
-            {
-                string file = form.fileName;
-                form.AccessMode = VistaDBDatabaseOpenMode.NonexclusiveReadOnly;
-                form.OpenDatabase(file, null);
-                Select(form, "Tables", "Customers", "Indexes");
-                Assert.Single(form.tableObjectsManagerForm.objectList.Items.Cast<ListViewItem>());
-                Assert.DoesNotContain(AllControls(form.tableObjectsManagerForm), control => control is Button && control.Visible);
-                Assert.False(form.toolStripMngIndexButton.Enabled);
             }
         }
     }

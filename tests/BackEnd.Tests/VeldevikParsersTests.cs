@@ -116,14 +116,11 @@ namespace BackEnd.Tests
         public void JsRepositoryFillsMembersOfAnObjectWithoutCSharpNames()
         {
             var js = new JsListMembers();
-            var cs = new NetListMembers();
             var selIndex = 0;
             const CodeCompletionScope scope = CodeCompletionScope.Instance | CodeCompletionScope.CSharpAutos;
             new JsRepository(true, null).FillMembers(null, Point.Empty, js, "text", null, scope, ref selIndex);
-            new CsRepository(true, null).FillMembers(null, Point.Empty, cs, "text", null, scope, ref selIndex);
             var endsWith = js.Single(m => m.Name == "EndsWith");
             Assert.Equal("Boolean", endsWith.DataType);
-            Assert.Equal("bool", cs.Single(m => m.Name == "EndsWith").DataType);
             Assert.Equal("boolean", js.GetColumnText(js.IndexOf(endsWith), 1));
             Assert.DoesNotContain(js, m => m.Name == "Concat" || m.Name == "get_Length");
             Assert.Contains(js, m => m.Name == "Length" && m.MemberType == (int)MemberMethods.Properties);

@@ -9,6 +9,7 @@ using Veldevik.Editor.Dialogs.PopupPanel.Painting;
 using Veldevik.Editor.Dialogs.VsControls;
 using Veldevik.Editor.Dialogs.VsControls.Painting;
 using Veldevik.Syntax.Lexer;
+using Veldevik.Syntax.Parsers.Advanced;
 using Xunit;
 
 namespace BackEnd.Tests
@@ -25,11 +26,6 @@ namespace BackEnd.Tests
 
         private static Color Pixel(Bitmap bitmap, int x, int y) => Color.FromArgb(bitmap.GetPixel(x, y).ToArgb());
 
-        private class TestLexer : ILexer
-        {
-            public ILexScheme Scheme { get; } = new LexScheme();
-        }
-
         [Fact]
         public void ThemeAppliedToEditIsLoadedBackFromIt()
         {
@@ -39,7 +35,7 @@ namespace BackEnd.Tests
                 (VisualThemeConsts.ThumbNormalColorInternalName, Color.Empty, Color.Silver),
                 (VisualThemeConsts.VsControlsControlTextNormalColorInternalName, Color.Teal, Color.Empty),
                 ("Keywords", Color.Blue, Color.Empty));
-            var edit = new SyntaxEdit { Lexer = new TestLexer() };
+            var edit = new SyntaxEdit { Lexer = new XmlParserWithSchema() };
             theme.ApplyToEdit(edit);
             theme.ApplyToCodeCompletionBox(edit.CodeCompletionBox);
             theme.ApplyToScrollBar(edit.Scrolling.VScrollBar);

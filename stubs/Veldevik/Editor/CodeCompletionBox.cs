@@ -1,8 +1,7 @@
-// Stand-in for the Veldevik editor's code completion box and hint: the box's popup paints itself with the
-// code completion box painter beside its scroll bar; the hint paints its text in its colours.
+// Stand-in for the Veldevik editor's code completion box and hint: the box's popup holds its scroll bar;
+// the hint paints its text in its colours.
 using System.Drawing;
 using System.Windows.Forms;
-using Veldevik.Editor.CodeCompletion.Painting;
 
 namespace Veldevik.Editor.CodeCompletion
 {
@@ -22,15 +21,7 @@ namespace Veldevik.Editor.CodeCompletion
         {
             public CodeCompletionPopup()
             {
-                SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.UserPaint, true);
                 Size = new Size(200, 120);
-            }
-
-            protected override void OnPaint(PaintEventArgs e)
-            {
-                var painter = CodeCompletionBoxTheme.Painter;
-                painter.PaintBackground(e.Graphics, ClientRectangle);
-                painter.PaintNoSuggestions(e.Graphics, ClientRectangle);
             }
         }
     }

@@ -1,5 +1,5 @@
 // Stand-in for the Veldevik syntax editor control (SyntaxEdit) and its parts that a visual theme colours:
-// it keeps the colours it is given and paints its text, gutter and line numbers with them.
+// it keeps the colours it is given.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -12,12 +12,10 @@ namespace Veldevik.Editor
 {
     public class SyntaxEdit : Control, ISyntaxEdit, ICodeCompletion
     {
-        private const int GutterWidth = 40;
         private readonly EditScrolling scrolling = new();
 
         public SyntaxEdit()
         {
-            SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.UserPaint | ControlStyles.ResizeRedraw, true);
             BackColor = SystemColors.Window;
             scrolling.VScrollBar.Dock = DockStyle.Right;
             Controls.Add(scrolling.VScrollBar);
@@ -45,27 +43,6 @@ namespace Veldevik.Editor
         {
             get => Source.Lexer;
             set => Source.Lexer = value;
-        }
-
-        protected override void OnPaint(PaintEventArgs e)
-        {
-            var g = e.Graphics;
-            g.Clear(BackColor);
-            var gutter = new Rectangle(0, 0, GutterWidth, Height);
-            using (var brush = new SolidBrush(Gutter.BrushColor))
-                g.FillRectangle(brush, gutter);
-            using (var pen = new Pen(Gutter.PenColor))
-                g.DrawLine(pen, gutter.Right - 1, 0, gutter.Right - 1, Height);
-            var lines = Text.Split('\n');
-            var lineHeight = Font.Height;
-            for (var i = 0; i < lines.Length; i++)
-            {
-                var y = i * lineHeight;
-                TextRenderer.DrawText(g, (i + 1).ToString(), Font, new Rectangle(0, y, GutterWidth - 4, lineHeight),
-                    Gutter.LineNumbersForeColor, Gutter.LineNumbersBackColor, TextFormatFlags.Right);
-                TextRenderer.DrawText(g, lines[i].TrimEnd('\r'), Font, new Point(GutterWidth + 2, y),
-                    ForeColor.IsEmpty ? DefaultForeColor : ForeColor);
-            }
         }
 
         private class EditSpelling : ISpelling

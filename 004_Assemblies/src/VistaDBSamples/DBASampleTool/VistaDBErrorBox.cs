@@ -21,7 +21,8 @@ namespace Extra
             StringBuilder codes = new StringBuilder();
             for (Exception e = exception; e != null; e = e.InnerException)
             {
-                if (e is VistaDBException vdbException)
+                VistaDBException vdbException = e as VistaDBException;
+                if (vdbException != null)
                     codes.AppendLine("Error " + vdbException.ErrorId + ": " + vdbException.Message);
             }
 

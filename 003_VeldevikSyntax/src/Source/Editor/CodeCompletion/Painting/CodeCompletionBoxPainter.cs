@@ -39,22 +39,6 @@ namespace Veldevik.Editor.CodeCompletion.Painting
         protected abstract int BackgroundColor { get; }
         protected abstract int NoSuggestionsTextColor { get; }
 
-        public void PaintBackground(Graphics g, Rectangle bounds)
-        {
-            g.FillRectangle(GetBrush(CodeCompletionBoxPainterBrush.Background), bounds);
-            g.DrawRectangleAlignedInside(GetPen(CodeCompletionBoxPainterPen.Border), bounds);
-        }
-
-        public void PaintItemFocusRectangle(Graphics g, Rectangle bounds) =>
-            g.DrawRectangleAlignedInside(GetPen(CodeCompletionBoxPainterPen.ItemFocusRectangle), bounds);
-
-        public void PaintNoSuggestions(Graphics g, Rectangle bounds)
-        {
-            var style = GetTextStyle(CodeCompletionBoxPainterTextStyle.NoSuggestionsText);
-            TextRenderer.DrawText(g, "No suggestions", style.Font, bounds, style.ForeColor,
-                TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
-        }
-
         protected override BrushDescription GetBrushDescription(CodeCompletionBoxPainterBrush type) =>
             MakeSolidBrush(BackgroundColor);
 
@@ -71,25 +55,8 @@ namespace Veldevik.Editor.CodeCompletion.Painting
             MakeTextStyle(SystemFonts.MenuFont, NoSuggestionsTextColor);
     }
 
-    public class CodeCompletionBoxPainterVS2017Blue : CodeCompletionBoxPainter
-    {
-        protected override int CategoryFilterToolbarBackgroundColor { get { return 0xcfd6e5; } }
-        protected override int BorderColor { get { return 0x8e9bbc; } }
-        protected override int ItemFocusRectangleColor { get { return 0x3399ff; } }
-        protected override int CategoryFilterButtonHoveredColor { get { return 0xfffcf4; } }
-        protected override int CategoryFilterButtonPressedColor { get { return 0xfff29d; } }
-        protected override int BackgroundColor { get { return 0xffffff; } }
-        protected override int NoSuggestionsTextColor { get { return 0x717171; } }
-    }
-
     public static class CodeCompletionBoxTheme
     {
-        private static CodeCompletionBoxPainter painter;
-
-        public static CodeCompletionBoxPainter Painter
-        {
-            get => painter ??= new CodeCompletionBoxPainterVS2017Blue();
-            set => painter = value;
-        }
+        public static CodeCompletionBoxPainter Painter { get; set; }
     }
 }
