@@ -301,8 +301,8 @@ namespace VistaDB.Engine
         {
             string name = TableName(tableName, true);
             Schema s = new Schema(name) { Description = Str(MetaRow(name, "table", "")?[1]) };
-            List<object[]> metaColumns = Meta(name, "col");
-            foreach (object[] info in Query("PRAGMA table_info(" + Q(name) + ")"))
+            List<object[]> metaColumns = Meta(name, "col"), columns = Query("PRAGMA table_info(" + Q(name) + ")");
+            foreach (object[] info in columns)
             {
                 string type = (string)info[2];
                 int paren = type.IndexOf('(');
@@ -342,7 +342,7 @@ namespace VistaDB.Engine
                     .FullTextSearch = m != null && Flag(m[3]);
             }
             // a PRIMARY KEY declared in SQL on an INTEGER column is SQLite's rowid, which has no index of its own
-            List<object[]> pk = Query("PRAGMA table_info(" + Q(name) + ")").FindAll(info => Int(info[5]) > 0);
+            List<object[]> pk = columns.FindAll(info => Int(info[5]) > 0);
             if (pk.Count > 0 && !s.Indexes.Values.Any(i => i.Primary))
                 s.SetIndex("PK_" + name, string.Join("; ", pk.OrderBy(info => Int(info[5])).Select(info => (string)info[1])), true, true, false);
             foreach (object[] m in Meta(name, "constraint"))

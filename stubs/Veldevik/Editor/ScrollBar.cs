@@ -1,6 +1,5 @@
 // Stand-in for the Veldevik editor's scroll bar, its theme renderer and the split button above it:
 // a vertical bar that keeps the renderer whose colours a visual theme sets.
-using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Veldevik.Common;
