@@ -169,6 +169,9 @@ namespace VistaDB.Engine
                 throw new VistaDBException(122, "The database is opened read-only");
         }
 
+        // VistaDB refuses an empty or blank name for a new or renamed table, view, procedure or function
+        internal static string NewName(string name) => string.IsNullOrWhiteSpace(name) ? throw new VistaDBException(140, "A name is required") : name;
+
         // One change of several statements: all or nothing, inside any open transaction.
         internal void Atomic(Action action)
         {
@@ -446,7 +449,7 @@ namespace VistaDB.Engine
         public IVistaDBTable CreateTable(IVistaDBTableSchema schema, bool exclusive, bool readOnly)
         {
             Writable();
-            if (TableName(schema.Name, false) != null)
+            if (TableName(NewName(schema.Name), false) != null)
                 throw new VistaDBException(145, "Table already exists: " + schema.Name);
             Atomic(() =>
             {
@@ -462,6 +465,7 @@ namespace VistaDB.Engine
             Writable();
             Schema s = (Schema)schema;
             string old = TableName(tableName, true);
+            NewName(s.Name);
             bool renamed = !string.Equals(old, s.Name, StringComparison.OrdinalIgnoreCase);
             if (renamed && TableName(s.Name, false) != null)
                 throw new VistaDBException(145, "Table already exists: " + s.Name);

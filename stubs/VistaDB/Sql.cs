@@ -37,7 +37,7 @@ namespace VistaDB.Engine
             }
             else if ((m = routineDdl.Match(sql)).Success)
             {
-                string kind = char.ToUpperInvariant(m.Groups[2].Value[0]) == 'F' ? "udf" : "proc", name = Schema.Unquote(m.Groups[3].Value);
+                string kind = char.ToUpperInvariant(m.Groups[2].Value[0]) == 'F' ? "udf" : "proc", name = NewName(Schema.Unquote(m.Groups[3].Value));
                 Routine(m.Groups[5].Value, out VistaDBType returns);
                 bool alter = m.Groups[1].Value.ToUpperInvariant() == "ALTER";
                 if (MetaRow("", kind, name) != null != alter)
@@ -65,6 +65,7 @@ namespace VistaDB.Engine
 
         private void SaveView(bool alter, string oldName, string name, string description, string aliases, string select)
         {
+            NewName(name);
             if (oldName == null && View(name) != null != alter)
                 throw new VistaDBException(alter ? 130 : 131, "View " + name + (alter ? " not found" : " already exists"));
             Atomic(() =>

@@ -209,6 +209,47 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void AnEmptyTableViewOrProcedureNameShowsTheErrorAndMakesNothing()
+        {
+            using (MainForm form = WithCustomers())
+            {
+                List<string> errors = new List<string>();
+                form.cmCreateTbl.PerformClick();
+                CreateTableForm designer = (CreateTableForm)form.childForms["New Table"];
+                designer.nameTextBox.Text = "";
+                designer.newColumnButton.PerformClick();
+                designer.grid.CurrentCell.Value = "A";
+                WithDialogs(() => Ok(designer), Read(errors, DialogResult.OK));
+                Assert.False(designer.IsDisposed);
+
+                Select(form, "Views");
+                form.cmCreateView.PerformClick();
+                CreateViewForm view = (CreateViewForm)form.childForms["Create New View"];
+                view.ViewName = " ";
+                view.SqlExpression = "SELECT City FROM Customers";
+                WithDialogs(() => view.okButton.PerformClick(), Read(errors, DialogResult.OK));
+                Assert.False(view.IsDisposed);
+
+                Select(form, "Programmability", "Stored Procedures");
+                form.cmCreateSP.PerformClick();
+                CreateStoredProcForm procedure = (CreateStoredProcForm)form.childForms["Create Stored Procedure"];
+                procedure.nameTextBox.Text = "";
+                procedure.bodyTextBox.Text = "SELECT 1;";
+                WithDialogs(() => Ok(procedure), Read(errors, DialogResult.OK));
+                Assert.False(procedure.IsDisposed);
+
+                Assert.Equal(3, errors.Count(text => text.Contains("A name is required")));
+                Assert.Equal(new[] { "Customers" }, form.database.GetTableNames());
+                form.cmRefresh.PerformClick();
+                Assert.Empty(Texts(Select(form, "Views")));
+                Assert.Empty(Texts(Select(form, "Programmability", "Stored Procedures")));
+                designer.Close();
+                view.Close();
+                procedure.Close();
+            }
+        }
+
+        [Fact]
         public void AddNewColumnAddsItAndDropColumnDropsIt()
         {
             using (MainForm form = WithCustomers())

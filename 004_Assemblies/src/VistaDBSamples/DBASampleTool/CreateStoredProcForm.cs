@@ -104,7 +104,7 @@ namespace DBASampleTool
                     + ("Out".Equals(row.Cells[2].Value) ? " OUTPUT" : ""));
             }
             string list = string.Join("," + nl + "\t", parameters);
-            return name.Length > 0 && api((alter ? "ALTER " : "CREATE ") + Kind + " [" + name.Replace("]", "]]") + "]"
+            return api((alter ? "ALTER " : "CREATE ") + Kind + " [" + name.Replace("]", "]]") + "]"
                 + (Returns == null ? (parameters.Count > 0 ? nl + "\t" + list : "") : "(" + list + ")" + nl + "RETURNS " + Returns)
                 + nl + "AS" + nl + "BEGIN" + nl + bodyTextBox.Text.Trim() + nl + "END");
         }
