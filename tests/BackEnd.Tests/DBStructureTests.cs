@@ -105,6 +105,7 @@ namespace BackEnd.Tests
             Assert.Equal(new object[] { 1, "O'Brien", true }, table.GetRecord(customers));
             Assert.Equal(new object[] { 2, "Vio", false }, table.GetRecord(customers));
             Assert.Null(table.GetRecord(customers));
+            Assert.Throws<ArgumentNullException>(() => reader.OpenTable(""));
         }
 
         [Fact]
@@ -129,14 +130,15 @@ namespace BackEnd.Tests
             IndexStructure index = new IndexStructure("1st key-x", "ID", "[ID]", true, true, false, false, false);
             ForeignKeyStructure fk = new ForeignKeyStructure("fk.1", "dbo.Customers", "sales.Orders", "[ID]", "[CustomerID]", null, 0, 2);
             TableStructure table = new TableStructure(new ColumnStructure[0], new[] { index }, new[] { fk }, new ConstraintStructure[0], "sales.Orders", "sales", null);
-            DatabaseStructure structure = new DatabaseStructure(new[] { table }, new[] { new ViewStructure("Big", "SELECT 1", "big") }, 1033, false, null, 4);
+            DatabaseStructure structure = new DatabaseStructure(new[] { table }, new[] { new ViewStructure("sales.Big", "SELECT 1", "big") }, 1033, false, null, 4);
 
             DatabaseStructure converted = structure.Convert(2, 1044);
 
             Assert.Equal("sales_Orders", converted[0].TableName);
             Assert.Equal("CONSTRAINT [_st key_x] PRIMARY KEY ([ID])", converted[0].Indexes[0].GenerateSQLScript(true, "sales_Orders"));
             Assert.Equal("CONSTRAINT [fk_1] FOREIGN KEY ([CustomerID]) REFERENCES [Customers] ([ID]) ON UPDATE NO ACTION ON DELETE SET NULL", converted[0].ForeignKeys[0].GenerateSQLScript(true));
-            Assert.Equal("CREATE VIEW [Big] DESCRIPTION [big]\r\nAS\r\nSELECT 1;", converted.Views[0].GenerateSqlScript());
+            Assert.Equal("CREATE VIEW [sales_Big] DESCRIPTION [big]\r\nAS\r\nSELECT 1;", converted.Views[0].GenerateSqlScript());
+            Assert.Equal("SELECT 1", structure.Views[0].SqlState); // the source keeps its statement for the next conversion
             Assert.Equal("SELECT 1;", new ViewStructure("Big", "SELECT 1", null).Convert(1).GenerateSqlScript());
             Assert.Equal(1044, converted.LCID);
         }

@@ -159,7 +159,7 @@ namespace BackEnd.Tests
 
                 Select(form, "Programmability", folder, "Total");
                 (udf ? form.cmAlterUdf : form.cmAlterSP).PerformClick();
-                CreateStoredProcForm altered = Child<CreateStoredProcForm>(form, udf ? "Alter Function" : title);
+                CreateStoredProcForm altered = Child<CreateStoredProcForm>(form, (udf ? "Alter Function" : "Alter Stored Procedure") + " - Total");
                 Assert.Equal("SELECT 1;", altered.bodyTextBox.Text);
                 Assert.Equal("Money", altered.parametersGrid.Rows[1].Cells[1].Value);
                 if (udf)

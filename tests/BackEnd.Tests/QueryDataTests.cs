@@ -120,6 +120,21 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void PictureBoxTakesAnImageAndShowsOtherDataAtItsOwnCorner()
+        {
+            using (MyPictureBox picture = new MyPictureBox())
+            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(30, 20))
+            {
+                picture.Location = new System.Drawing.Point(40, 50);
+                picture.ImageFromByteArray = new byte[] { 1, 2 };
+                Assert.Equal(System.Drawing.Point.Empty, picture.Controls[0].Location);
+                picture.ImageFromByteArray = bitmap;
+                Assert.Equal(bitmap.Size, picture.Image.Size);
+                Assert.Equal(bitmap.Size, picture.Size);
+            }
+        }
+
+        [Fact]
         public void DataGridSavesInsertsEditsAndDeletesWithIdentityAndDefaults()
         {
             using (MainForm form = NewFormWithCustomers())

@@ -452,6 +452,7 @@ namespace DBASampleTool
 
                         item = listViewMain.Items.Add("Ordinal");
                         item.Group = listViewMain.Groups[3];
+                        item.SubItems.Add(Convert.ToString(row["COLUMN_ORDINAL"]));
 
                         item = listViewMain.Items.Add("Data Type");
                         item.Group = listViewMain.Groups[3];
@@ -529,7 +530,7 @@ namespace DBASampleTool
             }
             catch
             {
-                Debug.Assert(true, "Unhandled Exception in the GetViewColumnInformation method");
+                Debug.Assert(false, "Unhandled Exception in the GetViewColumnInformation method");
             }
         }
 
@@ -594,8 +595,9 @@ namespace DBASampleTool
                     item.SubItems.Add(relation.Description);
                 }
             }
-            catch
+            catch (Exception e)
             {
+                MessageBox.Show(e.Message);
             }
         }
 
@@ -678,7 +680,7 @@ namespace DBASampleTool
             }
             catch
             {
-                Debug.Assert(true, "Unhandled exception raised in the GetAssembliesInformation method");
+                Debug.Assert(false, "Unhandled exception raised in the GetAssembliesInformation method");
             }
         }
 
@@ -715,7 +717,7 @@ namespace DBASampleTool
                     if (info.AssemblyName.CompareTo(assemblyName) != 0)
                         continue;
                     
-                    assProc.Add(info.AssemblyName + info.FullHostedName, info.Name);
+                    assProc[info.AssemblyName + info.FullHostedName] = info.Name;
                 }
 
                 foreach (IVistaDBClrProcedureInformation clrProcInfo in assemblyProcedures)
@@ -740,7 +742,7 @@ namespace DBASampleTool
             }
             catch
             {
-                Debug.Assert(true, "Unhandled exception raised in the GetAssemblyInformation method");
+                Debug.Assert(false, "Unhandled exception raised in the GetAssemblyInformation method");
             }
             finally
             {

@@ -54,7 +54,7 @@ namespace DBStructure
              StringBuilder astr = new StringBuilder("CREATE VIEW [");
           
 
-             astr.Append(viewName);
+             astr.Append(TableStructure.ConvertTblName(viewName));
              astr.Append("] ");
 
              if (!string.IsNullOrEmpty(description))
@@ -66,8 +66,7 @@ namespace DBStructure
              astr.Append("\r\nAS\r\n");
              astr.Append( sqlStatement );
 
-             sqlStatement = astr.ToString();
-             return sqlStatement;
+             return astr.ToString();
          }
         /// <summary>
         /// 

@@ -107,7 +107,7 @@ namespace VistaDBReader
 			catch
 			{
 				Debug.Assert(false, "Unhandled exception in the OpenTable method");
-				return null;
+				throw;
 			}
         }
         #endregion

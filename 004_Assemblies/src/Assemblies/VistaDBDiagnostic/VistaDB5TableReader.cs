@@ -47,6 +47,7 @@ namespace VistaDBReader
             catch (Exception)
             {
                 Debug.Assert(false, "Unhandled exception in the VistaDB5TableReader constructor");
+                throw;
             }
         }
         #endregion

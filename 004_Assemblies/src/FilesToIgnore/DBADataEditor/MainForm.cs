@@ -299,7 +299,7 @@ namespace DBASampleTool
             }
             catch
             {
-                Debug.Assert(true, "Unhandled Exception in the CreateTable method");
+                Debug.Assert(false, "Unhandled Exception in the CreateTable method");
             }
             return false;
         }
@@ -324,7 +324,7 @@ namespace DBASampleTool
                 else
                 {
                     database.AlterTable(initialName, tblSchema);
-                    LoadTableSchema(newTblName, true);
+                    LoadTableSchema(tblSchema.Name, true);
                 }
                 return true;
             }
@@ -424,7 +424,7 @@ namespace DBASampleTool
             }
             catch 
             {
-                Debug.Assert(true, "Unhandled exception raised in the CreateAssembly method");
+                Debug.Assert(false, "Unhandled exception raised in the CreateAssembly method");
             }
         }
 
@@ -448,7 +448,7 @@ namespace DBASampleTool
             }
             catch
             {
-                Debug.Assert(true, "Unhandled exception raised in the CreateAssembly method");
+                Debug.Assert(false, "Unhandled exception raised in the CreateAssembly method");
                 return false;
             }
             finally
@@ -599,7 +599,7 @@ namespace DBASampleTool
             }            
             catch
             {
-                Debug.Assert(true, "Unhandled exception raised in the CreateCLRProcedure method");
+                Debug.Assert(false, "Unhandled exception raised in the CreateCLRProcedure method");
             }
             finally
             {
@@ -713,7 +713,7 @@ namespace DBASampleTool
                     title = toolStripButtonCreateCLR.Text;
                     break;
                 case TypeOfInfo.StoredProc:
-                    title = "Create Stored Procedure";
+                    title = alter ? cmAlterSP.Text + " - " + mainTreeView.SelectedNode.Text : "Create Stored Procedure";
                     break;
 				case TypeOfInfo.Column:
 					title = alter ? cmAlterColumn.Text + " - " + mainTreeView.SelectedNode.Text : cmAddColumn.Text;
@@ -722,7 +722,7 @@ namespace DBASampleTool
 					title = "Create New Trigger";
 					break;
                 case TypeOfInfo.Udfs:
-                    title = alter ? cmAlterUdf.Text : cmCreateUdf.Text;
+                    title = alter ? cmAlterUdf.Text + " - " + mainTreeView.SelectedNode.Text : cmCreateUdf.Text;
                     break;
 				default:
 					throw new System.NotSupportedException("This method doesn't support creating forms for this formType");
@@ -881,8 +881,8 @@ namespace DBASampleTool
                             if (substringReturnsEnd < 0) substringReturnsEnd = wholeSqlUpper.IndexOf("AS");
                             substringLength = substringReturnsEnd - substringStartIndex;                            
                             using (VistaDBConnection connection = new VistaDBConnection(database))
+                            using (VistaDBCommand cmd = connection.CreateCommand())
                             {
-                                VistaDBCommand cmd = connection.CreateCommand();
                                 cmd.CommandText = "SELECT RETURN_TYPE FROM sp_udf()WHERE Proc_NAME = @procName";
                                 cmd.Parameters.AddWithValue("@procName", udfName);
                                 VistaDBType returnType = (VistaDBType)cmd.ExecuteScalar();
@@ -987,7 +987,7 @@ namespace DBASampleTool
             }
             catch
             {
-                Debug.Assert(true, "Unhandled exception raised in the CreateView method");
+                Debug.Assert(false, "Unhandled exception raised in the CreateView method");
             }
         }
         #endregion

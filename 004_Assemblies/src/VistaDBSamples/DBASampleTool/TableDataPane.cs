@@ -199,6 +199,12 @@ namespace DBASampleTool
             }
             cmd.CommandText = "SELECT * FROM [" + schema.Name + "]" + (where.Count > 0 ? " WHERE " + string.Join(" AND ", where) : "")
                 + " ORDER BY " + (index == null ? "rowid" : string.Join(", ", order));
+            if (adapter != null)
+            {
+                adapter.SelectCommand.Connection.Dispose();
+                adapter.SelectCommand.Dispose();
+                adapter.Dispose();
+            }
             adapter = new VistaDBDataAdapter(cmd);
             new VistaDBCommandBuilder(adapter);
             table = new DataTable(schema.Name);

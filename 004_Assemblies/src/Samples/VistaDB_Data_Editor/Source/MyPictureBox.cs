@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using System.Drawing;
+using System.Drawing.Imaging;
 
 namespace DBASampleTool
 {
@@ -37,11 +38,21 @@ namespace DBASampleTool
             return;
           }
 
+          if (value is Image)
+          {
+            MemoryStream saved = new MemoryStream();
+            ((Image)value).Save(saved, ImageFormat.Png);
+            value = saved.ToArray();
+          }
+
           blob = (byte[])value;
           MemoryStream ms = new MemoryStream(blob);
           Image image = Image.FromStream(ms, true);
 
+          Image previous = Image;
           Image = image;
+          if (previous != null)
+            previous.Dispose();
           if (txtBox != null)
             txtBox.Visible = false;
           this.Size = image.Size;
@@ -55,13 +66,15 @@ namespace DBASampleTool
 
     private void ShowTextBox(string text)
     {
+      if (Image != null)
+        Image.Dispose();
       Image = null;
       if (txtBox == null)
       {
         txtBox = new TextBox();
         txtBox.Anchor = AnchorStyles.Top | AnchorStyles.Left;
-        txtBox.Left = this.Left;
-        txtBox.Top = this.Top;
+        txtBox.Left = 0;
+        txtBox.Top = 0;
         txtBox.Width = 200;
         txtBox.Height = 20;
         this.Controls.Add(txtBox);

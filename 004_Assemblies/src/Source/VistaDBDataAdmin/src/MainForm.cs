@@ -116,7 +116,7 @@ namespace DBASampleTool
             }
             catch
             {
-                Debug.Assert(true, "Unhandled exception raised in the CreateView method");
+                Debug.Assert(false, "Unhandled exception raised in the CreateView method");
                 return false;
             }
         }
@@ -184,7 +184,7 @@ namespace DBASampleTool
             }
             catch
             {
-                Debug.Assert(true, "Unhandled exception raised in the CreateView method");
+                Debug.Assert(false, "Unhandled exception raised in the CreateView method");
                 return false;
             }
         }
@@ -215,7 +215,7 @@ namespace DBASampleTool
             }
             catch
             {
-                Debug.Assert(true, "Unhandled exception raised in the DropView method");
+                Debug.Assert(false, "Unhandled exception raised in the DropView method");
             }
         }
 
@@ -303,7 +303,7 @@ namespace DBASampleTool
                         newTbl.DefineIdentity(caption, identStartFrom, identIncrement);
 
                     if (index)
-                        newTbl.DefineIndex(caption, caption, false, indUnique);
+                        newTbl.DefineIndex(caption, indDesc ? caption + " DESC" : caption, false, indUnique);
                 }
                 if (isPk) newTbl.DefineIndex("PRIMARY_KEY", pkExpression, true, true);
 
@@ -365,7 +365,7 @@ namespace DBASampleTool
             }
             catch
             {
-                Debug.Assert(true, "Unhandled exception in CreateIndex method");
+                Debug.Assert(false, "Unhandled exception in CreateIndex method");
             }
         }
 
@@ -415,7 +415,7 @@ namespace DBASampleTool
             }
             catch
             {
-                Debug.Assert(true, "Unhandled exception in CreateFK method");
+                Debug.Assert(false, "Unhandled exception in CreateFK method");
             }
         }
 
