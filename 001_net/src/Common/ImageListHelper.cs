@@ -26,7 +26,7 @@ namespace Veldevik.Common
     {
         public static AlphaImageList LoadImageListFromStrip(Assembly assembly, string resourceName)
         {
-            var strip = (Bitmap)new ImageDescription(assembly, resourceName).Create();
+            using var strip = (Bitmap)new ImageDescription(assembly, resourceName).Create();
             var list = new AlphaImageList(new Size(strip.Height, strip.Height));
             for (var x = 0; x + strip.Height <= strip.Width; x += strip.Height)
                 list.Images.Add(strip.Clone(new Rectangle(x, 0, strip.Height, strip.Height), strip.PixelFormat));

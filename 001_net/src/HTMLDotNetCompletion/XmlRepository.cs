@@ -771,7 +771,7 @@ namespace Veldevik.Syntax.CodeCompletion
 		/// <summary>
 		/// Fill list for code completion.
 		/// </summary>
-		/// <param name="text">The code of file.</param>
+		/// <param name="text">The text of the position's line.</param>
 		/// <param name="position">The position.</param>
 		/// <param name="e">Event arguments.</param>
 		/// <param name="node">Node of cursor position.</param>
