@@ -137,7 +137,9 @@ namespace Veldevik.Editor
                 LexStyles.Add(newStyle);
             }
 
+            var previousFont = font;
             Font = (Font)source.Font.Clone();
+            previousFont?.Dispose();
             name = source.Name;
             readOnly = source.ReadOnly;
             ImagesColor = source.ImagesColor;
