@@ -93,7 +93,8 @@ namespace BackEnd.Examples
                         "INSERT INTO Orders (CustomerID, Amount, Ordered) VALUES (3, 99.99, '2024-03-20 16:45:00')",
                         "CREATE VIEW [BigOrders] DESCRIPTION [Orders over 100] AS SELECT Name, Amount FROM Orders JOIN Customers ON Customers.ID = Orders.CustomerID WHERE Amount > 100"
                     })
-                        new VistaDBCommand(sql, connection).ExecuteNonQuery();
+                        using (VistaDBCommand command = new VistaDBCommand(sql, connection))
+                            command.ExecuteNonQuery();
                 }
             }
         }

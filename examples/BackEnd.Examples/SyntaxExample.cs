@@ -79,7 +79,7 @@ namespace BackEnd.Examples
                 var i = members.FindIndex(m => m.Name == name);
                 var member = (JsListMember)members[i];
                 Console.WriteLine("  {0}: \"{1}\", category {2}, parameters {3}, type column {4} (C#: {5})", name, member.Description,
-                    member.Category.DisplayName, member.GetParamText(false), members.GetColumnText(i, 1), cs.GetColumnText(i, 1));
+                    member.Category.DisplayName, member.GetParamText(false), members.GetColumnText(i, 1), cs.GetColumnText(cs.FindIndex(m => m.Name == name), 1));
             }
             var info = new JsParameterInfo();
             var parameter = (JsListMember)info.CreateListMember();
