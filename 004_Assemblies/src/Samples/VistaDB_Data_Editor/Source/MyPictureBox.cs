@@ -49,10 +49,9 @@ namespace DBASampleTool
           MemoryStream ms = new MemoryStream(blob);
           Image image = Image.FromStream(ms, true);
 
-          Image previous = Image;
+          if (Image != null)
+            Image.Dispose();
           Image = image;
-          if (previous != null)
-            previous.Dispose();
           if (txtBox != null)
             txtBox.Visible = false;
           this.Size = image.Size;
