@@ -81,9 +81,9 @@ namespace Veldevik.Syntax.CodeCompletion
                         if (Parameters is not null && CurrentParamIndex >= 0 &&
                             CurrentParamIndex < Parameters.Count)
                         {
-                            string ss = Parameters[CurrentParamIndex].Description;
-                            if (ss is not "")
-                                return ss;
+                            string paramDescription = Parameters[CurrentParamIndex].Description;
+                            if (paramDescription is not "")
+                                return paramDescription;
                         }
                         if (fullDescription)
                             result = JoinWithSpace(result, ParamText);
@@ -232,12 +232,12 @@ namespace Veldevik.Syntax.CodeCompletion
                     if (Parameters is not null && CurrentParamIndex >= 0 &&
                         CurrentParamIndex < Parameters.Count)
                     {
-                        string ss = useFormatting && Parameters[CurrentParamIndex].Description != string.Empty ?
+                        string paramDescription = useFormatting && Parameters[CurrentParamIndex].Description != string.Empty ?
                             Parameters[CurrentParamIndex].Description.Replace(Parameters[CurrentParamIndex].Name, "<b><i>" +
                             Parameters[CurrentParamIndex].Name + ":</i></b>", StringComparison.Ordinal, true) :
                             Parameters[CurrentParamIndex].Description;
-                        if (ss is not "")
-                            return ss;
+                        if (paramDescription is not "")
+                            return paramDescription;
                     }
                     if (fullDescription)
                         result += ParamText;
@@ -261,12 +261,12 @@ namespace Veldevik.Syntax.CodeCompletion
                         if (Parameters is not null && CurrentParamIndex >= 0 &&
                             CurrentParamIndex < Parameters.Count)
                         {
-                            string ss = useFormatting && Parameters[CurrentParamIndex].Description != string.Empty ?
+                            string paramDescription = useFormatting && Parameters[CurrentParamIndex].Description != string.Empty ?
                                 Parameters[CurrentParamIndex].Description.Replace(Parameters[CurrentParamIndex].Name, "<b><i>" +
                             Parameters[CurrentParamIndex].Name + ":</i></b>", StringComparison.Ordinal, true) :
                             Parameters[CurrentParamIndex].Description;
-                            if (ss is not "")
-                                return ss;
+                            if (paramDescription is not "")
+                                return paramDescription;
                         }
                         if (Overloads > 0)
                             result = JoinWithSpace(result, string.Format(

@@ -56,7 +56,7 @@ namespace VistaDBReader
 				int lcid = db.Culture.LCID;
 				bool caseSensitive = db.CaseSensitive;
 				string description = db.Description;
-				int encryption = db.PageSize;
+				int pageSize = db.PageSize;
 				m_Tables = new ArrayList(new List<string>(db.GetTableNames()));
 				m_mtArr = new TableStructure[m_Tables.Count];
 
@@ -66,7 +66,7 @@ namespace VistaDBReader
 				CloseDatabase();
 				m_mvArr = GetViewStructure();
 
-				return new DatabaseStructure(m_mtArr, m_mvArr, lcid, caseSensitive, description, encryption);
+				return new DatabaseStructure(m_mtArr, m_mvArr, lcid, caseSensitive, description, pageSize);
 			}
 			catch (VistaDBException ex)
 			{
@@ -144,9 +144,9 @@ namespace VistaDBReader
         /// <returns>Row count</returns>
         public long GetTableRowCount(string tblName)
         {
-            using (IVistaDBTable idxTable = db.OpenTable(tblName, true, true))
+            using (IVistaDBTable table = db.OpenTable(tblName, true, true))
 			{
-				return idxTable.RowCount;
+				return table.RowCount;
 			}
         }
         // retrieving TableStructure from VistaDB 5.x
@@ -241,23 +241,23 @@ namespace VistaDBReader
         // retrieving FK information from the TableStructure
         private ForeignKeyStructure GetFKStructure(IVistaDBRelationshipInformation fkInfo, string pTblColumns)
         {
-            string fkName = fkInfo.ForeignKey;
-            string[] tmpColumns = fkName.Split(';');
+            string foreignColumns = fkInfo.ForeignKey;
+            string[] columnNames = foreignColumns.Split(';');
             StringBuilder sb = new StringBuilder();
-            foreach (string tmpFkName in tmpColumns)
+            foreach (string columnName in columnNames)
             {
                 sb.Append('[');
-                sb.Append(tmpFkName);
+                sb.Append(columnName);
                 sb.Append(']');
                 sb.Append(',');
             }
             if (sb.Length > 2)
                 sb.Remove(sb.Length-1, 1);
 
-            fkName = sb.ToString();
+            foreignColumns = sb.ToString();
 
             return new ForeignKeyStructure(fkInfo.Name, fkInfo.PrimaryTable, fkInfo.ForeignTable, pTblColumns,
-                fkName, fkInfo.Description, (int)fkInfo.UpdateIntegrity, (int)fkInfo.DeleteIntegrity);
+                foreignColumns, fkInfo.Description, (int)fkInfo.UpdateIntegrity, (int)fkInfo.DeleteIntegrity);
         }
         // retrieving Constraint information from the TableStructure
         private ConstraintStructure GetConstrintStructure(IVistaDBConstraintInformation constrInfo)

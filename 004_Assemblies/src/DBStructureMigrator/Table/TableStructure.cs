@@ -434,12 +434,12 @@ namespace DBStructure
 
                     int count = columnCollection.Count;
 
-                    int countt = columnCollection.CheckedCount;
+                    int checkedCount = columnCollection.CheckedCount;
 
-                    if (countt == 0)
+                    if (checkedCount == 0)
                         throw new InvalidOperationException("Can't generate INSERT script for table with 0 columns");
 
-                    int[] types = new int[countt];
+                    int[] types = new int[checkedCount];
 
                     int h = 0;
                     foreach (ColumnStructure cs in columns)
@@ -471,7 +471,7 @@ namespace DBStructure
                             script.Append(']');
 
                             h++;
-                            if (h < countt)
+                            if (h < checkedCount)
                                 script.Append(',');
 
                         }
@@ -538,7 +538,7 @@ namespace DBStructure
                             script.Append(val.ToString());
                         }
 
-                        if ((++h) < countt)
+                        if ((++h) < checkedCount)
                             script.Append(',');
                     } // for(int j = 0; j < length; j++)
 

@@ -84,12 +84,12 @@ namespace DBASampleTool
             try
             {
                 ListViewItem item = e.Item;
-                string tableName = mainTreeView.SelectedNode.Parent.Text;
+                string assemblyName = mainTreeView.SelectedNode.Parent.Text;
                 
 
                 if (item.Checked)
                 {
-                    if (!CreateCLRProcedure(e.Item.Text, e.Item.SubItems[1].Text, tableName, e.Item.SubItems[3].Text))
+                    if (!CreateCLRProcedure(e.Item.Text, e.Item.SubItems[1].Text, assemblyName, e.Item.SubItems[3].Text))
                     {
                         listViewReady = false;
                         item.Checked = !item.Checked;

@@ -261,7 +261,7 @@ namespace DBASampleTool
 
                 foreach (DataRow row in tbl.Rows)
                 {
-                    string caption = (string)row["Column Name"];
+                    string columnName = (string)row["Column Name"];
                     VistaDBType type = (VistaDBType)row["Column Type"];
                     bool primary = (bool)row["Primary"];
                     int width = (int)row["Width"];
@@ -270,7 +270,7 @@ namespace DBASampleTool
                     bool isEncrypted = (bool)row["Encrypted"];
                     bool isPacked = (bool)row["Packed"];
                     int encoding = row["Encoding"] is DBNull ? 0 : ((System.Text.Encoding)row["Encoding"]).CodePage;
-                    string countedLabel = row["Caption"] is DBNull ? string.Empty : (string)row["Caption"];
+                    string caption = row["Caption"] is DBNull ? string.Empty : (string)row["Caption"];
                     string description = row["Description"] is DBNull ? string.Empty : (string)row["Description"];
 
                     string defaultValue = row["Default Value"] is DBNull ? string.Empty : (string)row["Default Value"];
@@ -286,24 +286,24 @@ namespace DBASampleTool
 
                     if (primary) isPk = true;
 
-                    newTbl.AddColumn(caption, type, width, encoding);
+                    newTbl.AddColumn(columnName, type, width, encoding);
                     newTbl.DefineColumnAttributes(
-                        caption,
+                        columnName,
                         allowNull,
                         isReadOnly,
                         isEncrypted,
                         isPacked,
-                        countedLabel == string.Empty ? null : countedLabel,
+                        caption == string.Empty ? null : caption,
                         description == string.Empty ? null : description);
 
                     if (defaultValue.Trim() != string.Empty)
-                        newTbl.DefineDefaultValue(caption, defaultValue, useDefaultInUpdates, "");
+                        newTbl.DefineDefaultValue(columnName, defaultValue, useDefaultInUpdates, "");
 
                     if (identity)
-                        newTbl.DefineIdentity(caption, identStartFrom, identIncrement);
+                        newTbl.DefineIdentity(columnName, identStartFrom, identIncrement);
 
                     if (index)
-                        newTbl.DefineIndex(caption, indDesc ? caption + " DESC" : caption, false, indUnique);
+                        newTbl.DefineIndex(columnName, indDesc ? columnName + " DESC" : columnName, false, indUnique);
                 }
                 if (isPk) newTbl.DefineIndex("PRIMARY_KEY", pkExpression, true, true);
 
@@ -408,8 +408,8 @@ namespace DBASampleTool
                 TreeNode node = mainTreeView.SelectedNode;
                 while (node.Name != KeyTbl) node = node.PrevNode ?? node.Parent;
 
-                TreeNode constrsNode = node.Nodes[KeyFKeys];
-                mainTreeView.SelectedNode = constrsNode;
+                TreeNode foreignKeysNode = node.Nodes[KeyFKeys];
+                mainTreeView.SelectedNode = foreignKeysNode;
 
                 tableObjectsManagerForm.Add();
             }

@@ -423,8 +423,8 @@ namespace DBASampleTool
                     string viewName = this.mainTreeView.SelectedNode.Parent.Parent.Text;
                     string columnName = this.mainTreeView.SelectedNode.Text;
 
-                    DataTable vicw = this.LoadViewsInformation(viewName, false);
-                    DataRow[] rows = vicw.Select("COLUMN_NAME = '" + columnName.Replace("'", "''") + "'");
+                    DataTable viewColumns = this.LoadViewsInformation(viewName, false);
+                    DataRow[] rows = viewColumns.Select("COLUMN_NAME = '" + columnName.Replace("'", "''") + "'");
                     if (rows != null && rows.Length == 1)
                     {
                         DataRow row = rows[0];
