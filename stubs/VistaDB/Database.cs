@@ -341,7 +341,7 @@ namespace VistaDB.Engine
                 if (indexName.StartsWith(name + ".", StringComparison.OrdinalIgnoreCase))
                     indexName = indexName.Substring(name.Length + 1);
                 object[] m = metaIndexes.Find(r => string.Equals((string)r[0], indexName, StringComparison.OrdinalIgnoreCase));
-                ((Index)s.SetIndex(indexName, m != null ? (string)m[1] : key.ToString(), m != null ? Flag(m[2]) : (string)info[3] == "pk", Flag(info[2]), m != null && Flag(m[4])))
+                s.SetIndex(indexName, m != null ? (string)m[1] : key.ToString(), m != null ? Flag(m[2]) : (string)info[3] == "pk", Flag(info[2]), m != null && Flag(m[4]))
                     .FullTextSearch = m != null && Flag(m[3]);
             }
             // a PRIMARY KEY declared in SQL on an INTEGER column is SQLite's rowid, which has no index of its own

@@ -146,8 +146,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 
                 case (int) XmlLexerToken.GREATER:
 					{
-						string text = source;
-						if(text.Contains(@"<script runat=""server"">"))
+						if(source.Contains(@"<script runat=""server"">"))
 						DefineTemplateLanguage();
 						break;
 					}
@@ -161,8 +160,6 @@ namespace Veldevik.Syntax.Parsers.Advanced
 		/// <returns>bool.</returns>
 		protected virtual bool IsTemplate()
 		{
-			bool result = false;
-			
 			if(SyntaxTree.Current.NodeType == (int)XmlNodeType.OpenTag && 
                 String.Compare(SyntaxTree.Current.Name, "script", true) == 0)
 			{
@@ -185,7 +182,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 				}
 			}
 			
-			return result;
+			return false;
 		}
 
 		/// <summary>

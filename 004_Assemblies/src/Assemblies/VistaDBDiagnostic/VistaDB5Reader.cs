@@ -230,8 +230,7 @@ namespace VistaDBReader
                     i++;
                 }
 
-                TableStructure tableStruct = new TableStructure(colArr, indArr, fkArr, cArr, tblName, tblSchema.Description);
-                return tableStruct;
+                return new TableStructure(colArr, indArr, fkArr, cArr, tblName, tblSchema.Description);
 
             }
             finally

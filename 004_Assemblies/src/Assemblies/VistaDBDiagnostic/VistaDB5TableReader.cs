@@ -77,8 +77,7 @@ namespace VistaDBReader
                 if (tblStructure.Columns[i].Checked)
                 {
                     IVistaDBValue value = tbl.Get(i);
-                    object finalValue = value.Value;
-                    tmpValue[j++] = finalValue;
+                    tmpValue[j++] = value.Value;
                 }
             }
             tbl.Next();

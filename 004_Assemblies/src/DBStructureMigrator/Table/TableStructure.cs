@@ -170,14 +170,12 @@ namespace DBStructure
             for (i = 0; i < fkNum; i++) fks[i] = foreignKeys[i].Convert();
             for (i = 0; i < constrNum; i++) constrs[i] = constraints[i].Convert();
 
-            string tblName = tableName;
-
             return new TableStructure(
                 cols,
                 idxs,
                 fks,
                 constrs,
-                ConvertTblName(tblName),
+                ConvertTblName(tableName),
                 schemaName,
                 description
             );

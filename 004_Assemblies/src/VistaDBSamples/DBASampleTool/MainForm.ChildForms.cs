@@ -97,7 +97,6 @@ namespace DBASampleTool
                 }
                 else
                     DropCLRProc(e.Item.Text, EventArgs.Empty);
-                item = null;
             }
             finally
             {
@@ -414,7 +413,6 @@ namespace DBASampleTool
         /// </summary>
         private void CreateAssemblyForm(object sender, EventArgs e)
         {
-            ToolStripItem item = sender as ToolStripItem;
             if (database == null)
                 return;
             
@@ -517,7 +515,7 @@ namespace DBASampleTool
                 assName = mainTreeView.SelectedNode.Text;
                 ind = mainTreeView.SelectedNode.Nodes.Count;
             }
-            CreateCLRProcForm frm = CreateChildForm(TypeOfInfo.ClrProc, false) as CreateCLRProcForm;
+            CreateChildForm(TypeOfInfo.ClrProc, false);
         }
         #endregion
 
@@ -765,10 +763,9 @@ namespace DBASampleTool
 						IVistaDBTableSchema tblSchema = alter ? LoadTableSchema(tableName, true)
                                     : database.NewTable("NewTable" + (database.GetTableNames().Count + 1).ToString());
                         currentTableSchema = prevTableSchema;
-                        CreateTableForm CreateTblForm = new CreateTableForm(new CreateTableDelegate(CreateTable),
+                        frm = new CreateTableForm(new CreateTableDelegate(CreateTable),
 						    new AlterTableDelegate(AlterTable), new CloseChildFormDelegate(CloseChildForm),
                             database, tblSchema, IsDbEncrypted, alter);
-                        frm = CreateTblForm;                        
 						frm.ShowInTaskbar = true;
 						break;
 					case TypeOfInfo.View:
@@ -791,14 +788,12 @@ namespace DBASampleTool
 						break;
 					case TypeOfInfo.Assembly:
 						icon = imageListDBIcons.Images[10];
-						CreateAsmForm createAsmForm = new CreateAsmForm(this);
-						frm = createAsmForm;
+						frm = new CreateAsmForm(this);
 						frm.ShowInTaskbar = true;
 						break;
 					case TypeOfInfo.ClrProc:
 						icon = imageListDBIcons.Images[11];
-						CreateCLRProcForm createCLRPForm = new CreateCLRProcForm(this);
-						frm = createCLRPForm;
+						frm = new CreateCLRProcForm(this);
 						frm.ShowInTaskbar = true;
 						break;                
                 #region Modifying Stored Procedure or UDF Forms Handling

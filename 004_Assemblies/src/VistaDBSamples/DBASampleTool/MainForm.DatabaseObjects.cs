@@ -208,7 +208,7 @@ namespace DBASampleTool
 
                 string sCommand = "DROP VIEW [" + mainTreeView.SelectedNode.Text.Replace("]", "]]") + "]";
 
-                if (this.RunDDLSQL(sCommand.ToString()) != -1)
+                if (this.RunDDLSQL(sCommand) != -1)
                 {
                     mainTreeView.SelectedNode.Remove();
                 }
@@ -233,8 +233,7 @@ namespace DBASampleTool
                 {
                     using (VistaDBCommand cmd = new VistaDBCommand(sqlText, cnn))
                     {
-                        int n = cmd.ExecuteNonQuery();
-                        return n;
+                        return cmd.ExecuteNonQuery();
                     }
                 }
             }
@@ -654,7 +653,6 @@ namespace DBASampleTool
             try
             {
                 if (viewInfo == null) return;
-                string viewText = viewInfo["VIEW_DEFINITION"].ToString();
                 string selectText = viewInfo["SELECT_COMMAND"].ToString();
                 string viewDescr = viewInfo["DESCRIPTION"].ToString();
                 string aliases = viewInfo["COLUMN_NAMES"].ToString();

@@ -303,8 +303,7 @@ namespace DBASampleTool
 
         private static TreeNode AddNode(TreeNode parent, string text, string key, int image)
         {
-            TreeNode node = parent.Nodes.Add(key, text, image, image);
-            return node;
+            return parent.Nodes.Add(key, text, image, image);
         }
 
         private static TreeNode FindParent(TreeNode node, string key)
