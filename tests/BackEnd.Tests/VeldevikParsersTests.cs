@@ -4,6 +4,7 @@ using System.Linq;
 using System.Xml.Schema;
 using Veldevik.Syntax;
 using Veldevik.Syntax.CodeCompletion;
+using Veldevik.Syntax.Parsers;
 using Veldevik.Syntax.Parsers.Advanced;
 using Xunit;
 
@@ -151,7 +152,7 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "script", "p" }, tags.Select(n => n.Name));
             var body = tags[0].ChildList.Single(n => n.NodeType == (int)XmlNodeType.Code);
             Assert.Equal(template.ToUpper(), body.Name);
-            Assert.Equal(0, parser.State);
+            Assert.Equal((int)XmlParserState.Default, parser.State);
         }
     }
 }

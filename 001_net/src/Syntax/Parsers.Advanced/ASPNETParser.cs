@@ -41,7 +41,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 					if (text.StartsWith("</script>")) 
                     {
                         State = 0;
-                        owner.State = 0;
+                        owner.State = (int) XmlParserState.Default;
                     }
 					return ScriptEndToken;
 				}
@@ -80,7 +80,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 					if (text.StartsWith("</script>")) 
                     {
                         State = 0;
-                        owner.State = 0;
+                        owner.State = (int) XmlParserState.Default;
                     }
 					return ScriptEndToken;
 				}
@@ -96,8 +96,8 @@ namespace Veldevik.Syntax.Parsers.Advanced
 		protected override void InitLexer()
 		{
 			base.InitLexer();
-			RegisterLexerProc(1, new char[] { '%' }, lexTagProc);
-			RegisterLexerProc(2, new char[] { '%' }, lexTagProc);
+			RegisterLexerProc((int) XmlParserState.Tag, new char[] { '%' }, lexTagProc);
+			RegisterLexerProc((int) XmlParserState.Value, new char[] { '%' }, lexTagProc);
 		}
 		
 		/// <summary>
