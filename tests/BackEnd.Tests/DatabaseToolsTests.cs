@@ -18,7 +18,7 @@ using Settings = DBASampleTool.Properties.Settings;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// DBASampleTool: XML import and export, print, database properties, encryption settings, options (JOBS.md 26-30).
+    /// DBASampleTool: XML import and export, print, database properties, encryption settings, options.
     /// </summary>
     public class DatabaseToolsTests
     {

@@ -13,7 +13,7 @@ using Settings = DBASampleTool.Properties.Settings;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// DBASampleTool: start, new, open, reopen, close, browse, about, exit and errors (JOBS.md 1-6, 32-34).
+    /// DBASampleTool: start, new, open, reopen, close, browse, about, exit and errors.
     /// </summary>
     public class ProgramTests
     {

@@ -12,7 +12,7 @@ using static BackEnd.Tests.ProgramHelper;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// DBASampleTool: CLR triggers, assemblies, CLR procedures, stored procedures and UDFs (JOBS.md 16, 18-21).
+    /// DBASampleTool: CLR triggers, assemblies, CLR procedures, stored procedures and UDFs.
     /// </summary>
     public class ProgrammabilityTests
     {

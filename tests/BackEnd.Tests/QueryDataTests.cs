@@ -13,7 +13,7 @@ using static BackEnd.Tests.ProgramHelper;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// DBASampleTool: query window, table data, database configuration and transactions (JOBS.md 22-25).
+    /// DBASampleTool: query window, table data, database configuration and transactions.
     /// </summary>
     public class QueryDataTests
     {

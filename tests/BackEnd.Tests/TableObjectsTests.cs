@@ -13,7 +13,7 @@ using static BackEnd.Tests.ProgramHelper;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// DBASampleTool: indexes, constraints and foreign keys through the table-objects manager (JOBS.md 13-15).
+    /// DBASampleTool: indexes, constraints and foreign keys through the table-objects manager.
     /// </summary>
     public class TableObjectsTests
     {

@@ -13,7 +13,7 @@ using static BackEnd.Tests.ProgramHelper;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// DBASampleTool: create, alter, copy, empty and drop tables; columns, identities and defaults (JOBS.md 7-12).
+    /// DBASampleTool: create, alter, copy, empty and drop tables; columns, identities and defaults.
     /// </summary>
     public class TableTests
     {

@@ -8,7 +8,7 @@ using static BackEnd.Tests.ProgramHelper;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// DBASampleTool: create, test, alter, rename, drop and read views (JOBS.md 17, the view's Data node of 23, the Window menu of 31).
+    /// DBASampleTool: create, test, alter, rename, drop and read views, the view's Data node and the Window menu.
     /// </summary>
     public class ViewTests
     {

@@ -610,7 +610,7 @@ namespace DBASampleTool
 
         #endregion
 
-        #region Information of the objects missing from the list view
+        #region Information of columns, constraints, view columns, CLR code, triggers, programmability and stored code
 
         private ListViewItem AddInfoItem(string name, object value, int group)
         {
